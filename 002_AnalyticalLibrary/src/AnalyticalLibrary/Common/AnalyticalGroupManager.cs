@@ -1,0 +1,87 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using Autodesk.Revit.UI;
+using System;
+using System.Collections.Generic;
+
+namespace ZenveRix
+{
+    public class AnalyticalGroupManager
+    {
+        public static bool RemoveGroups(Document document, ElementId targetViewId)
+        {
+            Dictionary<ElementId, DataStorage> studentStorageDataBase = AnalyticalGroupsDataBase.GetAnalyticalGroups(document);
+            if (studentStorageDataBase != null)
+            {
+                List<DataStorage> dataStorageElements = new List<DataStorage>();
+                foreach (var dataStoragePair in studentStorageDataBase)
+                {
+                    if (AnalyticalGroupEntityManager.GetTargetView(dataStoragePair.Value) == targetViewId)
+                    {
+                        dataStorageElements.Add(dataStoragePair.Value);
+                    }
+                }
+
+                foreach (var dataStorage in dataStorageElements)
+                {
+                    AnalyticalGroupsDataBase.Remove(document, dataStorage.Id);
+                }
+            }
+            return false;
+        }
+
+        public static List<DataStorage> GetAnalyticalGroups(Document document, ElementId targetViewId)
+        {
+            Dictionary<ElementId, DataStorage> studentStorageDataBase = AnalyticalGroupsDataBase.GetAnalyticalGroups(document);
+            if (studentStorageDataBase != null)
+            {
+                List<DataStorage> dataStorageElements = new List<DataStorage>();
+                foreach (var dataStoragePair in studentStorageDataBase)
+                {
+                    if (AnalyticalGroupEntityManager.GetTargetView(dataStoragePair.Value) == targetViewId)
+                    {
+                        dataStorageElements.Add(dataStoragePair.Value);
+                    }
+                }
+                return dataStorageElements;
+            }
+            return null;
+        }
+
+        public static DataStorage CreateAnalyticalGroup(Document document, AnalyticalGroup analyticalGroupType, ElementId targetViewId, List<ElementId> members)
+        {
+            try
+            {
+                DataStorage newDataStorageElement = DataStorage.Create(document);
+
+                AnalyticalGroupEntityManager.CreateEntity(newDataStorageElement, analyticalGroupType, targetViewId, members);
+
+                AnalyticalGroupsDataBase.Add(document, newDataStorageElement);
+
+                return newDataStorageElement;
+            }
+            catch (Exception exc)
+            {
+            }
+            return null;
+        }
+
+        public static DataStorage CreateAnalyticalGroup(Document document, AnalyticalGroup analyticalGroupType, ElementId targetViewId)
+        {
+            try
+            {
+                DataStorage newDataStorageElement = DataStorage.Create(document);
+
+                AnalyticalGroupEntityManager.CreateEntity(newDataStorageElement, analyticalGroupType, targetViewId);
+
+                AnalyticalGroupsDataBase.Add(document, newDataStorageElement);
+
+                return newDataStorageElement;
+            }
+            catch (Exception exc)
+            {
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace elvoTro
+{
+    public class Class1
+    {
+    }
+}

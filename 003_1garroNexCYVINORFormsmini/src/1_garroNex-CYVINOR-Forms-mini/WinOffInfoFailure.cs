@@ -1,0 +1,41 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System.Windows.Forms;
+
+using System.Windows;
+
+
+class WinOffInfoFailure : IFailuresPreprocessor
+{
+	public FailureProcessingResult
+	  PreprocessFailures(
+		FailuresAccessor failuresAccessor)
+	{
+		try
+		{
+			bool b = false;
+			foreach (FailureMessageAccessor f in
+			  failuresAccessor.GetFailureMessages())
+			{
+				if (f.GetFailureDefinitionId()
+				  == BuiltInFailures.GroupFailures
+					 .AtomViolationWhenOnePlaceInstance)
+				{
+					b = true;
+				}
+				else if (!b)
+				{
+					continue;
+				}
+
+				failuresAccessor.DeleteWarning(f);
+			}
+			return FailureProcessingResult.Continue;
+		}
+		catch
+		{
+		}
+
+		return FailureProcessingResult.WaitForUserInput;
+	}
+}

@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.ExtensibleStorage;
+using Autodesk.Revit.UI.Selection;
+using ZenveRix;
+
+class NoTempPickObjectFilter3 : ISelectionFilter
+{
+	private Autodesk.Revit.DB.Document _doc_;
+
+	public NoTempPickObjectFilter3(Autodesk.Revit.DB.Document doc)
+	{
+		this._doc_ = doc;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public virtual bool AllowElement(Element elem)
+	{
+		string tempName = "alviria_temp";
+		if (elem.Name != tempName)
+		{
+			string resultsName = "Результаты расчета";
+			if (elem.Name != resultsName)
+			{
+				string pointsType = AnalyticalGroup.CalculationPoints.ToString();
+				string roomsType = AnalyticalGroup.Rooms.ToString();
+				string gridsType = AnalyticalGroup.Grids.ToString();
+				string windowsType = AnalyticalGroup.Windows.ToString();
+				string resultsType = AnalyticalGroup.Results.ToString();
+				DirectShape directShape = elem as DirectShape;
+				if (directShape != null)
+				{
+					ElementId groupId = AnalyticalObjectEntityManager.GetGroupId(directShape);
+					ElementId viewId = this._doc_.ActiveView.Id;
+					List<DataStorage> analyticalGroups = AnalyticalGroupManager.GetAnalyticalGroups(this._doc_, viewId);
+					bool found = false;
+					DataStorage dataStorage = null;
+					foreach (DataStorage group in analyticalGroups)
+					{
+						if (group.Id == groupId)
+						{
+							found = true;
+							dataStorage = group;
+						}
+					}
+					if (!found)
+					{
+						return false;
+					}
+					string groupType = AnalyticalGroupEntityManager.GetType(dataStorage).ToString();
+					if (groupType == AnalyticalGroup.Buildings.ToString())
+					{
+						return true;
+					}
+					if (groupType == pointsType || groupType == roomsType || groupType == gridsType || groupType == windowsType || groupType == resultsType)
+					{
+						return false;
+					}
+				}
+				return true;
+			}
+		}
+		return false;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public virtual bool AllowReference(Reference reference, XYZ position)
+	{
+		return true;
+	}
+}
