@@ -1,0 +1,56 @@
+// Plain stand-in for the Revit API (the host program), not Revit: the user interface side of a session.
+using Autodesk.Revit.DB;
+
+namespace Autodesk.Revit.UI
+{
+    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+
+    public partial class UIDocument
+    {
+        public UIDocument(Document document) { Document = document; }
+
+        public Document Document { get; }
+
+        public View ActiveView
+        {
+            get { return Document.ActiveView; }
+            set { Document.ActiveView = value; }
+        }
+    }
+
+    public partial class UIApplication
+    {
+        public UIApplication(Autodesk.Revit.ApplicationServices.Application application) { Application = application; }
+
+        public Autodesk.Revit.ApplicationServices.Application Application { get; }
+        public UIDocument ActiveUIDocument { get; private set; }
+
+        public UIDocument OpenAndActivateDocument(string fileName)
+        {
+            ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(fileName));
+            return ActiveUIDocument;
+        }
+    }
+
+    public partial class ExternalCommandData
+    {
+        public UIApplication Application { get; set; }
+        public View View => Application?.ActiveUIDocument?.ActiveView;
+    }
+}
+
+namespace Autodesk.Revit.ApplicationServices
+{
+    public partial class Application
+    {
+        public string VersionNumber => "2021";
+        public System.Collections.Generic.List<Document> Documents { get; } = new System.Collections.Generic.List<Document>();
+
+        public Document OpenDocumentFile(string fileName)
+        {
+            Document document = Document.Open(fileName);
+            Documents.Add(document);
+            return document;
+        }
+    }
+}

@@ -1,0 +1,249 @@
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Xunit;
+using ZenveRix;
+
+namespace KEO.Tests
+{
+    public class AnalyticalGroupsTests
+    {
+        [Fact]
+        public void GroupsOfAViewAreCreatedListedAndRemoved()
+        {
+            Document document = new Document();
+            Transaction transaction = new Transaction(document, "test");
+            transaction.Start();
+            View3D view = TestModel.NewView(document, "A");
+            View3D other = TestModel.NewView(document, "B");
+            DataStorage rooms = AnalyticalGroupManager.CreateAnalyticalGroup(document, AnalyticalGroup.AG_Rooms, view.Id, new List<ElementId> { view.Id });
+            DataStorage empty = AnalyticalGroupManager.CreateAnalyticalGroup(document, AnalyticalGroup.AG_Stairs, view.Id);
+            AnalyticalGroupManager.CreateAnalyticalGroup(document, AnalyticalGroup.AG_Forms, other.Id);
+
+            Assert.Equal(AnalyticalGroup.AG_Rooms, AnalyticalGroupEntityManager.GetType(rooms));
+            Assert.Equal(new[] { view.Id }, AnalyticalGroupEntityManager.GetMembers(rooms));
+            Assert.Empty(AnalyticalGroupEntityManager.GetMembers(empty));
+            Assert.Equal(new[] { rooms.Id, empty.Id }, AnalyticalGroupManager.GetAnalyticalGroups(document, view.Id).Select(g => g.Id));
+
+            AnalyticalGroupManager.RemoveGroups(document, view.Id);
+            Assert.Null(document.GetElement(rooms.Id));
+            Assert.Null(document.GetElement(empty.Id));
+            Assert.Single(AnalyticalGroupManager.GetAnalyticalGroups(document, other.Id));
+            transaction.Commit();
+        }
+
+        [Fact]
+        public void DataBaseRebuildsFromTheDocumentWithoutStoragesOfNoType()
+        {
+            Document document = new Document();
+            AnalyticalGroupEntityManager.Initialize();
+            new Transaction(document, "test").Start();
+            DataStorage kept = DataStorage.Create(document);
+            AnalyticalGroupEntityManager.CreateEntity(kept, AnalyticalGroup.AG_Buildings, ElementId.InvalidElementId);
+            DataStorage none = DataStorage.Create(document);
+            AnalyticalGroupEntityManager.CreateEntity(none, AnalyticalGroup.AG_Other, ElementId.InvalidElementId);
+            AnalyticalGroupEntityManager.SetType(none, AnalyticalGroup.AG_None);
+            DataStorage foreign = DataStorage.Create(document);
+
+            Assert.True(AnalyticalGroupsDataBase.Initialize(document));
+            Dictionary<ElementId, DataStorage> groups = AnalyticalGroupsDataBase.GetAnalyticalGroups(document);
+            Assert.Equal(new[] { kept.Id }, groups.Keys);
+            Assert.Same(kept, AnalyticalGroupsDataBase.Get(document, kept.Id));
+            Assert.Null(AnalyticalGroupsDataBase.Get(document, foreign.Id));
+        }
+
+        [Fact]
+        public void MembersAndFacesAreCounted()
+        {
+            Document document = new Document();
+            AnalyticalObjectManager.Initialize();
+            new Transaction(document, "test").Start();
+            View3D view = TestModel.NewView(document, "A");
+            DirectShape box = DirectShape.CreateElement(document, new ElementId(BuiltInCategory.OST_GenericModel));
+            box.SetShape(new List<GeometryObject> { TestModel.Box(XYZ.Zero, new XYZ(1, 2, 3)) });
+            DirectShape instance = DirectShape.CreateElement(document, new ElementId(BuiltInCategory.OST_GenericModel));
+            GeometryElement symbol = new GeometryElement(new GeometryObject[] { TestModel.Box(XYZ.Zero, new XYZ(1, 1, 1)) });
+            instance.SetShape(new List<GeometryObject> { new GeometryInstance(symbol, Transform.CreateTranslation(new XYZ(5, 0, 0))) });
+            DataStorage group = AnalyticalGroupManager.CreateAnalyticalGroup(document, AnalyticalGroup.AG_Forms, view.Id,
+                new List<ElementId> { box.Id, instance.Id, new ElementId(424242) });
+
+            Assert.Equal(3, AnalyticalGroupEntityManager.GetMembersCount(group));
+            Assert.Equal(12, AnalyticalGroupEntityManager.GetTotalFacesCount(group));
+        }
+
+        [Fact]
+        public void EntityManagerRefusesWhatItChecks()
+        {
+            Document document = new Document();
+            DataStorage bare = DataStorage.Create(document);
+            Assert.False(AnalyticalGroupEntityManager.SetType(null, AnalyticalGroup.AG_Rooms));
+            Assert.False(AnalyticalGroupEntityManager.SetName(bare, "нет схемы"));
+            Assert.False(AnalyticalGroupEntityManager.CreateEntity(bare, AnalyticalGroup.AG_None, ElementId.InvalidElementId));
+            Assert.Equal(AnalyticalGroup.AG_None, AnalyticalGroupEntityManager.GetType(bare));
+            Assert.Null(AnalyticalGroupEntityManager.GetMembers(bare));
+            Assert.Equal(0, AnalyticalGroupEntityManager.GetMembersCount(bare));
+            Assert.Equal(ElementId.InvalidElementId, AnalyticalGroupEntityManager.GetGroupId(bare));
+            Assert.Null(AnalyticalGroupsDataBase.GetAnalyticalGroups(null));
+            Assert.False(AnalyticalGroupsDataBase.Remove(document, ElementId.InvalidElementId));
+        }
+    }
+
+    public class AnalyticalObjectsTests
+    {
+        [Fact]
+        public void AnalyticalObjectCarriesParentTypeViewAndProperties()
+        {
+            Document document = new Document();
+            AnalyticalObjectManager.Initialize();
+            new Transaction(document, "test").Start();
+            View3D view = TestModel.NewView(document, "A");
+            DataStorage parent = DataStorage.Create(document);
+            DirectShape shape = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, (int)AnalyticalObjectType.AOT_Window, view);
+
+            Assert.Equal(BuiltInCategory.OST_GenericModel, (BuiltInCategory)shape.Category.Id.IntegerValue);
+            Assert.Equal(parent.Id, AnalyticalObjectEntityManager.GetParent(shape));
+            Assert.Equal((int)AnalyticalObjectType.AOT_Window, AnalyticalObjectEntityManager.GetObjectType(shape));
+            Assert.Equal(view.Id, AnalyticalObjectEntityManager.GetTargetView(shape));
+            Assert.Same(shape, AnalyticalObjectsDataBase.Get(document, shape.Id));
+
+            Assert.True(AnalyticalObjectEntityManager.SetGroupId(shape, view.Id));
+            AnalyticalObjectEntityManager.SetDoubleProperty(shape, "Area", 2.5);
+            AnalyticalObjectEntityManager.SetDoubleProperty(shape, "Area", 3.5);
+            AnalyticalObjectEntityManager.SetBoolProperty(shape, "Glass", true);
+            Assert.Equal(view.Id, AnalyticalObjectEntityManager.GetGroupId(shape));
+            Assert.Equal(3.5, AnalyticalObjectEntityManager.GetDoubleProperties(shape)["Area"]);
+            Assert.True(AnalyticalObjectEntityManager.GetBoolProperties(shape)["Glass"]);
+        }
+
+        [Fact]
+        public void DataBaseDropsObjectsWhoseParentIsGoneAndDeletes()
+        {
+            Document document = new Document();
+            AnalyticalObjectManager.Initialize();
+            new Transaction(document, "test").Start();
+            View3D view = TestModel.NewView(document, "A");
+            DataStorage parent = DataStorage.Create(document);
+            DataStorage lost = DataStorage.Create(document);
+            DirectShape kept = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, (int)AnalyticalObjectType.AOT_Room, view);
+            DirectShape orphan = AnalyticalObjectManager.CreateAnalyticalObject(document, lost, (int)AnalyticalObjectType.AOT_Room, view);
+            document.Delete(lost.Id);
+
+            AnalyticalObjectsDataBase.Initialize(document);
+            Assert.Equal(new[] { kept.Id }, AnalyticalObjectsDataBase.GetAnalyticalObjects(document).Keys);
+
+            Assert.True(AnalyticalObjectsDataBase.Remove(document, kept.Id));
+            Assert.Null(document.GetElement(kept.Id));
+            DirectShape again = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, (int)AnalyticalObjectType.AOT_Door, view);
+            Assert.True(AnalyticalObjectsDataBase.Clear(document));
+            Assert.Null(document.GetElement(again.Id));
+            Assert.Empty(AnalyticalObjectsDataBase.GetAnalyticalObjects(document));
+        }
+
+        [Fact]
+        public void EntityManagerRefusesWhatItChecks()
+        {
+            Document document = new Document();
+            AnalyticalObjectManager.Initialize();
+            DirectShape bare = DirectShape.CreateElement(document, new ElementId(BuiltInCategory.OST_GenericModel));
+            Assert.False(AnalyticalObjectEntityManager.SetParent(bare, ElementId.InvalidElementId));
+            Assert.False(AnalyticalObjectEntityManager.SetObjectType(bare, 5));
+            Assert.False(AnalyticalObjectEntityManager.CreateEntity(bare, ElementId.InvalidElementId, 5, ElementId.InvalidElementId));
+            Assert.Equal(ElementId.InvalidElementId, AnalyticalObjectEntityManager.GetParent(bare));
+            Assert.Equal(0, AnalyticalObjectEntityManager.GetObjectType(null));
+            Assert.Null(AnalyticalObjectEntityManager.GetDoubleProperties(bare));
+            Assert.Null(AnalyticalObjectsDataBase.Get(null, bare.Id));
+            Assert.False(AnalyticalObjectsDataBase.Remove(document, ElementId.InvalidElementId));
+        }
+    }
+
+    public class AnalyticalViewsTests
+    {
+        [Fact]
+        public void AnalyticalViewIsCreatedThenReusedByName()
+        {
+            Document document = new Document();
+            AnalyticalViewManager.Initialize();
+            AnalyticalObjectManager.Initialize();
+            new Transaction(document, "test").Start();
+            View3D parent = TestModel.NewView(document, "Исходный");
+            View3D view = AnalyticalViewManager.CreateAnalyticalView3d(document, parent, "Модель [mini]");
+
+            Assert.Equal("Модель [mini]", view.Name);
+            Assert.Equal(2, view.get_Parameter(BuiltInParameter.VIEW_DISCIPLINE).AsInteger());
+            Assert.Equal(7, view.get_Parameter(BuiltInParameter.VIEW_DETAIL_LEVEL).AsInteger());
+            Assert.Equal(parent.Id, AnalyticalViewEntityManager.GetParentViewId(view));
+            Assert.Equal("Модель [mini]", AnalyticalViewEntityManager.GetModelName(view));
+            Assert.False(string.IsNullOrEmpty(AnalyticalViewEntityManager.GetCreationDateTime(view)));
+            Assert.Same(view, AnalyticalViewsDataBase.Get(document, view.Id));
+
+            DirectShape shown = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, (int)AnalyticalObjectType.AOT_Room, view);
+            DirectShape hidden = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, (int)AnalyticalObjectType.AOT_Room, view);
+            view.HideElements(new List<ElementId> { hidden.Id });
+            Assert.Same(view, AnalyticalViewManager.CreateAnalyticalView3d(document, parent, "Модель [mini]"));
+            Assert.Null(document.GetElement(shown.Id));
+            Assert.NotNull(document.GetElement(hidden.Id));
+
+            UIDocument uiDocument = new UIDocument(document);
+            AnalyticalViewManager.ActivateView(uiDocument, view);
+            Assert.Same(view, document.ActiveView);
+        }
+
+        [Fact]
+        public void ViewPropertiesRoundTrip()
+        {
+            Document document = new Document();
+            AnalyticalViewManager.Initialize();
+            View3D view = AnalyticalViewManager.CreateAnalyticalView3d(document, TestModel.NewView(document, "P"), null);
+            Assert.Equal("Default", view.Name);
+
+            Assert.True(AnalyticalViewEntityManager.SetStepProperty(view, 0.25));
+            Assert.True(AnalyticalViewEntityManager.SetPrecisionProperty(view, 3));
+            Assert.True(AnalyticalViewEntityManager.SetModelTypeProperty(view, 2));
+            Assert.True(AnalyticalViewEntityManager.SetShellProperty(view, true));
+            Assert.True(AnalyticalViewEntityManager.SetTopologyProperty(view, true));
+            Assert.True(AnalyticalViewEntityManager.SetFormsProperty(view, true));
+            Assert.True(AnalyticalViewEntityManager.SetStairsProperty(view, true));
+            Assert.True(AnalyticalViewEntityManager.SetRoomsProperty(view, true));
+            Assert.True(AnalyticalViewEntityManager.SetMappingProperty(view, "1;2"));
+            Assert.True(AnalyticalViewEntityManager.SetModelName(view, "Другая"));
+
+            Assert.Equal(0.25, AnalyticalViewEntityManager.GetStepProperty(view));
+            Assert.Equal(3, AnalyticalViewEntityManager.GetPrecisionProperty(view));
+            Assert.Equal(2, AnalyticalViewEntityManager.GetModelTypeProperty(view));
+            Assert.True(AnalyticalViewEntityManager.GetShellProperty(view));
+            Assert.True(AnalyticalViewEntityManager.GetTopologyProperty(view));
+            Assert.True(AnalyticalViewEntityManager.GetFormsProperty(view));
+            Assert.True(AnalyticalViewEntityManager.GetStairsProperty(view));
+            Assert.True(AnalyticalViewEntityManager.GetRoomsProperty(view));
+            Assert.Equal("1;2", AnalyticalViewEntityManager.GetMappingProperty(view));
+            Assert.Equal("Другая", AnalyticalViewEntityManager.GetModelName(view));
+
+            View3D bare = TestModel.NewView(document, "Без схемы");
+            Assert.False(AnalyticalViewEntityManager.SetStepProperty(bare, 1));
+            Assert.False(AnalyticalViewEntityManager.SetParentViewId(view, ElementId.InvalidElementId));
+            Assert.False(AnalyticalViewEntityManager.CreateEntity(view, bare.Id, "", "имя"));
+        }
+
+        [Fact]
+        public void ViewsDataBaseAddsGetsRemovesAndClears()
+        {
+            Document document = new Document();
+            View3D first = TestModel.NewView(document, "1");
+            View3D second = TestModel.NewView(document, "2");
+            Assert.Null(AnalyticalViewsDataBase.Get(null, first.Id));
+            AnalyticalViewsDataBase.Add(document, first);
+            AnalyticalViewsDataBase.Add(document, second);
+            Assert.Same(second, AnalyticalViewsDataBase.Get(document, second.Id));
+            Assert.Null(AnalyticalViewsDataBase.Get(document, ElementId.InvalidElementId));
+
+            Assert.True(AnalyticalViewsDataBase.Remove(document, first.Id));
+            Assert.Null(document.GetElement(first.Id));
+            Assert.False(AnalyticalViewsDataBase.Remove(document, first.Id));
+
+            Assert.True(AnalyticalViewsDataBase.Clear(document));
+            Assert.Null(document.GetElement(second.Id));
+            Assert.Null(AnalyticalViewsDataBase.GetAnalyticalViews(document));
+        }
+    }
+}
