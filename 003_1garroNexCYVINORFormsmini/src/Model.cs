@@ -70,7 +70,7 @@ public partial class Model : IDisposable
 
     private Dictionary<ElementId, OverrideGraphicSettings> SaveColorOfShadeOblects;
     //massive of picked elements:
-    IList<Reference> pickedRefSelectedElements;
+    internal IList<Reference> pickedRefSelectedElements;
 
     private Dictionary<int, SkyBrightnessParams> SkyBrightnessParamsDictionary = null;
     private List<System.Windows.Media.Color> SHADEOBJCOLOR;

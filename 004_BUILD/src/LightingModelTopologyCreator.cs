@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using ZenveRix.Analysis;
-using ZenveRix.RayTrace;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.ExtensibleStorage;
 
@@ -198,16 +197,17 @@ namespace ZenveRix
             }
 
             var viewName = parentView.Name.Replace('{', '(').Replace('}', ')');
-            if (gt == AnalyticalModelType.AMT_SpacePlaning)
+            if (m_Type == AnalyticalModelType.AMT_SpacePlaning)
             {
                 modelName = modelName + string.Format("({0})", "ОПМ");
             }
-            else if (gt == AnalyticalModelType.AMT_UrbanPlaning)
+            else if (m_Type == AnalyticalModelType.AMT_UrbanPlaning)
             {
                 modelName = modelName + string.Format("({0})", "ГМ");
             }
             string NameAV = $"{modelName}-{viewName}-{numberAV}";
             analyticalView3d = AnalyticalViewManager.CreateAnalyticalView3d(m_Document, parentView, NameAV);
+            AnalyticalViewEntityManager.SetModelTypeProperty(analyticalView3d, (int)m_Type);
             tCreateView.Commit();
             if (analyticalView3d == null)
             {
@@ -245,8 +245,8 @@ namespace ZenveRix
             {
                 foreach (var room in m_Rooms)
                 {
-                    if (gi > 0)
-                        if (gn >= gi) break;
+                    if (m_MaxRoomsCount > 0)
+                        if (RoomsCount >= m_MaxRoomsCount) break;
 
                     CreateAnalyticalRoom(room, analyticalView3d);
                 }
@@ -257,8 +257,8 @@ namespace ZenveRix
             {
                 foreach (var panel in Panels)
                 {
-                    if (gj > 0)
-                        if (go >= gj) break;
+                    if (m_MaxDoorsCount > 0)
+                        if (DoorsCount >= m_MaxDoorsCount) break;
 
                     List<GeometryObject> geom = panel.Value;
                     FamilyInstance instance = panel.Key;
@@ -270,8 +270,8 @@ namespace ZenveRix
             {
                 foreach (var panel in Glasses)
                 {
-                    if (gk > 0)
-                        if (gp >= gk) break;
+                    if (m_MaxWindowsCount > 0)
+                        if (WindowsCount >= m_MaxWindowsCount) break;
 
                     List<GeometryObject> geom = panel.Value;
                     FamilyInstance instance = panel.Key;
@@ -302,12 +302,12 @@ namespace ZenveRix
                             continue;
                         if (familyId.Value == null)
                         {
-                            if (gm > 0 && gr >= gm)
+                            if (m_MaxFormsCount > 0 && FormsCount >= m_MaxFormsCount)
                                 continue;
                         }
                         if (familyId.Value != null)
                         {
-                            if (gl > 0 && gq >= gl)
+                            if (m_MaxShellObjectsCount > 0 && ShellObjectsCount >= m_MaxShellObjectsCount)
                                 continue;
                         }
 

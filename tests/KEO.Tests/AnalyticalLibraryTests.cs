@@ -99,7 +99,7 @@ namespace KEO.Tests
             new Transaction(document, "test").Start();
             View3D view = TestModel.NewView(document, "A");
             DataStorage parent = DataStorage.Create(document);
-            DirectShape shape = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, (int)AnalyticalObjectType.AOT_Window, view);
+            DirectShape shape = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, AnalyticalObjectType.AOT_Window, view);
 
             Assert.Equal(BuiltInCategory.OST_GenericModel, (BuiltInCategory)shape.Category.Id.IntegerValue);
             Assert.Equal(parent.Id, AnalyticalObjectEntityManager.GetParent(shape));
@@ -125,8 +125,8 @@ namespace KEO.Tests
             View3D view = TestModel.NewView(document, "A");
             DataStorage parent = DataStorage.Create(document);
             DataStorage lost = DataStorage.Create(document);
-            DirectShape kept = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, (int)AnalyticalObjectType.AOT_Room, view);
-            DirectShape orphan = AnalyticalObjectManager.CreateAnalyticalObject(document, lost, (int)AnalyticalObjectType.AOT_Room, view);
+            DirectShape kept = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, AnalyticalObjectType.AOT_Room, view);
+            DirectShape orphan = AnalyticalObjectManager.CreateAnalyticalObject(document, lost, AnalyticalObjectType.AOT_Room, view);
             document.Delete(lost.Id);
 
             AnalyticalObjectsDataBase.Initialize(document);
@@ -134,7 +134,7 @@ namespace KEO.Tests
 
             Assert.True(AnalyticalObjectsDataBase.Remove(document, kept.Id));
             Assert.Null(document.GetElement(kept.Id));
-            DirectShape again = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, (int)AnalyticalObjectType.AOT_Door, view);
+            DirectShape again = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, AnalyticalObjectType.AOT_Door, view);
             Assert.True(AnalyticalObjectsDataBase.Clear(document));
             Assert.Null(document.GetElement(again.Id));
             Assert.Empty(AnalyticalObjectsDataBase.GetAnalyticalObjects(document));
@@ -177,8 +177,8 @@ namespace KEO.Tests
             Assert.False(string.IsNullOrEmpty(AnalyticalViewEntityManager.GetCreationDateTime(view)));
             Assert.Same(view, AnalyticalViewsDataBase.Get(document, view.Id));
 
-            DirectShape shown = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, (int)AnalyticalObjectType.AOT_Room, view);
-            DirectShape hidden = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, (int)AnalyticalObjectType.AOT_Room, view);
+            DirectShape shown = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, AnalyticalObjectType.AOT_Room, view);
+            DirectShape hidden = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, AnalyticalObjectType.AOT_Room, view);
             view.HideElements(new List<ElementId> { hidden.Id });
             Assert.Same(view, AnalyticalViewManager.CreateAnalyticalView3d(document, parent, "Модель [mini]"));
             Assert.Null(document.GetElement(shown.Id));

@@ -427,4 +427,10 @@ class VFont
     {
         return heigth / 10.0;
     }
+
+    public VSymbol getSymbol(int code)
+    {
+        VSymbol symbol;
+        return pSymbs.TryGetValue(code, out symbol) ? symbol : null;
+    }
 }

@@ -5,9 +5,8 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using RE = Autodesk.Revit.DB;
-using AlviriaLibraryDLL;
 using ZenveRix;
-using ZenveRix.garroNexCYVINORForms;
+using static ZenveRix.garroNexCYVINORForms;
 
 public partial class Model : IDisposable
     {
@@ -720,6 +719,8 @@ public partial class Model : IDisposable
                     {
                         return null;
                     }
+                    currentFace = qFace;
+                    listOfCurrentFace = new List<PlanarFace> { qFace };
 
                     GeometryElement geel = orgEl.get_Geometry(new Options());
                     iofSolid = 0;

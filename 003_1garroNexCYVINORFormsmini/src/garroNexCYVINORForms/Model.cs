@@ -1,5 +1,5 @@
 using Autodesk.Revit.DB;
-using ZenveRix.garroNexCYVINORForms;
+using static ZenveRix.garroNexCYVINORForms;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Autodesk.Revit.DB;
-using GarroNex;
 
 namespace ZenveRix
 {
@@ -320,7 +319,7 @@ namespace ZenveRix
         {
             List<TessellatedFace> file = new List<TessellatedFace>();
             List<IList<XYZ>> profiles = new List<IList<XYZ>>();
-            if (gt == AnalyticalModelType.AMT_SpacePlaning)
+            if (m_Type == AnalyticalModelType.AMT_SpacePlaning)
             {
                 List<IList<XYZ>> myprofiles = new List<IList<XYZ>>();
                 List<IList<XYZ>> transOpenings = new List<IList<XYZ>>();

@@ -220,7 +220,7 @@ namespace ZenveRix
                 {
                     newAnalyticalObject.SetShape(geomShape);
 
-                    gr++;
+                    FormsCount++;
                 }
                 catch (Exception)
                 {
@@ -299,7 +299,7 @@ namespace ZenveRix
                                     try
                                     {
                                         newAnalytialObject.SetShape(geomObjectsList);
-                                        gq++;
+                                        ShellObjectsCount++;
                                     }
                                     catch (Exception)
                                     {
@@ -342,7 +342,7 @@ namespace ZenveRix
                             try
                             {
                                 newAnalyticalObject.SetShape(geomShape);
-                                gq++;
+                                ShellObjectsCount++;
                             }
                             catch (Exception)
                             {

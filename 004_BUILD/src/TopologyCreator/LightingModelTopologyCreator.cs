@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using ZenveRix.Analysis;
-using ZenveRix.Utils;
 
 namespace ZenveRix
 {
@@ -242,7 +241,7 @@ namespace ZenveRix
                             idDoorPanel = doorPanelShape.Id;
                             doorPanelShape.SetShape(geomtryListResult);
                             AnalyticalObjectEntityManager.SetBoolProperty(doorPanelShape, "IsExternal", doorIsExternal);
-                            go++;
+                            DoorsCount++;
                         }
 
                         // Door Frame

@@ -121,6 +121,7 @@ namespace Autodesk.Revit.DB
         {
             if (m_Status != TransactionStatus.Started)
                 throw new InvalidOperationException("The transaction has not been started.");
+            ProcessFailures();
             End();
             return m_Status = TransactionStatus.Committed;
         }

@@ -32,7 +32,7 @@ namespace Autodesk.Revit.DB
 
     public enum UnitType { UT_Undefined = -2, UT_Custom = -1, UT_Length = 0, UT_Area = 1, UT_Volume = 2, UT_Angle = 3, UT_Number = 4 }
 
-    public enum DisplayUnitType { DUT_UNDEFINED = -2, DUT_CUSTOM = -1, DUT_METERS = 0, DUT_CENTIMETERS = 1, DUT_MILLIMETERS = 2, DUT_DECIMAL_FEET = 3, DUT_GENERAL = 4 }
+    public enum DisplayUnitType { DUT_UNDEFINED = -2, DUT_CUSTOM = -1, DUT_METERS = 0, DUT_CENTIMETERS = 1, DUT_MILLIMETERS = 2, DUT_DECIMAL_FEET = 3, DUT_GENERAL = 4, DUT_SQUARE_METERS = 12 }
 
     public enum ViewFamily { Invalid = 0, ThreeDimensional = 102, FloorPlan = 109 }
 

@@ -4,3 +4,8 @@ namespace Autodesk.Revit.DB.Structure
 {
     public enum StructuralType { NonStructural = 0, Beam = 1, Brace = 2, Column = 3, Footing = 4 }
 }
+
+namespace Autodesk.Revit.DB.Events
+{
+    public enum UndoOperation { TransactionCommitted = 0, TransactionUndone = 1, TransactionRedone = 2 }
+}

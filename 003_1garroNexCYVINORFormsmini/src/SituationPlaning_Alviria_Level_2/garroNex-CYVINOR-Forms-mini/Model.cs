@@ -3,8 +3,7 @@ using System.Collections.Generic;
 
 using Autodesk.Revit.DB;
 
-namespace ZenveRix.garroNexCYVINORForms
-{
+using static ZenveRix.garroNexCYVINORForms;
     public partial class Model : System.IDisposable
     {
 
@@ -256,5 +255,3 @@ namespace ZenveRix.garroNexCYVINORForms
 
 
     }
-
-}

@@ -14,7 +14,7 @@ using Autodesk.Revit.UI.Selection;
 using ZenveRix;
 using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.Attributes;
-using ZenveRix.garroNexCYVINORForms;
+using static ZenveRix.garroNexCYVINORForms;
 
 public partial class Model : IDisposable
 {

@@ -17,7 +17,7 @@ namespace ZenveRix
             return true;
         }
 
-        public static DirectShape CreateAnalyticalObject(Document document, Element parentElement, int analyticalObjectType, View targetView)
+        public static DirectShape CreateAnalyticalObject(Document document, Element parentElement, AnalyticalObjectType analyticalObjectType, View targetView)
         {
             DirectShape directShape = null;
 
@@ -30,7 +30,7 @@ namespace ZenveRix
                 directShape = DirectShape.CreateElement(document, s_AnalyticalObjectsCategory);
                 ElementId targetViewId = targetView.Id;
                 ElementId parentId = parentElement.Id;
-                AnalyticalObjectEntityManager.CreateEntity(directShape, parentId, analyticalObjectType, targetViewId);
+                AnalyticalObjectEntityManager.CreateEntity(directShape, parentId, (int)analyticalObjectType, targetViewId);
                 // Add the analtytical object to the analytical elements data base
                 AnalyticalObjectsDataBase.Add(document, directShape);
 

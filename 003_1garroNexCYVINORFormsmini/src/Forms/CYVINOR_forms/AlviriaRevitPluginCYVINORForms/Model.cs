@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using ZenveRix.elvoTro;
+using elvoTro;
 using System.Windows.Media;
 
 /// <summary>
@@ -183,7 +183,7 @@ public partial class Model : IDisposable
                     //рисуется глубина неба
                     var lht = SkyBrightnessParamsDictionary[typeOfSky];
                     double skyLight = Module1.ComputeSkyBrightness(temp, point, vert, hor, lht);
-                    var renderrow = Module1.bwl(skyLight, bavaPallete);
+                    var renderrow = Module1.InterpolateColorFromDictionary(skyLight, bavaPallete);
 
                     Solid warped_box = CreateSolidFromBoundingBox(bbox, 0.001);
                     var geom = new List<GeometryObject>();
@@ -216,9 +216,9 @@ public partial class Model : IDisposable
                     if (typeOfOst > 1)
                     {
                         rayPoint = calcCoordOfCalcPoint(param, point, face,
-                                                                             out intersectpoint,
-                                                                             out intersectpointBalconeLoggiaVisor,
-                                                                             out calcpoint);
+                                                                             ref intersectpoint,
+                                                                             ref intersectpointBalconeLoggiaVisor,
+                                                                             ref calcpoint);
 
                         bool checkdist = isIntersectionWithSvetoproem(point, rayPoint, temp,
                                                                     intersectpoint,
@@ -242,12 +242,12 @@ public partial class Model : IDisposable
                             calcCoordOfBalconeLoggiaVisor(point, typeOfOst,
                                                           intersectpoint,
                                                           intersectpointBalconeLoggiaVisor, calcpoint, param,
-                                                          out balconyLeftIntern,
-                                                          out balconyRightIntern,
-                                                          out loggiaIntern,
-                                                          out visorIntern,
-                                                          out horVisorLeftIntern,
-                                                          out horVisorRightIntern);
+                                                          ref balconyLeftIntern,
+                                                          ref balconyRightIntern,
+                                                          ref loggiaIntern,
+                                                          ref visorIntern,
+                                                          ref horVisorLeftIntern,
+                                                          ref horVisorRightIntern);
                             var LIST = new List<Solid>();
                             LIST.Add(balconyLeftIntern);
                             LIST.Add(balconyRightIntern);
@@ -298,13 +298,13 @@ public partial class Model : IDisposable
                                                                                 dsV,
                                                                                 dsHVL,
                                                                                 dsHVR,
-                                                                                out dsBalconeLoggiaVisor);
+                                                                                ref dsBalconeLoggiaVisor);
                         }
                         //при пересечении с балкончиками-лоджиями-визорами ячейка затенена, иначе проверяем прочие препятствия и перекрытие
                         if (solidBalconeLoggiaVisor == null)
                         {
                             Solid intersection = null;
-                            var isCrossing = isX(Line.CreateBound(rayPoint, temp), point, out intersection);
+                            var isCrossing = isX(Line.CreateBound(rayPoint, temp), point, ref intersection);
                             isShaded = isCrossing || isIntersectWithFloor(rayPoint, temp);
                         }
                         else
@@ -410,7 +410,7 @@ public partial class Model : IDisposable
                     {
                         var lht = SkyBrightnessParamsDictionary[typeOfSky];
                         double skyLight = Module1.ComputeSkyBrightness(temp, point, vert, hor, lht);
-                        var renderrow = Module1.bwl(skyLight, bavaPallete);
+                        var renderrow = Module1.InterpolateColorFromDictionary(skyLight, bavaPallete);
 
                         Solid warped_box = CreateSolidFromBoundingBox(bbox1, 0.001);
                         var geom = new List<GeometryObject>();
@@ -442,9 +442,9 @@ public partial class Model : IDisposable
                         if (typeOfOst > 1)
                         {
                             rayPoint = calcCoordOfCalcPoint(param, point, face,
-                                                                             out intersectpoint,
-                                                                             out intersectpointBalconeLoggiaVisor,
-                                                                             out calcpoint);
+                                                                             ref intersectpoint,
+                                                                             ref intersectpointBalconeLoggiaVisor,
+                                                                             ref calcpoint);
 
                             bool checkdist = isIntersectionWithSvetoproem(point, rayPoint, temp,
                                                                         intersectpoint,
@@ -468,12 +468,12 @@ public partial class Model : IDisposable
                                 calcCoordOfBalconeLoggiaVisor(point, typeOfOst,
                                                               intersectpoint,
                                                               intersectpointBalconeLoggiaVisor, calcpoint, param,
-                                                              out balconyLeftIntern,
-                                                              out balconyRightIntern,
-                                                              out loggiaIntern,
-                                                              out visorIntern,
-                                                              out horVisorLeftIntern,
-                                                              out horVisorRightIntern);
+                                                              ref balconyLeftIntern,
+                                                              ref balconyRightIntern,
+                                                              ref loggiaIntern,
+                                                              ref visorIntern,
+                                                              ref horVisorLeftIntern,
+                                                              ref horVisorRightIntern);
                                 var LIST = new List<Solid>();
                                 LIST.Add(balconyLeftIntern);
                                 LIST.Add(balconyRightIntern);
@@ -524,13 +524,13 @@ public partial class Model : IDisposable
                                                                                     dsV,
                                                                                     dsHVL,
                                                                                     dsHVR,
-                                                                                    out dsBalconeLoggiaVisor);
+                                                                                    ref dsBalconeLoggiaVisor);
                             }
                             //при пересечении с балкончиками-лоджиями-визорами ячейка затенена, иначе проверяем прочие препятствия и перекрытие
                             if (solidBalconeLoggiaVisor == null)
                             {
                                 Solid intersection = null;
-                                var isCrossing = isX(Line.CreateBound(rayPoint, temp), point, out intersection);
+                                var isCrossing = isX(Line.CreateBound(rayPoint, temp), point, ref intersection);
                                 isShaded = isCrossing || isIntersectWithFloor(rayPoint, temp);
                             }
                             else

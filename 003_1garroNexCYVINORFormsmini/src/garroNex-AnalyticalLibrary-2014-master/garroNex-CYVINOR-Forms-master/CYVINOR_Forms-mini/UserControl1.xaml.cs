@@ -13,8 +13,6 @@ using System.Windows.Forms;
 using System.Windows.Threading;
 using Autodesk.Revit.DB.Visual;
 
-namespace CYVINOR_Forms
-{
     public partial class Model : IDisposable
     {
         private XYZ intersectRayWithWindowPlusD(Line ray, Curve LDLT_D, Curve RDTT_D, Curve LDRD_D, Curve LTRT_D)
@@ -755,4 +753,3 @@ namespace CYVINOR_Forms
 
         }
     }
-}

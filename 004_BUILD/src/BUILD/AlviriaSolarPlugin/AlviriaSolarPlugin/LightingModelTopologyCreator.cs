@@ -2,7 +2,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Events;
 using Autodesk.Revit.DB.Structure;
-using RayTraceLibrary;
 using ZenveRix.Analysis;
 using System;
 using System.Collections.Generic;
@@ -94,11 +93,11 @@ namespace ZenveRix
 
                     // обнуляем базовые точки расположения объектов
 
-                    gn = 0;
-                    go = 0;
-                    gp = 0;
-                    gq = 0;
-                    gr = 0;
+                    RoomsCount = 0;
+                    DoorsCount = 0;
+                    WindowsCount = 0;
+                    ShellObjectsCount = 0;
+                    FormsCount = 0;
 
                     // геометрия окон
 

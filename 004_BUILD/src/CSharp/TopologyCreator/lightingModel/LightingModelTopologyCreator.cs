@@ -396,7 +396,7 @@ namespace ZenveRix
 
                 if (topFacesGeometry.Count > 0)
                 {
-                    DirectShape spaceShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentArchRoom, (int)AnalyticalObjectType.AOT_Space, targetView);
+                    DirectShape spaceShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentArchRoom, AnalyticalObjectType.AOT_Space, targetView);
                     if (spaceShape != null)
                     {
                         try
@@ -415,7 +415,7 @@ namespace ZenveRix
                 
                 if ( otherFacesGeometry.Count > 0)
                 {    
-                    DirectShape spaceSeparationShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentArchRoom, (int)AnalyticalObjectType.AOT_SpaceSeparation, targetView);
+                    DirectShape spaceSeparationShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentArchRoom, AnalyticalObjectType.AOT_SpaceSeparation, targetView);
                     if (spaceSeparationShape != null)
                     {
                         try
@@ -451,8 +451,8 @@ namespace ZenveRix
             Autodesk.Revit.DB.Face hostFace = null;
 
             // create frame shape
-            frameShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWindow, (int)AnalyticalObjectType.AOT_WindowFrame, targetView);
-            DirectShape glassShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWindow, (int)AnalyticalObjectType.AOT_Window, targetView);
+            frameShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWindow, AnalyticalObjectType.AOT_WindowFrame, targetView);
+            DirectShape glassShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWindow, AnalyticalObjectType.AOT_Window, targetView);
 
             // Get external perimeter of glazing solid in order to obtain a projected coordinate in its parent wall face
             if (glassShape != null)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Analysis;
-using ZenveRix.AnalyticalModel;
 
 namespace ZenveRix
 {

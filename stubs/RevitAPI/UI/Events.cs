@@ -1,0 +1,29 @@
+// Plain stand-in for the Revit API (the host program), not Revit: the arguments of the user interface's events,
+// and the main window of the session (the stand-in has no window).
+using System;
+using Autodesk.Revit.DB;
+
+namespace Autodesk.Revit.UI.Events
+{
+    public partial class ViewActivatedEventArgs : EventArgs
+    {
+        internal ViewActivatedEventArgs(View previousActiveView, View currentActiveView) { PreviousActiveView = previousActiveView; CurrentActiveView = currentActiveView; }
+        public View PreviousActiveView { get; }
+        public View CurrentActiveView { get; }
+        public Document Document => CurrentActiveView.Document;
+    }
+
+    public partial class DockableFrameVisibilityChangedEventArgs : EventArgs
+    {
+        internal DockableFrameVisibilityChangedEventArgs(bool dockableFrameShown) { DockableFrameShown = dockableFrameShown; }
+        public bool DockableFrameShown { get; }
+    }
+}
+
+namespace Autodesk.Windows
+{
+    public static partial class ComponentManager
+    {
+        public static IntPtr ApplicationWindow { get; internal set; } = IntPtr.Zero;
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
+using Xunit;
+using ZenveRix;
+
+namespace KEO.Forms.Tests
+{
+    public class PickFilterTests
+    {
+        private static readonly Func<Document, ISelectionFilter>[] Filters =
+            { d => new NoTempPickObjectFilter(), d => new NoTempPickObjectFilter2(d), d => new NoTempPickObjectFilter3(d) };
+
+        [Fact]
+        public void PickOfAFaceSkipsWhatTheFiltersRefuse()
+        {
+            UIApplication application = LightingModel.Build();
+            Document document = application.ActiveUIDocument.Document;
+            Element room = LightingModel.Members(document, AnalyticalGroup.Rooms)[0];
+            Element building = LightingModel.Members(document, AnalyticalGroup.Buildings)[0];
+            Selection selection = application.ActiveUIDocument.Selection;
+            selection.SetElementIds(new List<ElementId> { room.Id, building.Id });
+
+            Reference picked = selection.PickObject(ObjectType.Face, new NoTempPickObjectFilter2(document), "Выберите грань");
+            Assert.Equal(building.Id, picked.ElementId);
+            Assert.IsType<PlanarFace>(building.GetGeometryObjectFromReference(picked));
+            Assert.Equal(room.Id, selection.PickObject(ObjectType.Face, new NoTempPickObjectFilter(), "Выберите грань").ElementId);
+        }
+
+        [Theory]
+        [InlineData(AnalyticalGroup.Buildings, true, true, true)]
+        [InlineData(AnalyticalGroup.Wall, true, true, true)]
+        [InlineData(AnalyticalGroup.Rooms, true, false, false)]
+        [InlineData(AnalyticalGroup.Windows, true, false, false)]
+        public void ShapesAreAllowedByTheirGroup(AnalyticalGroup group, bool first, bool second, bool third)
+        {
+            Document document = LightingModel.Build().ActiveUIDocument.Document;
+            Element shape = LightingModel.Members(document, group)[0];
+            Assert.Equal(new[] { first, second, third }, Filters.Select(f => f(document).AllowElement(shape)));
+        }
+
+        [Fact]
+        public void ShapesOfOtherViewsAndTemporaryElementsAreRefused()
+        {
+            UIApplication application = LightingModel.Build();
+            Document document = application.ActiveUIDocument.Document;
+            Element wall = LightingModel.Members(document, AnalyticalGroup.Wall)[0];
+            DirectShape temp, results;
+            using (Transaction transaction = new Transaction(document, "temp"))
+            {
+                transaction.Start();
+                temp = DirectShape.CreateElement(document, new ElementId(BuiltInCategory.OST_GenericModel));
+                temp.SetName("alviria_temp");
+                results = DirectShape.CreateElement(document, new ElementId(BuiltInCategory.OST_GenericModel));
+                results.SetName("Результаты расчета");
+                transaction.Commit();
+            }
+            foreach (Element element in new Element[] { temp, results })
+                Assert.All(Filters, f => Assert.False(f(document).AllowElement(element)));
+
+            application.ActiveUIDocument.ActiveView = (View)new FilteredElementCollector(document).OfClass(typeof(View3D)).First(v => v.Name == "{3D}");
+            Assert.Equal(new[] { true, false, false }, Filters.Select(f => f(document).AllowElement(wall)));
+        }
+
+        [Fact]
+        public void OnlyTheSecondFilterRefusesTheSunSettings()
+        {
+            Document document = LightingModel.Build().ActiveUIDocument.Document;
+            Element sun = document.ActiveView.SunAndShadowSettings;
+            Assert.Equal(new[] { true, false, true }, Filters.Select(f => f(document).AllowElement(sun)));
+            Assert.All(Filters, f => Assert.True(f(document).AllowReference(new Reference(sun), XYZ.Zero)));
+        }
+    }
+}
