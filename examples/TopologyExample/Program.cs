@@ -1,4 +1,5 @@
 // Plays Revit's part for part 004: reads the add-in manifest, opens a project description, runs the registered
+// applications' OnStartup as Revit does at its start (an add-in that fails to load is reported and skipped), then the
 // command as a click would (its availability class first, where it has one) and prints the lighting model made.
 using System;
 using System.IO;
@@ -18,9 +19,22 @@ class Program
             Console.WriteLine("usage: TopologyExample.exe MANIFEST.addin PROJECT.txt");
             return 2;
         }
-        XElement addIn = XDocument.Load(args[0]).Root.Elements("AddIn").First(a => (string)a.Attribute("Type") == "Command");
-        Assembly assembly = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, (string)addIn.Element("Assembly")));
+        XElement[] addIns = XDocument.Load(args[0]).Root.Elements("AddIn").ToArray();
         UIApplication uiApplication = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
+        foreach (XElement application in addIns.Where(a => (string)a.Attribute("Type") == "Application"))
+        {
+            try
+            {
+                IExternalApplication externalApplication = (IExternalApplication)Load(application).CreateInstance((string)application.Element("FullClassName"));
+                Console.WriteLine("{0}: OnStartup {1}", (string)application.Element("Name"), externalApplication.OnStartup(new UIControlledApplication(uiApplication)));
+            }
+            catch (Exception exc)
+            {
+                Console.WriteLine("Add-in \"{0}\" failed to load and is skipped: {1}", (string)application.Element("Name"), (exc.InnerException ?? exc).Message);
+            }
+        }
+        XElement addIn = addIns.First(a => (string)a.Attribute("Type") == "Command");
+        Assembly assembly = Load(addIn);
         Document document = uiApplication.OpenAndActivateDocument(args[1]).Document;
 
         string availability = (string)addIn.Element("AvailabilityClassName");
@@ -47,4 +61,6 @@ class Program
                 string.Join(", ", AnalyticalGroupEntityManager.GetMembers(group).Select(id => id.IntegerValue)));
         return result == Result.Succeeded ? 0 : 1;
     }
+
+    static Assembly Load(XElement addIn) => Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, (string)addIn.Element("Assembly")));
 }

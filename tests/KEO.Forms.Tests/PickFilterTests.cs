@@ -66,9 +66,12 @@ namespace KEO.Forms.Tests
         }
 
         [Fact]
-        public void OnlyTheSecondFilterRefusesTheSunSettings()
+        public void SecondFilterJudgesShapesByGroupFirstAndOtherElementsByClass()
         {
             Document document = LightingModel.Build().ActiveUIDocument.Document;
+            DirectShape building = (DirectShape)LightingModel.Members(document, AnalyticalGroup.Buildings)[0];
+            building.SetName("alviria_temp");
+            Assert.Equal(new[] { false, true, false }, Filters.Select(f => f(document).AllowElement(building)));
             Element sun = document.ActiveView.SunAndShadowSettings;
             Assert.Equal(new[] { true, false, true }, Filters.Select(f => f(document).AllowElement(sun)));
             Assert.All(Filters, f => Assert.True(f(document).AllowReference(new Reference(sun), XYZ.Zero)));

@@ -63,6 +63,15 @@ namespace KEO.Forms.Tests
         }
 
         [Fact]
+        public void RegressionParameterIsTakenFromItsTableOrInterpolated()
+        {
+            Dictionary<r0_params, double> r0 = new Dictionary<r0_params, double>(), r0k1 = new Dictionary<r0_params, double>();
+            RKEO.fillValueOfStructV0(ref r0, ref r0k1);
+            Assert.Equal(1.56, RKEO.findr0(r0, 1, 0.5, 0.5));
+            Assert.Equal(1.535, RKEO.findr0(r0, 1, 0.5, 0.75), 6);
+        }
+
+        [Fact]
         public void MissingTableKeyIsReported()
         {
             r0_params key = new r0_params();

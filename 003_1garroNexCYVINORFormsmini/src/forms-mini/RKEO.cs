@@ -1457,7 +1457,7 @@ class RKEO
 
     public static double getValueFromDictionary(Dictionary<r0_params, double> r0, r0_params p) {
         foreach (var key in r0.Keys) {
-            if (key == p) { return r0[key]; }
+            if (key.op_Equality(p)) { return r0[key]; }
         }
 
         EntityManager.printLine("Ошибка " + p.ToString());

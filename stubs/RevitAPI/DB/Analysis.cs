@@ -19,8 +19,8 @@ namespace Autodesk.Revit.DB.Analysis
         public AnalysisResultSchema(string name, string description) { Name = name; Description = description; }
         public string Name { get; set; }
         public string Description { get; set; }
-        public IList<string> Units { get; private set; } = new List<string>();
-        public IList<double> Multipliers { get; private set; } = new List<double>();
+        internal IList<string> Units { get; private set; } = new List<string>();
+        internal IList<double> Multipliers { get; private set; } = new List<double>();
 
         public void SetUnits(IList<string> names, IList<double> multipliers)
         {
@@ -34,13 +34,13 @@ namespace Autodesk.Revit.DB.Analysis
     public partial class ValueAtPoint
     {
         public ValueAtPoint(IList<double> values) { Values = values.ToList(); }
-        public IList<double> Values { get; }
+        internal IList<double> Values { get; }
     }
 
     public partial class FieldValues
     {
         public FieldValues(IList<ValueAtPoint> values) { Values = values.ToList(); }
-        public IList<ValueAtPoint> Values { get; }
+        internal IList<ValueAtPoint> Values { get; }
     }
 
     public abstract partial class FieldDomainPoints { }
@@ -48,7 +48,7 @@ namespace Autodesk.Revit.DB.Analysis
     public partial class FieldDomainPointsByUV : FieldDomainPoints
     {
         public FieldDomainPointsByUV(IList<UV> points) { Points = points.ToList(); }
-        public IList<UV> Points { get; }
+        internal IList<UV> Points { get; }
     }
 
     // the analysis results of one view
@@ -58,8 +58,8 @@ namespace Autodesk.Revit.DB.Analysis
         private readonly List<Reference> m_Primitives = new List<Reference>();
         private readonly Dictionary<int, Tuple<FieldDomainPoints, FieldValues, int>> m_Values = new Dictionary<int, Tuple<FieldDomainPoints, FieldValues, int>>();
 
-        public ElementId ViewId { get; private set; }
-        public int NumberOfMeasurements { get; private set; }
+        internal ElementId ViewId { get; private set; }
+        internal int NumberOfMeasurements { get; private set; }
         public XYZ LegendPosition { get; set; } = XYZ.Zero;
 
         public static SpatialFieldManager GetSpatialFieldManager(View view) =>
@@ -91,8 +91,8 @@ namespace Autodesk.Revit.DB.Analysis
     public partial class AnalysisDisplayColorEntry
     {
         public AnalysisDisplayColorEntry(Color color, double value) { Color = color; Value = value; }
-        public Color Color { get; }
-        public double Value { get; }
+        internal Color Color { get; }
+        internal double Value { get; }
     }
 
     public partial class AnalysisDisplayColorSettings
@@ -101,7 +101,6 @@ namespace Autodesk.Revit.DB.Analysis
         public Color MinColor { get; set; }
         public Color MaxColor { get; set; }
         public void SetIntermediateColors(IList<AnalysisDisplayColorEntry> entries) { m_Intermediate = entries.ToList(); }
-        public IList<AnalysisDisplayColorEntry> GetIntermediateColors() => m_Intermediate.ToList();
     }
 
     public partial class AnalysisDisplayColoredSurfaceSettings
@@ -121,9 +120,9 @@ namespace Autodesk.Revit.DB.Analysis
 
     public partial class AnalysisDisplayStyle : Element
     {
-        public AnalysisDisplayColoredSurfaceSettings ColoredSurfaceSettings { get; private set; }
-        public AnalysisDisplayColorSettings ColorSettings { get; private set; }
-        public AnalysisDisplayLegendSettings LegendSettings { get; private set; }
+        internal AnalysisDisplayColoredSurfaceSettings ColoredSurfaceSettings { get; private set; }
+        internal AnalysisDisplayColorSettings ColorSettings { get; private set; }
+        internal AnalysisDisplayLegendSettings LegendSettings { get; private set; }
 
         public static AnalysisDisplayStyle CreateAnalysisDisplayStyle(Document document, string name, AnalysisDisplayColoredSurfaceSettings coloredSurfaceSettings,
             AnalysisDisplayColorSettings colorSettings, AnalysisDisplayLegendSettings legendSettings)

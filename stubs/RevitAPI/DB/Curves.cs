@@ -57,11 +57,10 @@ namespace Autodesk.Revit.DB
             Center = center; XDirection = xDirection; YDirection = yDirection; Radius = radius; m_Start = start; m_End = end;
         }
 
-        public XYZ Center { get; }
-        public XYZ XDirection { get; }
-        public XYZ YDirection { get; }
-        public XYZ Normal => XDirection.CrossProduct(YDirection);
-        public double Radius { get; }
+        internal XYZ Center { get; }
+        internal XYZ XDirection { get; }
+        internal XYZ YDirection { get; }
+        internal double Radius { get; }
 
         public static Arc Create(Plane plane, double radius, double startAngle, double endAngle) =>
             new Arc(plane.Origin, plane.XVec, plane.YVec, radius, startAngle, endAngle);
@@ -110,7 +109,7 @@ namespace Autodesk.Revit.DB
         public int Size => m_Results.Count;
         public bool IsEmpty => m_Results.Count == 0;
         public IntersectionResult this[int index] => m_Results[index];
-        public void Append(IntersectionResult result) { m_Results.Add(result); }
+        internal void Append(IntersectionResult result) { m_Results.Add(result); }
     }
 
     public abstract partial class Curve
@@ -242,7 +241,7 @@ namespace Autodesk.Revit.DB
     public partial class View
     {
         public SketchPlane SketchPlane { get; set; }
-        public bool ShowsActiveWorkPlane { get; private set; }
+        internal bool ShowsActiveWorkPlane { get; private set; }
         public void ShowActiveWorkPlane() { ShowsActiveWorkPlane = true; }
     }
 
@@ -254,8 +253,8 @@ namespace Autodesk.Revit.DB
     // a model curve is deleted with its group
     public partial class ModelCurve : Element
     {
-        public Curve GeometryCurve { get; internal set; }
-        public SketchPlane SketchPlane { get; internal set; }
+        internal Curve GeometryCurve { get; set; }
+        internal SketchPlane SketchPlane { get; set; }
         public override GeometryElement get_Geometry(Options options) => new GeometryElement(new GeometryObject[] { GeometryCurve });
         internal override bool IsDependentOn(ElementId id) => id == GroupId;
     }
@@ -273,9 +272,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Group : Element
     {
-        internal List<ElementId> m_Members = new List<ElementId>();
         public GroupType GroupType { get; internal set; }
-        public IList<ElementId> GetMemberIds() => m_Members.ToList();
         public override string Name { get => GroupType.Name; set => GroupType.Name = value; }
     }
 
@@ -310,10 +307,7 @@ namespace Autodesk.Revit.Creation
             GroupType type = m_Document.AddElement(new GroupType { Name = "Группа " + (m_Document.AllElements.OfType<GroupType>().Count() + 1) });
             Group group = m_Document.AddElement(new Group { GroupType = type });
             foreach (ElementId id in elementIds)
-            {
                 m_Document.GetElement(id).GroupId = group.Id;
-                group.m_Members.Add(id);
-            }
             return group;
         }
     }

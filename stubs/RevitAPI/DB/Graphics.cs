@@ -64,12 +64,6 @@ namespace Autodesk.Revit.DB
             m_Overrides[elementId] = overrideGraphicSettings;
         }
 
-        public OverrideGraphicSettings GetElementOverrides(ElementId elementId)
-        {
-            OverrideGraphicSettings settings;
-            return m_Overrides.TryGetValue(elementId, out settings) ? settings : new OverrideGraphicSettings();
-        }
-
         // the crop box, until set: the box of the geometry of the elements seen in the view
         public BoundingBoxXYZ CropBox
         {

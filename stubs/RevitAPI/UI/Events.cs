@@ -10,7 +10,6 @@ namespace Autodesk.Revit.UI.Events
         internal ViewActivatedEventArgs(View previousActiveView, View currentActiveView) { PreviousActiveView = previousActiveView; CurrentActiveView = currentActiveView; }
         public View PreviousActiveView { get; }
         public View CurrentActiveView { get; }
-        public Document Document => CurrentActiveView.Document;
     }
 
     public partial class DockableFrameVisibilityChangedEventArgs : EventArgs

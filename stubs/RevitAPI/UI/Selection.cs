@@ -22,7 +22,6 @@ namespace Autodesk.Revit.UI.Selection
 
         internal Selection(Document document) { m_Document = document; }
 
-        public ICollection<ElementId> GetElementIds() => m_Ids.ToList();
         public void SetElementIds(ICollection<ElementId> elementIds) { m_Ids = elementIds.ToList(); }
 
         public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter) => PickObject(objectType, selectionFilter, string.Empty);
