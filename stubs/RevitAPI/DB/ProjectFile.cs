@@ -1,6 +1,7 @@
 // Plain stand-in for the Revit API (the host program), not Revit: opens a plain text project description,
 // the stand-in's replacement for a .rvt file. Each line is a command; '#' starts a comment.
 //   view3d NAME         a 3D view, the active view
+//   sun LAT LON         the site of the sun and shadow settings, in degrees
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,6 +27,10 @@ namespace Autodesk.Revit.DB
                         View3D view = View3D.CreateIsometric(document, viewType.Id);
                         view.Name = string.Join(" ", words.Skip(1));
                         document.ActiveView = view;
+                        break;
+                    case "sun":
+                        document.ActiveView.SunAndShadowSettings.Latitude = double.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture) * Math.PI / 180;
+                        document.ActiveView.SunAndShadowSettings.Longitude = double.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture) * Math.PI / 180;
                         break;
                     default:
                         document.ReadLine(words);
