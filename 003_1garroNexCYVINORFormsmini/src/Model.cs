@@ -30,7 +30,7 @@ public partial class Model : IDisposable
 
     private Document doc;
     private UIApplication uiapp;
-    private Transaction transaction;
+    internal Transaction transaction;
 
     private AnalysisDisplayStyle displayStyle;
 

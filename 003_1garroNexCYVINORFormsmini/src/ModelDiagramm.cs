@@ -58,8 +58,11 @@ public partial class Model : IDisposable
 
         double progr = 100d / selectFace.Count;
         int c = 1, QR = 0;
+        operation = true;
         foreach (PlanarFace face in selectFace)
         {
+            if (!operation)
+                break;      // остановка расчета (stopAllOperation)
             DrawInsolFaceGrid(face, FACES.IndexOf(face), ref QR, typeOfValue, dictOfNKEO_forCyvinor);
             LightPanel.SetProgress((int)(c * progr));  // Передвигаем ProgressBar
             updateProgressBar();

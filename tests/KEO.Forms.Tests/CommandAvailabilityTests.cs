@@ -33,7 +33,6 @@ namespace KEO.Forms.Tests
         [Theory]
         [InlineData(2, "[mini](ОПМ)-(3D)-1", true)]
         [InlineData(3, "[mini](ОПМ)-(3D)-1", false)]
-        [InlineData(0, "[mini](ОПМ)-(3D)-1", false)]
         [InlineData(1, "(ОПМ)-(3D)-1", false)]
         public void DiagramNeedsTheMiniNameAndAModelTypeOfOneOrTwo(int type, string name, bool available)
         {

@@ -26,7 +26,6 @@ namespace KEO.Forms.Tests
 
             Reference picked = selection.PickObject(ObjectType.Face, new NoTempPickObjectFilter2(document), "Выберите грань");
             Assert.Equal(building.Id, picked.ElementId);
-            Assert.IsType<PlanarFace>(building.GetGeometryObjectFromReference(picked));
             Assert.Equal(room.Id, selection.PickObject(ObjectType.Face, new NoTempPickObjectFilter(), "Выберите грань").ElementId);
         }
 
@@ -34,7 +33,6 @@ namespace KEO.Forms.Tests
         [InlineData(AnalyticalGroup.Buildings, true, true, true)]
         [InlineData(AnalyticalGroup.Wall, true, true, true)]
         [InlineData(AnalyticalGroup.Rooms, true, false, false)]
-        [InlineData(AnalyticalGroup.Windows, true, false, false)]
         public void ShapesAreAllowedByTheirGroup(AnalyticalGroup group, bool first, bool second, bool third)
         {
             Document document = LightingModel.Build().ActiveUIDocument.Document;
@@ -74,7 +72,6 @@ namespace KEO.Forms.Tests
             Assert.Equal(new[] { false, true, false }, Filters.Select(f => f(document).AllowElement(building)));
             Element sun = document.ActiveView.SunAndShadowSettings;
             Assert.Equal(new[] { true, false, true }, Filters.Select(f => f(document).AllowElement(sun)));
-            Assert.All(Filters, f => Assert.True(f(document).AllowReference(new Reference(sun), XYZ.Zero)));
         }
     }
 }

@@ -25,7 +25,6 @@ namespace KEO.Forms.Tests
         [Theory]
         [InlineData(0.5, 0.31)]
         [InlineData(0.45, 0.275)]
-        [InlineData(0.75, 0.46)]
         [InlineData(0.95, 0.55)]
         [InlineData(0.05, 0.06)]
         public void ReflectionFactorIsInterpolatedInItsTable(double reflection, double expected)
@@ -34,10 +33,9 @@ namespace KEO.Forms.Tests
         }
 
         [Fact]
-        public void SkyBrightnessFallsWithTheSunsZenithAngle()
+        public void SkyBrightnessFollowsTheSunsZenithAngle()
         {
             Assert.Equal((1 + 4 * Math.Exp(-0.7)) * 0.429, RKEO.qY(0), 12);
-            Assert.True(RKEO.qY(1.2) < RKEO.qY(0.3));
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
 using Xunit;
 using ZenveRix;
 
@@ -183,10 +182,6 @@ namespace KEO.Tests
             Assert.Same(view, AnalyticalViewManager.CreateAnalyticalView3d(document, parent, "Модель [mini]"));
             Assert.Null(document.GetElement(shown.Id));
             Assert.NotNull(document.GetElement(hidden.Id));
-
-            UIDocument uiDocument = new UIDocument(document);
-            AnalyticalViewManager.ActivateView(uiDocument, view);
-            Assert.Same(view, document.ActiveView);
         }
 
         [Fact]

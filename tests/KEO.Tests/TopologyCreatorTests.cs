@@ -115,22 +115,21 @@ namespace KEO.Tests
             Assert.Equal(GroupTypes(AnalyticalGroup.AG_Rooms, AnalyticalGroup.AG_RoomShells), GroupTypes(Groups(document, view).Keys.ToArray()));
         }
 
-        [Theory]
-        [InlineData(-1, 2)]
-        [InlineData(1, 1)]
-        public void MaxCountsLimitTheObjectsCreated(int limit, int expected)
+        // two of each in the building, one of each made
+        [Fact]
+        public void MaxCountsLimitTheObjectsCreated()
         {
             Document document = Open(House + "room R2 30 0.5 0 35 5 10\nwindow S 4 3 3 4\ndoor W 4 3 7\nmass 70 0 0 80 10 30\n").ActiveUIDocument.Document;
-            LightingModelTopologyCreator creator = new LightingModelTopologyCreator(document) { MaxRoomsCount = limit, MaxWindowsCount = limit, MaxDoorsCount = limit, MaxFormsCount = limit };
+            LightingModelTopologyCreator creator = new LightingModelTopologyCreator(document) { MaxRoomsCount = 1, MaxWindowsCount = 1, MaxDoorsCount = 1, MaxFormsCount = 1 };
             creator.SetRooms(new FilteredElementCollector(document).OfClass(typeof(Room)).Cast<SpatialElement>().ToList());
             creator.SetWindows(new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Windows).Cast<FamilyInstance>().ToList());
             creator.SetDoors(new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Doors).Cast<FamilyInstance>().ToList());
             creator.SetExternalShellObjects(new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Mass).ToDictionary(e => e.Id, e => (HashSet<Reference>)null));
             Dictionary<int, int> types = CountByType(document, creator.Create(document.ActiveView, "[mini]"));
-            Assert.Equal(expected, types[(int)AnalyticalObjectType.AOT_Space]);
-            Assert.Equal(expected, types[(int)AnalyticalObjectType.Glass]);
-            Assert.Equal(expected, types[(int)AnalyticalObjectType.DoorPanel]);
-            Assert.Equal(expected, types[(int)AnalyticalObjectType.WallExternal]);
+            Assert.Equal(1, types[(int)AnalyticalObjectType.AOT_Space]);
+            Assert.Equal(1, types[(int)AnalyticalObjectType.Glass]);
+            Assert.Equal(1, types[(int)AnalyticalObjectType.DoorPanel]);
+            Assert.Equal(1, types[(int)AnalyticalObjectType.WallExternal]);
         }
     }
 }

@@ -111,7 +111,9 @@ namespace ZenveRix
                               int iSolid = 0, iFace = 0;
                               PlanarFace face = model.SelectOnlyFace(ref elem, ref iSolid, ref iFace);
                               if (face == null) return;
-                              XYZ point = model.getUIApplication().ActiveUIDocument.Selection.PickPoint("Укажите точку на грани");
+                              XYZ point;
+                              try { point = model.getUIApplication().ActiveUIDocument.Selection.PickPoint("Укажите точку на грани"); }
+                              catch (OperationCanceledException) { model.transaction.RollBack(); throw; }     // рабочая плоскость выбора точки
                               model.CreateInsolFace(face, point, getStep());
                         })),
                         btnStop));

@@ -46,9 +46,12 @@ public partial class Model : IDisposable
         double progr = 100d / selectFace.Count;
         int c = 1;
         int cf = LightPanel.getCoeff();
+        operation = true;
 
         foreach (var face in selectFace)
         {
+            if (!operation)
+                break;
             Dictionary<UV, double> M = new Dictionary<UV, double>();
 
             var bb = face.GetBoundingBox();

@@ -15,9 +15,9 @@ using Autodesk.Revit.DB.Architecture;
 
 namespace Autodesk.Revit.DB
 {
-    public enum WallKind { Unknown = -1, Basic = 0, Curtain = 1, Stacked = 2 }
+    public enum WallKind { Basic = 0, Curtain = 1 }
 
-    public enum ElementReferenceType { REFERENCE_TYPE_NONE = 0, REFERENCE_TYPE_LINEAR = 1, REFERENCE_TYPE_SURFACE = 2 }
+    public enum ElementReferenceType { REFERENCE_TYPE_NONE = 0, REFERENCE_TYPE_SURFACE = 2 }
 
     public partial class Element
     {
@@ -77,7 +77,7 @@ namespace Autodesk.Revit.DB
     {
     }
 
-    public enum SpatialElementBoundaryLocation { Finish = 0, Center = 1, CoreBoundary = 2, CoreCenter = 3 }
+    public enum SpatialElementBoundaryLocation { Finish = 0 }
 
     public partial class SpatialElementBoundaryOptions
     {

@@ -82,7 +82,6 @@ namespace Autodesk.Revit.DB
 
         public override double Length => Radius * (m_End - m_Start);
         public override XYZ GetEndPoint(int index) => PointAt(index == 0 ? m_Start : m_End);
-        public override XYZ Evaluate(double parameter, bool normalized) => PointAt(m_Start + (normalized ? parameter * (m_End - m_Start) : parameter / Radius));
 
         public override IList<XYZ> Tessellate()
         {
@@ -92,11 +91,9 @@ namespace Autodesk.Revit.DB
 
         public override Curve CreateTransformed(Transform transform) =>
             new Arc(transform.OfPoint(Center), transform.OfVector(XDirection), transform.OfVector(YDirection), Radius, m_Start, m_End);
-
-        public override Curve CreateReversed() => new Arc(Center, XDirection, YDirection.Negate(), Radius, -m_End, -m_Start);
     }
 
-    public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Subset = 8, Superset = 16, Equal = 64 }
+    public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Subset = 8, Superset = 16 }
 
     public partial class IntersectionResult
     {

@@ -44,15 +44,6 @@ namespace Autodesk.Revit.DB
             return deleted;
         }
 
-        public ICollection<ElementId> Delete(ICollection<ElementId> elementIds)
-        {
-            List<ElementId> deleted = new List<ElementId>();
-            foreach (ElementId id in elementIds)
-                if (GetElement(id) != null)
-                    deleted.AddRange(Delete(id));
-            return deleted;
-        }
-
         public T AddElement<T>(T element) where T : Element
         {
             element.Id = new ElementId(m_NextId++);
@@ -102,9 +93,7 @@ namespace Autodesk.Revit.DB
         }
 
         public string GetName() => m_Name;
-        public TransactionStatus GetStatus() => m_Status;
         public bool HasStarted() => m_Status == TransactionStatus.Started;
-        public bool HasEnded() => m_Status == TransactionStatus.Committed || m_Status == TransactionStatus.RolledBack;
 
         public TransactionStatus Start()
         {
@@ -166,11 +155,6 @@ namespace Autodesk.Revit.DB
             m_Elements = document.AllElements.Where(e => e.CanBeHidden(view) && !e.IsHidden(view));
         }
 
-        public FilteredElementCollector(Document document, ICollection<ElementId> elementIds)
-        {
-            m_Elements = elementIds.Select(document.GetElement).Where(e => e != null);
-        }
-
         private FilteredElementCollector Where(Func<Element, bool> predicate)
         {
             m_Elements = m_Elements.Where(predicate);
@@ -179,16 +163,10 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector OfClass(Type type) => Where(type.IsInstanceOfType);
         public FilteredElementCollector OfCategory(BuiltInCategory category) => Where(e => e.Category != null && e.Category.Id.IntegerValue == (int)category);
-        public FilteredElementCollector OfCategoryId(ElementId categoryId) => OfCategory((BuiltInCategory)categoryId.IntegerValue);
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
-        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
-        public FilteredElementCollector Excluding(ICollection<ElementId> ids) => Where(e => !ids.Contains(e.Id));
 
         public IList<Element> ToElements() => m_Elements.ToList();
-        public ICollection<ElementId> ToElementIds() => m_Elements.Select(e => e.Id).ToList();
-        public Element FirstElement() => m_Elements.FirstOrDefault();
-        public ElementId FirstElementId() => FirstElement()?.Id ?? ElementId.InvalidElementId;
-        public int GetElementCount() => m_Elements.Count();
+        public ElementId FirstElementId() => m_Elements.FirstOrDefault()?.Id ?? ElementId.InvalidElementId;
 
         public IEnumerator<Element> GetEnumerator() => m_Elements.ToList().GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();

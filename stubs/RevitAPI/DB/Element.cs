@@ -15,7 +15,6 @@ namespace Autodesk.Revit.DB
         public Document Document { get; internal set; }
         public Category Category { get; internal set; }
         public virtual string Name { get { return m_Name; } set { m_Name = value; } }
-        public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
 
         public Entity GetEntity(Schema schema)
         {
@@ -33,8 +32,6 @@ namespace Autodesk.Revit.DB
         }
 
         public bool DeleteEntity(Schema schema) => m_Entities.Remove(schema.GUID);
-
-        public IList<Guid> GetEntitySchemaGuids() => new List<Guid>(m_Entities.Keys);
 
         public Parameter get_Parameter(BuiltInParameter parameterId)
         {
@@ -60,7 +57,7 @@ namespace Autodesk.Revit.DB
 
         internal Parameter AddParameter(string name, StorageType storageType, BuiltInParameter builtInId = BuiltInParameter.INVALID)
         {
-            Parameter parameter = new Parameter(this, new Definition(name, storageType), builtInId);
+            Parameter parameter = new Parameter(new Definition(name, storageType), builtInId);
             m_Parameters.Add(parameter);
             return parameter;
         }
@@ -78,14 +75,13 @@ namespace Autodesk.Revit.DB
         private static readonly Dictionary<BuiltInCategory, Category> s_Categories = new Dictionary<BuiltInCategory, Category>();
 
         public ElementId Id { get; private set; }
-        public string Name { get; private set; }
 
         public static Category GetCategory(Document document, BuiltInCategory categoryId)
         {
             Category category;
             if (!s_Categories.TryGetValue(categoryId, out category))
             {
-                category = new Category { Id = new ElementId(categoryId), Name = categoryId.ToString().Replace("OST_", "") };
+                category = new Category { Id = new ElementId(categoryId) };
                 s_Categories.Add(categoryId, category);
             }
             return category;
@@ -105,23 +101,19 @@ namespace Autodesk.Revit.DB
     {
         private object m_Value;
 
-        internal Parameter(Element element, Definition definition, BuiltInParameter builtInId)
+        internal Parameter(Definition definition, BuiltInParameter builtInId)
         {
-            Element = element;
             Definition = definition;
             BuiltInId = builtInId;
         }
 
-        public Element Element { get; }
         public Definition Definition { get; }
         internal BuiltInParameter BuiltInId { get; }
         public StorageType StorageType => Definition.StorageType;
-        public bool HasValue => m_Value != null;
-        public bool IsReadOnly { get; internal set; }
 
         private bool SetValue(StorageType type, object value)
         {
-            if (IsReadOnly || StorageType != type)
+            if (StorageType != type)
                 return false;
             m_Value = value;
             return true;
@@ -130,12 +122,9 @@ namespace Autodesk.Revit.DB
         public bool Set(int value) => SetValue(StorageType.Integer, value);
         public bool Set(double value) => SetValue(StorageType.Double, value);
         public bool Set(string value) => SetValue(StorageType.String, value);
-        public bool Set(ElementId value) => SetValue(StorageType.ElementId, value);
 
         public int AsInteger() => m_Value is int i ? i : 0;
         public double AsDouble() => m_Value is double d ? d : 0.0;
         public string AsString() => m_Value as string;
-        public ElementId AsElementId() => m_Value as ElementId ?? ElementId.InvalidElementId;
-        public string AsValueString() => m_Value == null ? string.Empty : Convert.ToString(m_Value, System.Globalization.CultureInfo.InvariantCulture);
     }
 }

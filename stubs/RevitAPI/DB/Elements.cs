@@ -14,16 +14,12 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<GeometryObject> m_Shape = new List<GeometryObject>();
 
-        public string ApplicationId { get; set; }
-        public string ApplicationDataId { get; set; }
-
         public static DirectShape CreateElement(Document document, ElementId categoryId)
         {
             return document.AddElement(new DirectShape { Category = Category.GetCategory(document, categoryId) });
         }
 
-        public void SetShape(IList<GeometryObject> shape) { m_Shape.Clear(); AppendShape(shape); }
-        public void AppendShape(IList<GeometryObject> shape) { m_Shape.AddRange(shape); }
+        public void SetShape(IList<GeometryObject> shape) { m_Shape.Clear(); m_Shape.AddRange(shape); }
         public void SetName(string name) { Name = name; }
 
         public override GeometryElement get_Geometry(Options options) => new GeometryElement(m_Shape);
@@ -44,9 +40,6 @@ namespace Autodesk.Revit.DB
             AddParameter("Дисциплина", StorageType.Integer, BuiltInParameter.VIEW_DISCIPLINE).Set(1);
             AddParameter("Уровень детализации", StorageType.Integer, BuiltInParameter.VIEW_DETAIL_LEVEL).Set(1);
         }
-
-        public virtual ViewType ViewType => ViewType.Undefined;
-        public bool IsTemplate => false;
 
         public override string Name
         {
@@ -69,18 +62,10 @@ namespace Autodesk.Revit.DB
                 m_HiddenIds.Add(id);
             }
         }
-
-        public void UnhideElements(ICollection<ElementId> elementIds)
-        {
-            foreach (ElementId id in elementIds)
-                m_HiddenIds.Remove(id);
-        }
     }
 
     public partial class View3D : View
     {
-        public override ViewType ViewType => ViewType.ThreeD;
-
         public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)
         {
             ViewFamilyType type = document.GetElement(viewFamilyTypeId) as ViewFamilyType;
@@ -100,7 +85,5 @@ namespace Autodesk.Revit.DB
     {
         public bool ComputeReferences { get; set; }
         public bool IncludeNonVisibleObjects { get; set; }
-        public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Medium;
-        public View View { get; set; }
     }
 }

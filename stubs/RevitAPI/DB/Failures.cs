@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum FailureProcessingResult { Continue = 0, ProceedWithRollBack = 1, ProceedWithCommit = 2, WaitForUserInput = 3 }
+    public enum FailureProcessingResult { Continue = 0, WaitForUserInput = 3 }
 
     public interface IFailuresPreprocessor
     {

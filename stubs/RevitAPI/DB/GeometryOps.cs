@@ -6,11 +6,11 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum TessellatedShapeBuilderTarget { AnyGeometry = 0, Solid = 1, Mesh = 2 }
+    public enum TessellatedShapeBuilderTarget { Solid = 1 }
 
-    public enum TessellatedShapeBuilderFallback { Abort = 0, Mesh = 1, Salvage = 2 }
+    public enum TessellatedShapeBuilderFallback { Salvage = 2 }
 
-    public enum BooleanOperationsType { Union = 0, Difference = 1, Intersect = 2 }
+    public enum BooleanOperationsType { Union = 0 }
 
     public partial class TessellatedFace
     {

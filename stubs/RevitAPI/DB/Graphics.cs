@@ -55,7 +55,6 @@ namespace Autodesk.Revit.DB
     public partial class View
     {
         private readonly Dictionary<ElementId, OverrideGraphicSettings> m_Overrides = new Dictionary<ElementId, OverrideGraphicSettings>();
-        private BoundingBoxXYZ m_CropBox;
 
         public void SetElementOverrides(ElementId elementId, OverrideGraphicSettings overrideGraphicSettings)
         {
@@ -64,20 +63,9 @@ namespace Autodesk.Revit.DB
             m_Overrides[elementId] = overrideGraphicSettings;
         }
 
-        // the crop box, until set: the box of the geometry of the elements seen in the view
-        public BoundingBoxXYZ CropBox
-        {
-            get
-            {
-                if (m_CropBox != null)
-                    return m_CropBox;
-                List<XYZ> points = new FilteredElementCollector(Document, Id).ToElements()
-                    .Select(e => e.get_Geometry(new Options())).Where(g => g != null)
-                    .SelectMany(g => Geometry.Points(g)).ToList();
-                return Geometry.Box(points);
-            }
-            set { m_CropBox = value; }
-        }
+        // the crop box: the box of the geometry of the elements seen in the view
+        public BoundingBoxXYZ CropBox => Geometry.Box(new FilteredElementCollector(Document, Id).ToElements()
+            .Select(e => e.get_Geometry(new Options())).Where(g => g != null).SelectMany(Geometry.Points).ToList());
     }
 
     public partial class BoundingBoxXYZ

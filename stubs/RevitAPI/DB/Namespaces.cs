@@ -2,10 +2,10 @@
 // using directives; each holds the plainest type Revit keeps there.
 namespace Autodesk.Revit.DB.Structure
 {
-    public enum StructuralType { NonStructural = 0, Beam = 1, Brace = 2, Column = 3, Footing = 4 }
+    public enum StructuralType { NonStructural = 0 }
 }
 
 namespace Autodesk.Revit.DB.Events
 {
-    public enum UndoOperation { TransactionCommitted = 0, TransactionUndone = 1, TransactionRedone = 2 }
+    public enum UndoOperation { TransactionCommitted = 0 }
 }

@@ -2,20 +2,20 @@
 // using directives; each holds the plainest type Revit keeps there.
 namespace Autodesk.Revit.DB.Electrical
 {
-    public enum ElectricalSystemType { UndefinedSystemType = 0, Data = 1, PowerCircuit = 2 }
+    public enum ElectricalSystemType { UndefinedSystemType = 0 }
 }
 
 namespace Autodesk.Revit.DB.Analytical
 {
-    public enum AnalyticalAlignmentMethod { AutoDetect = 0, Projection = 1 }
+    public enum AnalyticalAlignmentMethod { AutoDetect = 0 }
 }
 
 namespace Autodesk.Revit.DB.Structure.StructuralSections
 {
-    public enum StructuralSectionGeneralShape { NotDefined = 0, GeneralI = 1, GeneralT = 2, GeneralH = 3 }
+    public enum StructuralSectionGeneralShape { NotDefined = 0 }
 }
 
 namespace Autodesk.Revit.DB.Visual
 {
-    public enum AssetPropertyType { Unknown = 0, Boolean = 1, Enumeration = 2, Integer = 3, Float = 4, Double = 5 }
+    public enum AssetPropertyType { Unknown = 0 }
 }

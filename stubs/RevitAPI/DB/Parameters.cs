@@ -8,9 +8,9 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ParameterType { Invalid = 0, Text = 1, Integer = 2, Number = 3, Length = 4 }
+    public enum ParameterType { Text = 1, Number = 3 }
 
-    public enum BuiltInParameterGroup { INVALID = -1, PG_TEXT = -5000258, PG_ADSK_MODEL_PROPERTIES = -5000208 }
+    public enum BuiltInParameterGroup { PG_TEXT = -5000258, PG_ADSK_MODEL_PROPERTIES = -5000208 }
 
     public static partial class LabelUtils
     {
@@ -57,19 +57,17 @@ namespace Autodesk.Revit.DB
         {
             if (m_Definitions.Any(d => d.Name == options.Name))
                 throw new ArgumentException("The parameter \"" + options.Name + "\" already exists.");
-            m_Definitions.Add(new Definition(options.Name, options.Type == ParameterType.Text ? StorageType.String
-                : options.Type == ParameterType.Integer ? StorageType.Integer : StorageType.Double));
+            m_Definitions.Add(new Definition(options.Name, options.Type == ParameterType.Text ? StorageType.String : StorageType.Double));
             return m_Definitions.Last();
         }
     }
 
-    public partial class CategorySet : IEnumerable
+    public partial class CategorySet
     {
         private readonly List<Category> m_Categories = new List<Category>();
 
         public bool Contains(Category category) => m_Categories.Contains(category);
         public bool Insert(Category category) { if (Contains(category)) return false; m_Categories.Add(category); return true; }
-        public IEnumerator GetEnumerator() => m_Categories.GetEnumerator();
     }
 
     public abstract partial class Binding
@@ -108,7 +106,7 @@ namespace Autodesk.Revit.DB
             m_Bindings[definition] = binding;
             foreach (Element element in m_Document.AllElements.Where(e => e.Category != null && categories.Contains(e.Category)
                 && (e is ElementType) == (binding is TypeBinding) && e.LookupParameter(definition.Name) == null).ToList())
-                element.m_Parameters.Add(new Parameter(element, definition, BuiltInParameter.INVALID));
+                element.m_Parameters.Add(new Parameter(definition, BuiltInParameter.INVALID));
             return true;
         }
     }

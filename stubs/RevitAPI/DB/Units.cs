@@ -5,15 +5,14 @@ namespace Autodesk.Revit.DB
 {
     public static partial class UnitUtils
     {
+        // feet (square feet for an area) in one unit
         private static double FeetPerUnit(DisplayUnitType unit)
         {
             switch (unit)
             {
                 case DisplayUnitType.DUT_METERS: return 1 / 0.3048;
-                case DisplayUnitType.DUT_CENTIMETERS: return 1 / 30.48;
                 case DisplayUnitType.DUT_MILLIMETERS: return 1 / 304.8;
-                case DisplayUnitType.DUT_DECIMAL_FEET:
-                case DisplayUnitType.DUT_GENERAL: return 1;
+                case DisplayUnitType.DUT_SQUARE_METERS: return 1 / (0.3048 * 0.3048);
                 default: throw new ArgumentException("The unit cannot be converted.", nameof(unit));
             }
         }

@@ -10,13 +10,11 @@ namespace Autodesk.Revit.DB
         public static readonly XYZ BasisY = new XYZ(0, 1, 0);
         public static readonly XYZ BasisZ = new XYZ(0, 0, 1);
 
-        public XYZ() : this(0, 0, 0) { }
         public XYZ(double x, double y, double z) { X = x; Y = y; Z = z; }
 
         public double X { get; }
         public double Y { get; }
         public double Z { get; }
-        public double this[int index] => index == 0 ? X : index == 1 ? Y : Z;
 
         public XYZ Add(XYZ source) => new XYZ(X + source.X, Y + source.Y, Z + source.Z);
         public XYZ Subtract(XYZ source) => new XYZ(X - source.X, Y - source.Y, Z - source.Z);
@@ -29,16 +27,8 @@ namespace Autodesk.Revit.DB
         public double GetLength() => Math.Sqrt(DotProduct(this));
         public double DistanceTo(XYZ source) => Subtract(source).GetLength();
         public XYZ Normalize() { double length = GetLength(); return length < 1e-12 ? Zero : Divide(length); }
-        public bool IsZeroLength() => GetLength() < 1e-9;
-        public bool IsUnitLength() => Math.Abs(GetLength() - 1) < 1e-9;
         public bool IsAlmostEqualTo(XYZ source) => IsAlmostEqualTo(source, 1e-9);
         public bool IsAlmostEqualTo(XYZ source, double tolerance) => DistanceTo(source) <= tolerance;
-
-        public double AngleTo(XYZ source)
-        {
-            double cos = DotProduct(source) / (GetLength() * source.GetLength());
-            return Math.Acos(Math.Max(-1, Math.Min(1, cos)));
-        }
 
         public double AngleOnPlaneTo(XYZ right, XYZ normal)
         {
@@ -70,38 +60,25 @@ namespace Autodesk.Revit.DB
         public UV Subtract(UV source) => new UV(U - source.U, V - source.V);
         public UV Multiply(double value) => new UV(U * value, V * value);
         public double GetLength() => Math.Sqrt(U * U + V * V);
-        public double DistanceTo(UV source) => Subtract(source).GetLength();
-        public bool IsAlmostEqualTo(UV source) => DistanceTo(source) < 1e-9;
 
         public static UV operator +(UV a, UV b) => a.Add(b);
         public static UV operator -(UV a, UV b) => a.Subtract(b);
         public static UV operator *(UV a, double value) => a.Multiply(value);
-        public static UV operator *(double value, UV a) => a.Multiply(value);
     }
 
     public partial class Transform
     {
-        public Transform(Transform source)
-        {
-            Origin = source.Origin; BasisX = source.BasisX; BasisY = source.BasisY; BasisZ = source.BasisZ;
-        }
-
         private Transform(XYZ origin, XYZ basisX, XYZ basisY, XYZ basisZ)
         {
             Origin = origin; BasisX = basisX; BasisY = basisY; BasisZ = basisZ;
         }
 
-        public static Transform Identity => new Transform(XYZ.Zero, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
-
         public XYZ Origin { get; set; }
         public XYZ BasisX { get; set; }
         public XYZ BasisY { get; set; }
         public XYZ BasisZ { get; set; }
-        public bool IsIdentity => Origin.IsZeroLength() && BasisX.IsAlmostEqualTo(XYZ.BasisX) && BasisY.IsAlmostEqualTo(XYZ.BasisY) && BasisZ.IsAlmostEqualTo(XYZ.BasisZ);
 
         public static Transform CreateTranslation(XYZ vector) => new Transform(vector, XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ);
-
-        public static Transform CreateRotation(XYZ axis, double angle) => CreateRotationAtPoint(axis, angle, XYZ.Zero);
 
         public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ origin)
         {
@@ -117,8 +94,6 @@ namespace Autodesk.Revit.DB
 
         public Transform Multiply(Transform right) =>
             new Transform(OfPoint(right.Origin), OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ));
-
-        public static Transform operator *(Transform left, Transform right) => left.Multiply(right);
 
         public Transform Inverse
         {

@@ -1,8 +1,6 @@
 // Plain stand-in for the Revit API (the host program), not Revit: what an add-in's external command implements,
 // and the attributes it is marked with.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI
@@ -20,16 +18,14 @@ namespace Autodesk.Revit.UI
 
 namespace Autodesk.Revit.DB
 {
-    public partial class ElementSet : IEnumerable
+    public partial class ElementSet
     {
-        private readonly List<Element> m_Elements = new List<Element>();
-        public IEnumerator GetEnumerator() => m_Elements.GetEnumerator();
     }
 }
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Manual = 1, ReadOnly = 2 }
+    public enum TransactionMode { Manual = 1 }
 
     public enum RegenerationOption { Manual = 1 }
 

@@ -4,7 +4,7 @@ using System;
 
 namespace Autodesk.Revit.UI
 {
-    public enum DockPosition { Floating, Left, Right, Top, Bottom, Tabbed }
+    public enum DockPosition { Floating = 0, Right = 2 }
 
     public class DockablePaneState
     {

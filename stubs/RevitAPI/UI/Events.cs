@@ -23,6 +23,6 @@ namespace Autodesk.Windows
 {
     public static partial class ComponentManager
     {
-        public static IntPtr ApplicationWindow { get; internal set; } = IntPtr.Zero;
+        public static IntPtr ApplicationWindow { get; } = IntPtr.Zero;
     }
 }

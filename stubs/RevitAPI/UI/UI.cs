@@ -3,7 +3,7 @@ using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI
 {
-    public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
+    public enum Result { Failed = -1, Succeeded = 0 }
 
     public partial class UIDocument
     {
@@ -35,7 +35,6 @@ namespace Autodesk.Revit.UI
     public partial class ExternalCommandData
     {
         public UIApplication Application { get; set; }
-        public View View => Application?.ActiveUIDocument?.ActiveView;
     }
 }
 
@@ -43,7 +42,6 @@ namespace Autodesk.Revit.ApplicationServices
 {
     public partial class Application
     {
-        public string VersionNumber => "2021";
         public System.Collections.Generic.List<Document> Documents { get; } = new System.Collections.Generic.List<Document>();
 
         public Document OpenDocumentFile(string fileName)

@@ -203,8 +203,9 @@ public partial class Model : IDisposable
     {
         transaction = new Transaction(doc, "color change");
         transaction.Start();
-        if (displayStyle != null)
-            doc.Delete(displayStyle.Id);
+        foreach (Element style in new FilteredElementCollector(doc).OfClass(typeof(AnalysisDisplayStyle)).ToElements())
+            if (style.Name == "Update active view")
+                doc.Delete(style.Id);       // и стиль прежней модели этого документа: имя стиля единственное
 
         if (coloredSurfaceSettings != null && colorSettings != null && legendSettings != null)
         {
@@ -504,6 +505,7 @@ public partial class Model : IDisposable
                         SolidsElementIdDictionary.Add(s, element.Id);
                         ElementForIntersect.Add(element.Id);
                         ElementIdSolidsDictionary.Add(element.Id, s);
+                        break;
                     }
                 }
             }
@@ -544,6 +546,7 @@ public partial class Model : IDisposable
                             ElementForIntersect.Add(element.Id);
                             ElementIdSolidsDictionary.Add(element.Id, s);
                             Buildings.Add(element.Id);
+                            break;
                         }
                     }
                 }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-    public enum AccessLevel { Public = 1, Vendor = 2, Application = 3 }
+    public enum AccessLevel { Public = 1 }
 
     public enum ContainerType { Simple = 0, Array = 1, Map = 2 }
 
@@ -14,7 +14,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         private readonly Guid m_Guid;
         private readonly List<FieldBuilder> m_Fields = new List<FieldBuilder>();
-        private string m_Name, m_VendorId, m_Documentation;
+        private string m_Name, m_VendorId;
 
         public SchemaBuilder(Guid guid) { m_Guid = guid; }
 
@@ -22,7 +22,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public SchemaBuilder SetWriteAccessLevel(AccessLevel level) => this;
         public SchemaBuilder SetVendorId(string vendorId) { m_VendorId = vendorId; return this; }
         public SchemaBuilder SetSchemaName(string name) { m_Name = name; return this; }
-        public SchemaBuilder SetDocumentation(string documentation) { m_Documentation = documentation; return this; }
 
         private FieldBuilder AddField(string name, ContainerType container, Type keyType, Type valueType)
         {
@@ -41,9 +40,9 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         {
             if (Schema.Lookup(m_Guid) != null)
                 throw new InvalidOperationException("A schema with this GUID already exists.");
-            Schema schema = new Schema(m_Guid, m_Name, m_VendorId, m_Documentation);
+            Schema schema = new Schema(m_Guid, m_Name, m_VendorId);
             foreach (FieldBuilder field in m_Fields)
-                schema.m_Fields.Add(new Field(schema, field.Name, field.Container, field.KeyType, field.ValueType, field.Unit));
+                schema.m_Fields.Add(new Field(field.Name, field.Container, field.KeyType, field.ValueType, field.Unit));
             Schema.s_Schemas.Add(m_Guid, schema);
             return schema;
         }
@@ -63,17 +62,15 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal UnitType Unit { get; private set; } = UnitType.UT_Undefined;
 
         public FieldBuilder SetUnitType(UnitType unitType) { Unit = unitType; return this; }
-        public FieldBuilder SetDocumentation(string documentation) => this;
     }
 
     public partial class Field
     {
-        internal Field(Schema schema, string name, ContainerType container, Type keyType, Type valueType, UnitType unitType)
+        internal Field(string name, ContainerType container, Type keyType, Type valueType, UnitType unitType)
         {
-            Schema = schema; FieldName = name; ContainerType = container; KeyType = keyType; ValueType = valueType; UnitType = unitType;
+            FieldName = name; ContainerType = container; KeyType = keyType; ValueType = valueType; UnitType = unitType;
         }
 
-        public Schema Schema { get; }
         public string FieldName { get; }
         public ContainerType ContainerType { get; }
         public Type KeyType { get; }
@@ -118,15 +115,14 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal static readonly Dictionary<Guid, Schema> s_Schemas = new Dictionary<Guid, Schema>();
         internal readonly List<Field> m_Fields = new List<Field>();
 
-        internal Schema(Guid guid, string name, string vendorId, string documentation)
+        internal Schema(Guid guid, string name, string vendorId)
         {
-            GUID = guid; SchemaName = name; VendorId = vendorId; Documentation = documentation;
+            GUID = guid; SchemaName = name; VendorId = vendorId;
         }
 
         public Guid GUID { get; }
         public string SchemaName { get; }
         public string VendorId { get; }
-        public string Documentation { get; }
 
         public static Schema Lookup(Guid guid)
         {
@@ -134,8 +130,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             return s_Schemas.TryGetValue(guid, out schema) ? schema : null;
         }
 
-        public static IList<Schema> ListSchemas() => s_Schemas.Values.ToList();
-        public IList<Field> ListFields() => m_Fields.ToList();
         public Field GetField(string fieldName) => m_Fields.FirstOrDefault(f => f.FieldName == fieldName);
     }
 
@@ -146,8 +140,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public Entity() { }
 
         public Entity(Schema schema) { Schema = schema ?? throw new ArgumentNullException(nameof(schema)); }
-
-        public Entity(Guid schemaGuid) : this(Schema.Lookup(schemaGuid)) { }
 
         internal Entity(Entity other)
         {
@@ -180,8 +172,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
 
         public T Get<T>(string fieldName, DisplayUnitType unitType) => Get<T>(fieldName);
-        public T Get<T>(Field field) => Get<T>(field.FieldName);
-        public T Get<T>(Field field, DisplayUnitType unitType) => Get<T>(field.FieldName);
 
         public void Set<T>(string fieldName, T value)
         {
@@ -192,7 +182,5 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         }
 
         public void Set<T>(string fieldName, T value, DisplayUnitType unitType) => Set(fieldName, value);
-        public void Set<T>(Field field, T value) => Set(field.FieldName, value);
-        public void Set<T>(Field field, T value, DisplayUnitType unitType) => Set(field.FieldName, value);
     }
 }

@@ -65,6 +65,8 @@ public partial class Model : IDisposable
             foreach (var id in Buildings)
                 ElementForIntersect.Remove(id);
         }
+        else
+            ElementForIntersect.Remove(FACES_ID[FACES.IndexOf(face)]);
 
         //горизонтальное разбиение равно step
         int colCells = (int)Math.Ceiling(360.0 / step);

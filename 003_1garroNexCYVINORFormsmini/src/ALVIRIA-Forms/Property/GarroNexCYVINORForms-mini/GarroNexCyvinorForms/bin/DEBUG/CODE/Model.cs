@@ -70,7 +70,7 @@ public partial class Model : IDisposable
         XYZ uVW;
         XYZ uVW2;
         Module1.ComputeRotationAngles(xVector, yVector);
-        num = stepGrid * 0.5;
+        num = UnitUtils.ConvertToInternalUnits(stepGrid, DisplayUnitType.DUT_METERS) * 0.5;
         uVW = face.Evaluate(boundingBox.Min);
         uVW2 = face.Evaluate(boundingBox.Max);
         bbMinV = boundingBox.Min.V;
@@ -192,7 +192,7 @@ public partial class Model : IDisposable
                     dictionary3.Add(solid3, cellsAboutPlanarFace);
                 }
                 num++;
-                ElementForIntersect.Remove(item);
+                ElementForIntersect.Add(item);
             }
         }
         return dictionary3;
