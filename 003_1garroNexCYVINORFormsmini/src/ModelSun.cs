@@ -129,10 +129,6 @@ public partial class Model : IDisposable
     {
         intersectSolid = null;
         double nearest = double.MaxValue;
-        SolidCurveIntersectionOptions option = new SolidCurveIntersectionOptions()
-        {
-            ResultType = SolidCurveIntersectionMode.CurveSegmentsInside
-        };
         foreach (ElementId id in ElementForIntersect)
         {
             Element ele = doc.GetElement(id);
@@ -144,19 +140,35 @@ public partial class Model : IDisposable
                 Solid so = geob as Solid;
                 if (so == null)
                     continue;
-                SolidCurveIntersection Curve_Intersection = so.IntersectWithCurve(line, option);
-                for (int j = 0; j < Curve_Intersection.SegmentCount; j++)
+                double distance = rayMeetsSolid(so, line);
+                if (distance >= 0 && distance < nearest)
                 {
-                    double distance = Curve_Intersection.GetCurveSegment(j).GetEndPoint(0).DistanceTo(startpoint);
-                    if (distance < nearest)
-                    {
-                        nearest = distance;
-                        intersectSolid = so;
-                    }
+                    nearest = distance;
+                    intersectSolid = so;
                 }
             }
         }
         return intersectSolid != null;
+    }
+
+    /// <summary>
+    /// Расстояние от начала луча до ближайшей пересеченной им грани солида (замкнутого или открытой оболочки
+    /// из граней, как у объектов светотехнической модели); -1 - луч солид не встречает
+    /// </summary>
+    private static double rayMeetsSolid(Solid so, Curve ray)
+    {
+        double nearest = -1;
+        XYZ start = ray.GetEndPoint(0), dir = (ray.GetEndPoint(1) - start).Normalize();
+        foreach (Face f in so.Faces)
+        {
+            PlanarFace pf = f as PlanarFace;
+            if (pf == null || pf.Intersect(ray) != SetComparisonResult.Overlap)
+                continue;
+            double distance = (pf.Origin - start).DotProduct(pf.FaceNormal) / dir.DotProduct(pf.FaceNormal);
+            if (nearest < 0 || distance < nearest)
+                nearest = distance;
+        }
+        return nearest;
     }
 
     /// <summary>
@@ -228,10 +240,6 @@ public partial class Model : IDisposable
         double sky = skyBrightnessSum(brOfSky, point, r);
         XYZ start = point + 0.01 * face.FaceNormal;    // 1 см по нормали к фасаду
         Solid own = getSolidForPlanarFace(face);
-        SolidCurveIntersectionOptions inside = new SolidCurveIntersectionOptions()
-        {
-            ResultType = SolidCurveIntersectionMode.CurveSegmentsInside
-        };
         Q0 = calcCountofRayInOnePointOnFace(step);
         double result = 0;
         foreach (List<XYZ> cell in skyCells(point, r))
@@ -248,7 +256,7 @@ public partial class Model : IDisposable
             Line ray = Line.CreateBound(start, center);
             Solid solid = null;
             // луч в собственный объект, в препятствие или под пол - ячейка затенена
-            if ((own != null && own.IntersectWithCurve(ray, inside).SegmentCount > 0)
+            if ((own != null && rayMeetsSolid(own, ray) >= 0)
                 || isX(ray, point, ref solid) || isIntersectWithFloor(start, center))
                 continue;
             result += cellArea(cell) * skyBrightness(center, start) / sky;

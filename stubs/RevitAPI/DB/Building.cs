@@ -204,7 +204,8 @@ namespace Autodesk.Revit.DB
                         m_Transform = Transform.CreateTranslation(point(0)) });
                     break;
                 case "fillpattern":
-                    AddElement(new FillPatternElement { Name = words[1], m_FillPattern = new FillPattern(words.Last() == "solid") });
+                    bool solid = words.Last() == "solid";
+                    AddElement(new FillPatternElement { Name = string.Join(" ", words.Skip(1).Take(words.Length - (solid ? 2 : 1))), m_FillPattern = new FillPattern(solid) });
                     break;
                 default:
                     known = false;
