@@ -11,10 +11,17 @@ namespace Autodesk.Revit.UI
 
         public Document Document { get; }
 
+        internal UIApplication m_Application;
+
         public View ActiveView
         {
             get { return Document.ActiveView; }
-            set { Document.ActiveView = value; }
+            set
+            {
+                View previous = Document.ActiveView;
+                Document.ActiveView = value;
+                m_Application?.OnViewActivated(previous, value);
+            }
         }
     }
 
@@ -27,8 +34,13 @@ namespace Autodesk.Revit.UI
 
         public UIDocument OpenAndActivateDocument(string fileName)
         {
-            ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(fileName));
+            ActiveUIDocument = new UIDocument(Application.OpenDocumentFile(fileName)) { m_Application = this };
             return ActiveUIDocument;
+        }
+
+        internal void OnViewActivated(View previous, View current)
+        {
+            ViewActivated?.Invoke(this, new Autodesk.Revit.UI.Events.ViewActivatedEventArgs(previous, current));
         }
     }
 
