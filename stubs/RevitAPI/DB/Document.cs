@@ -120,6 +120,7 @@ namespace Autodesk.Revit.DB
             if (m_Status != TransactionStatus.Started)
                 throw new InvalidOperationException("The transaction has not been started.");
             m_Document.RestoreSnapshot(m_Snapshot);
+            m_Document.m_PostedFailures.Clear();     // failures posted in the transaction go with it
             End();
             return m_Status = TransactionStatus.RolledBack;
         }

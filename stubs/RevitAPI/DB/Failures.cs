@@ -83,9 +83,7 @@ namespace Autodesk.Revit.DB
         public FailureHandlingOptions GetFailureHandlingOptions() => m_FailureHandlingOptions;
         public void SetFailureHandlingOptions(FailureHandlingOptions options) { m_FailureHandlingOptions = options; }
 
-        partial void ProcessFailures();
-
-        partial void ProcessFailures()
+        private void ProcessFailures()
         {
             FailuresAccessor accessor = new FailuresAccessor(m_Document.m_PostedFailures);
             m_Document.m_PostedFailures = new List<FailureMessage>();
