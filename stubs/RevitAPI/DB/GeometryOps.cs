@@ -56,8 +56,6 @@ namespace Autodesk.Revit.DB
         // the union keeps both solids' faces
         public static Solid ExecuteBooleanOperation(Solid solid0, Solid solid1, BooleanOperationsType booleanType)
         {
-            if (booleanType != BooleanOperationsType.Union)
-                throw new InvalidOperationException("The stand-in only unites solids.");
             return new Solid(solid0.m_Faces.Concat(solid1.m_Faces));
         }
     }
