@@ -11,7 +11,8 @@ namespace ZenveRix
         private void CreateGroups(View analyticalView)
         {
             Dictionary<AnalyticalGroup, List<ElementId>> groups = new Dictionary<AnalyticalGroup, List<ElementId>>();
-            foreach (DirectShape shape in AnalyticalObjectsDataBase.GetAnalyticalObjects(m_Document).Values)
+            Dictionary<ElementId, DirectShape> objects = AnalyticalObjectsDataBase.GetAnalyticalObjects(m_Document) ?? new Dictionary<ElementId, DirectShape>();
+            foreach (DirectShape shape in objects.Values)
             {
                 if (AnalyticalObjectEntityManager.GetTargetView(shape) != analyticalView.Id)
                     continue;
@@ -21,6 +22,8 @@ namespace ZenveRix
                 groups[group].Add(shape.Id);
             }
 
+            // база групп читается до транзакции: ее первое чтение в сеансе само открывает транзакцию
+            AnalyticalGroupsDataBase.GetAnalyticalGroups(m_Document);
             Transaction transaction = new Transaction(m_Document, "ALVIRIA: Создание аналитических групп");
             transaction.Start();
             AnalyticalGroupManager.RemoveGroups(m_Document, analyticalView.Id);

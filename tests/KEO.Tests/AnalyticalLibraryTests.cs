@@ -37,13 +37,15 @@ namespace KEO.Tests
         {
             Document document = new Document();
             AnalyticalGroupEntityManager.Initialize();
-            new Transaction(document, "test").Start();
+            Transaction transaction = new Transaction(document, "test");
+            transaction.Start();
             DataStorage kept = DataStorage.Create(document);
             AnalyticalGroupEntityManager.CreateEntity(kept, AnalyticalGroup.AG_Buildings, ElementId.InvalidElementId);
             DataStorage none = DataStorage.Create(document);
             AnalyticalGroupEntityManager.CreateEntity(none, AnalyticalGroup.AG_Other, ElementId.InvalidElementId);
             AnalyticalGroupEntityManager.SetType(none, AnalyticalGroup.AG_None);
             DataStorage foreign = DataStorage.Create(document);
+            transaction.Commit();
 
             Assert.True(AnalyticalGroupsDataBase.Initialize(document));
             Dictionary<ElementId, DataStorage> groups = AnalyticalGroupsDataBase.GetAnalyticalGroups(document);
@@ -57,6 +59,7 @@ namespace KEO.Tests
         {
             Document document = new Document();
             AnalyticalObjectManager.Initialize();
+            AnalyticalGroupsDataBase.Initialize(document);
             new Transaction(document, "test").Start();
             View3D view = TestModel.NewView(document, "A");
             DirectShape box = DirectShape.CreateElement(document, new ElementId(BuiltInCategory.OST_GenericModel));
@@ -120,13 +123,15 @@ namespace KEO.Tests
         {
             Document document = new Document();
             AnalyticalObjectManager.Initialize();
-            new Transaction(document, "test").Start();
+            Transaction transaction = new Transaction(document, "test");
+            transaction.Start();
             View3D view = TestModel.NewView(document, "A");
             DataStorage parent = DataStorage.Create(document);
             DataStorage lost = DataStorage.Create(document);
             DirectShape kept = AnalyticalObjectManager.CreateAnalyticalObject(document, parent, AnalyticalObjectType.AOT_Room, view);
             DirectShape orphan = AnalyticalObjectManager.CreateAnalyticalObject(document, lost, AnalyticalObjectType.AOT_Room, view);
             document.Delete(lost.Id);
+            transaction.Commit();
 
             AnalyticalObjectsDataBase.Initialize(document);
             Assert.Equal(new[] { kept.Id }, AnalyticalObjectsDataBase.GetAnalyticalObjects(document).Keys);

@@ -7,6 +7,10 @@ namespace ZenveRix
       {
             public virtual Result OnStartup(UIControlledApplication application)
             {
+                  // схемы аналитической библиотеки: светотехническая модель могла быть сделана в прежнем сеансе
+                  AnalyticalViewManager.Initialize();
+                  AnalyticalObjectManager.Initialize();
+
                   // вкладка, панель и кнопки команд
                   application.CreateRibbonTab(m_Title);
                   RibbonPanel ribbonPanel = application.CreateRibbonPanel(m_Title, m_RibbonGroup);

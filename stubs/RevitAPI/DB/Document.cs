@@ -99,6 +99,8 @@ namespace Autodesk.Revit.DB
         {
             if (m_Status == TransactionStatus.Started)
                 throw new InvalidOperationException("The transaction has already been started.");
+            if (s_Open.ContainsKey(m_Document))
+                throw new InvalidOperationException("Starting a new transaction is not permitted while another transaction is open.");
             m_Snapshot = m_Document.TakeSnapshot();
             s_Open[m_Document] = this;
             return m_Status = TransactionStatus.Started;
