@@ -16,7 +16,7 @@ using OperationCanceledException = Autodesk.Revit.Exceptions.OperationCanceledEx
 namespace ZenveRix
 {
       // боковая панель расчета КЕО: параметры расчета, команды и сведения о расчете
-      public class LightingPanel : Page, IDockablePaneProvider
+      public class LightingPanel : Page, IDockablePaneProvider, IExternalEventHandler
       {
             const int RowHeight = 22;
 
@@ -28,6 +28,10 @@ namespace ZenveRix
 
             Model model;
             bool isDiagramm;
+
+            // операции панели выполняются в контексте API Revit: кнопка ставит операцию в очередь и поднимает внешнее событие
+            public ExternalEvent OperationEvent;
+            Action queued;
 
             readonly StackPanel stack = new StackPanel();
             readonly ComboBox typeOfCalc, typeOfValue, typeOfSky, typeOfSvetoproem, coeff, scale, facesSets;
@@ -85,7 +89,7 @@ namespace ZenveRix
                         Row("Цветовая шкала", "Шкала значений на диаграмме", scale = Combo()),
                         Row("Коэффициент", "Коэффициент граней для интервалов", coeff = Combo("Диффузное отражение", "Направленное отражение")),
                         Row("Легенда", "Подписать интервалы коэффициента", drawManifesto));
-                  scale.DropDownClosed += (s, e) => { if (model != null && isDiagramm) { model.CreateDrawSettings(scale.SelectedIndex); model.UpdateView(); } };
+                  scale.DropDownClosed += (s, e) => Queue(() => { if (model != null && isDiagramm) { model.CreateDrawSettings(scale.SelectedIndex); model.UpdateView(); } });
                   typeOfCalc.SelectionChanged += (s, e) => { deleteQuery(); UpdateSupposedTime(); };
                   ImageButton btnStop = Command("stop", "Остановить расчет", null);
                   btnStop.Click += (s, e) => model?.stopAllOperation();
@@ -200,12 +204,27 @@ namespace ZenveRix
                   img.Add(true, Module1.CreateBitmapImageWithUri(Path.Combine(dir, icon + ".png")));
                   img.Add(false, Module1.CreateBitmapImageWithUri(Path.Combine(dir, "disabled.png")));
                   ImageButton button = Module1.CreateImageButton(img, descr);
-                  if (action != null) button.Click += (s, e) => { if (model != null && !model.executionOfOperations) action(); };
+                  if (action != null) button.Click += (s, e) => Queue(() => { if (model != null && !model.executionOfOperations) action(); });
                   return button;
             }
             #endregion
 
             #region операции
+            void Queue(Action operation)
+            {
+                  queued = operation;
+                  OperationEvent.Raise();
+            }
+
+            public void Execute(UIApplication app)
+            {
+                  Action operation = queued;
+                  queued = null;
+                  operation?.Invoke();
+            }
+
+            public string GetName() => "Анализ КЕО: операция панели";
+
             // расчетная операция: шаги и шкала из панели, операция, обновление вида
             void Run(Action operation)
             {
@@ -261,12 +280,12 @@ namespace ZenveRix
 
             public void selectObjectsQuery()
             {
-                  Pick(ObjectType.Element, new NoTempPickObjectFilter2(model.getDoc()), "Выберите объекты", 1);
+                  Queue(() => Pick(ObjectType.Element, new NoTempPickObjectFilter2(model.getDoc()), "Выберите объекты", 1));
             }
 
             public void selectFacesQuery()
             {
-                  Pick(ObjectType.Face, new NoTempPickObjectFilter3(model.getDoc()), "Выберите грани", 2);
+                  Queue(() => Pick(ObjectType.Face, new NoTempPickObjectFilter3(model.getDoc()), "Выберите грани", 2));
             }
 
             // снять текущий выбор

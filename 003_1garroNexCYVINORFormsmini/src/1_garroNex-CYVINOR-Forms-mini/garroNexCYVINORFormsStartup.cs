@@ -25,6 +25,7 @@ namespace ZenveRix
 
                   // боковая панель
                   LightPanel = new LightingPanel();
+                  LightPanel.OperationEvent = ExternalEvent.Create(LightPanel);
                   DockablePaneId dPaneId = new DockablePaneId(new Guid("{28ad1242-3be7-453d-b9cd-1a229ab40a4f}"));
                   application.RegisterDockablePane(dPaneId, m_Title, LightPanel);
 

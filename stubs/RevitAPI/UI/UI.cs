@@ -27,7 +27,7 @@ namespace Autodesk.Revit.UI
 
     public partial class UIApplication
     {
-        public UIApplication(Autodesk.Revit.ApplicationServices.Application application) { Application = application; }
+        public UIApplication(Autodesk.Revit.ApplicationServices.Application application) { Application = application; s_Session = this; }
 
         public Autodesk.Revit.ApplicationServices.Application Application { get; }
         public UIDocument ActiveUIDocument { get; private set; }
