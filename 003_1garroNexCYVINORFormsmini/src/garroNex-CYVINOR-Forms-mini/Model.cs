@@ -119,6 +119,7 @@ public partial class Model : IDisposable
                                 if ((GeometryObject)geomFace == (GeometryObject)selectedFace)
                                 {
                                     int index = FACES.IndexOf(selectedFace);
+                                    if (index < 0) break;     // не грань расчета
                                     selectedFace = FACES[index];
 
                                     facesList.Add(selectedFace);
@@ -160,6 +161,7 @@ public partial class Model : IDisposable
 
                             PlanarFace selectedFace = (PlanarFace)face;
                             int index = FACES.IndexOf(selectedFace);
+                            if (index < 0) continue;     // не грань расчета
                             selectedFace = FACES[index];
 
                             facesList.Add(selectedFace);

@@ -329,7 +329,7 @@ internal static double ComputeZenithFromXYZ(XYZ p, XYZ CalcPoint)
 XYZ z = XYZ.BasisZ;
 XYZ xYZ = XYZ.BasisY;
 XYZ direction = p.Subtract(CalcPoint).Normalize();
-return z.AngleOnPlaneTo(direction, xYZ);
+return z.AngleTo(direction);
 }
 
 internal static double ComputeSkyBrightness(XYZ p, XYZ CalcPoint, double Zs, double alphaS, SkyBrightnessParams type)
