@@ -16,9 +16,8 @@ namespace Autodesk.Revit.DB.Analysis
 {
     public partial class AnalysisResultSchema
     {
-        public AnalysisResultSchema(string name, string description) { Name = name; Description = description; }
+        public AnalysisResultSchema(string name, string description) { Name = name; }
         public string Name { get; set; }
-        public string Description { get; set; }
         internal IList<string> Units { get; private set; } = new List<string>();
         internal IList<double> Multipliers { get; private set; } = new List<double>();
 

@@ -17,7 +17,6 @@ namespace Autodesk.Revit.DB
         {
             Title = title;
             AddElement(new ViewFamilyType(ViewFamily.ThreeDimensional) { Name = "3D вид" });
-            AddElement(new ViewFamilyType(ViewFamily.FloorPlan) { Name = "План этажа" });
         }
 
         public string Title { get; set; }
@@ -80,19 +79,16 @@ namespace Autodesk.Revit.DB
     {
         internal static readonly Dictionary<Document, Transaction> s_Open = new Dictionary<Document, Transaction>();
         private readonly Document m_Document;
-        private readonly string m_Name;
         private TransactionStatus m_Status = TransactionStatus.Uninitialized;
         private object m_Snapshot;
 
-        public Transaction(Document document) : this(document, "Transaction") { }
-
-        public Transaction(Document document, string name)
+        public Transaction(Document document)
         {
             m_Document = document ?? throw new ArgumentNullException(nameof(document));
-            m_Name = name;
         }
 
-        public string GetName() => m_Name;
+        public Transaction(Document document, string name) : this(document) { }
+
         public bool HasStarted() => m_Status == TransactionStatus.Started;
 
         public TransactionStatus Start()

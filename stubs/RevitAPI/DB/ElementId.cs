@@ -15,7 +15,6 @@ namespace Autodesk.Revit.DB
         public bool Equals(ElementId other) => !ReferenceEquals(other, null) && other.IntegerValue == IntegerValue;
         public override bool Equals(object obj) => Equals(obj as ElementId);
         public override int GetHashCode() => IntegerValue;
-        public override string ToString() => IntegerValue.ToString();
 
         public static bool operator ==(ElementId a, ElementId b) => ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);

@@ -30,7 +30,7 @@ namespace Autodesk.Revit.DB
 
     public enum DisplayUnitType { DUT_CUSTOM = -1, DUT_METERS = 0, DUT_MILLIMETERS = 2, DUT_SQUARE_METERS = 12 }
 
-    public enum ViewFamily { ThreeDimensional = 102, FloorPlan = 109 }
+    public enum ViewFamily { ThreeDimensional = 102 }
 
     public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3 }
 }

@@ -87,8 +87,7 @@ namespace Autodesk.Revit.DB
 
     public partial class PolyLine : GeometryObject
     {
-        private readonly List<XYZ> m_Points;
-        private PolyLine(IEnumerable<XYZ> points) { m_Points = points.ToList(); }
+        private readonly List<XYZ> m_Points = new List<XYZ>();
         public IList<XYZ> GetCoordinates() => m_Points.ToList();
     }
 
@@ -99,8 +98,7 @@ namespace Autodesk.Revit.DB
 
     public partial class MeshTriangle
     {
-        private readonly XYZ[] m_Vertices;
-        internal MeshTriangle(XYZ a, XYZ b, XYZ c) { m_Vertices = new[] { a, b, c }; }
+        private readonly XYZ[] m_Vertices = new XYZ[3];
         public XYZ get_Vertex(int index) => m_Vertices[index];
     }
 

@@ -8,10 +8,7 @@ namespace Autodesk.Revit.DB
 {
     public partial class Color
     {
-        public Color(byte red, byte green, byte blue) { Red = red; Green = green; Blue = blue; }
-        public byte Red { get; }
-        public byte Green { get; }
-        public byte Blue { get; }
+        public Color(byte red, byte green, byte blue) { }
     }
 
     public partial class OverrideGraphicSettings

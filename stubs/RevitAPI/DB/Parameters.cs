@@ -20,8 +20,8 @@ namespace Autodesk.Revit.DB
     public partial class ExternalDefinitionCreationOptions
     {
         public ExternalDefinitionCreationOptions(string name, ParameterType type) { Name = name; Type = type; }
-        public string Name { get; set; }
-        public ParameterType Type { get; set; }
+        public string Name { get; }
+        public ParameterType Type { get; }
     }
 
     public partial class DefinitionFile
@@ -31,35 +31,19 @@ namespace Autodesk.Revit.DB
 
     public partial class DefinitionGroups
     {
-        private readonly List<DefinitionGroup> m_Groups = new List<DefinitionGroup>();
-
-        public DefinitionGroup Create(string name)
-        {
-            if (m_Groups.Any(g => g.Name == name))
-                throw new ArgumentException("The group \"" + name + "\" already exists.");
-            m_Groups.Add(new DefinitionGroup(name));
-            return m_Groups.Last();
-        }
+        public DefinitionGroup Create(string name) => new DefinitionGroup();
     }
 
     public partial class DefinitionGroup
     {
-        internal DefinitionGroup(string name) { Name = name; }
-        public string Name { get; }
+        internal DefinitionGroup() { }
         public Definitions Definitions { get; } = new Definitions();
     }
 
     public partial class Definitions
     {
-        private readonly List<Definition> m_Definitions = new List<Definition>();
-
-        public Definition Create(ExternalDefinitionCreationOptions options)
-        {
-            if (m_Definitions.Any(d => d.Name == options.Name))
-                throw new ArgumentException("The parameter \"" + options.Name + "\" already exists.");
-            m_Definitions.Add(new Definition(options.Name, options.Type == ParameterType.Text ? StorageType.String : StorageType.Double));
-            return m_Definitions.Last();
-        }
+        public Definition Create(ExternalDefinitionCreationOptions options) =>
+            new Definition(options.Name, options.Type == ParameterType.Text ? StorageType.String : StorageType.Double);
     }
 
     public partial class CategorySet
@@ -77,7 +61,7 @@ namespace Autodesk.Revit.DB
     public abstract partial class ElementBinding : Binding
     {
         protected ElementBinding(CategorySet categories) { Categories = categories; }
-        public CategorySet Categories { get; set; }
+        public CategorySet Categories { get; }
     }
 
     public partial class InstanceBinding : ElementBinding

@@ -42,8 +42,6 @@ namespace Autodesk.Revit.DB
         public static XYZ operator *(XYZ a, double value) => a.Multiply(value);
         public static XYZ operator *(double value, XYZ a) => a.Multiply(value);
         public static XYZ operator /(XYZ a, double value) => a.Divide(value);
-
-        public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:0.000000000}, {1:0.000000000}, {2:0.000000000})", X, Y, Z);
     }
 
     public partial class UV

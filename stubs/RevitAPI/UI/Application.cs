@@ -15,26 +15,16 @@ namespace Autodesk.Revit.UI
     public class UIControlledApplication
     {
         private readonly UIApplication m_Application;
-        private readonly Dictionary<string, List<RibbonPanel>> m_Tabs = new Dictionary<string, List<RibbonPanel>>();
 
         public UIControlledApplication(UIApplication application) { m_Application = application; }
 
-        public void CreateRibbonTab(string tabName)
-        {
-            if (!m_Tabs.ContainsKey(tabName)) m_Tabs.Add(tabName, new List<RibbonPanel>());
-        }
-
-        public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
-        {
-            CreateRibbonTab(tabName);
-            RibbonPanel panel = new RibbonPanel(panelName);
-            m_Tabs[tabName].Add(panel);
-            return panel;
-        }
+        // the stand-in has no ribbon: tabs and panels are not kept
+        public void CreateRibbonTab(string tabName) { }
+        public RibbonPanel CreateRibbonPanel(string tabName, string panelName) => new RibbonPanel();
 
         public void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)
         {
-            m_Application.RegisterDockablePane(id, title, provider);
+            m_Application.RegisterDockablePane(id, provider);
         }
 
         public event EventHandler<ViewActivatedEventArgs> ViewActivated
@@ -57,11 +47,11 @@ namespace Autodesk.Revit.UI
         public event EventHandler<ViewActivatedEventArgs> ViewActivated;
         public event EventHandler<DockableFrameVisibilityChangedEventArgs> DockableFrameVisibilityChanged;
 
-        internal void RegisterDockablePane(DockablePaneId id, string title, IDockablePaneProvider provider)
+        // the provider gives the pane's content; the stand-in draws nothing, so only the pane's state is kept
+        internal void RegisterDockablePane(DockablePaneId id, IDockablePaneProvider provider)
         {
-            DockablePaneProviderData data = new DockablePaneProviderData();
-            provider.SetupDockablePane(data);
-            m_DockablePanes[id.Guid] = new DockablePane(this, title, data);
+            provider.SetupDockablePane(new DockablePaneProviderData());
+            m_DockablePanes[id.Guid] = new DockablePane(this);
         }
 
         public DockablePane GetDockablePane(DockablePaneId id)
@@ -71,9 +61,9 @@ namespace Autodesk.Revit.UI
             return pane;
         }
 
-        internal void OnDockableFrameVisibilityChanged(bool shown)
+        internal void OnDockableFrameVisibilityChanged()
         {
-            DockableFrameVisibilityChanged?.Invoke(this, new DockableFrameVisibilityChangedEventArgs(shown));
+            DockableFrameVisibilityChanged?.Invoke(this, new DockableFrameVisibilityChangedEventArgs());
         }
     }
 }

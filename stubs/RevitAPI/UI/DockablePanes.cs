@@ -34,15 +34,7 @@ namespace Autodesk.Revit.UI
         private readonly UIApplication m_Application;
         private bool m_Shown;
 
-        internal readonly string Title;
-        internal readonly DockablePaneProviderData Data;
-
-        internal DockablePane(UIApplication application, string title, DockablePaneProviderData data)
-        {
-            m_Application = application;
-            Title = title;
-            Data = data;
-        }
+        internal DockablePane(UIApplication application) { m_Application = application; }
 
         public bool IsShown() => m_Shown;
         public void Show() => SetShown(true);
@@ -52,7 +44,7 @@ namespace Autodesk.Revit.UI
         {
             if (m_Shown == shown) return;
             m_Shown = shown;
-            m_Application.OnDockableFrameVisibilityChanged(shown);
+            m_Application.OnDockableFrameVisibilityChanged();
         }
     }
 }

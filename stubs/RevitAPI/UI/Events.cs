@@ -7,15 +7,12 @@ namespace Autodesk.Revit.UI.Events
 {
     public partial class ViewActivatedEventArgs : EventArgs
     {
-        internal ViewActivatedEventArgs(View previousActiveView, View currentActiveView) { PreviousActiveView = previousActiveView; CurrentActiveView = currentActiveView; }
-        public View PreviousActiveView { get; }
-        public View CurrentActiveView { get; }
+        internal ViewActivatedEventArgs() { }
     }
 
     public partial class DockableFrameVisibilityChangedEventArgs : EventArgs
     {
-        internal DockableFrameVisibilityChangedEventArgs(bool dockableFrameShown) { DockableFrameShown = dockableFrameShown; }
-        public bool DockableFrameShown { get; }
+        internal DockableFrameVisibilityChangedEventArgs() { }
     }
 }
 

@@ -18,9 +18,8 @@ namespace Autodesk.Revit.UI
             get { return Document.ActiveView; }
             set
             {
-                View previous = Document.ActiveView;
                 Document.ActiveView = value;
-                m_Application?.OnViewActivated(previous, value);
+                m_Application?.OnViewActivated();
             }
         }
     }
@@ -38,9 +37,9 @@ namespace Autodesk.Revit.UI
             return ActiveUIDocument;
         }
 
-        internal void OnViewActivated(View previous, View current)
+        internal void OnViewActivated()
         {
-            ViewActivated?.Invoke(this, new Autodesk.Revit.UI.Events.ViewActivatedEventArgs(previous, current));
+            ViewActivated?.Invoke(this, new Autodesk.Revit.UI.Events.ViewActivatedEventArgs());
         }
     }
 

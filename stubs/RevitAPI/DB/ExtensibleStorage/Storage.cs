@@ -14,14 +14,13 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         private readonly Guid m_Guid;
         private readonly List<FieldBuilder> m_Fields = new List<FieldBuilder>();
-        private string m_Name, m_VendorId;
 
         public SchemaBuilder(Guid guid) { m_Guid = guid; }
 
         public SchemaBuilder SetReadAccessLevel(AccessLevel level) => this;
         public SchemaBuilder SetWriteAccessLevel(AccessLevel level) => this;
-        public SchemaBuilder SetVendorId(string vendorId) { m_VendorId = vendorId; return this; }
-        public SchemaBuilder SetSchemaName(string name) { m_Name = name; return this; }
+        public SchemaBuilder SetVendorId(string vendorId) => this;
+        public SchemaBuilder SetSchemaName(string name) => this;
 
         private FieldBuilder AddField(string name, ContainerType container, Type keyType, Type valueType)
         {
@@ -40,9 +39,9 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         {
             if (Schema.Lookup(m_Guid) != null)
                 throw new InvalidOperationException("A schema with this GUID already exists.");
-            Schema schema = new Schema(m_Guid, m_Name, m_VendorId);
+            Schema schema = new Schema(m_Guid);
             foreach (FieldBuilder field in m_Fields)
-                schema.m_Fields.Add(new Field(field.Name, field.Container, field.KeyType, field.ValueType, field.Unit));
+                schema.m_Fields.Add(new Field(field.Name, field.Container, field.KeyType, field.ValueType));
             Schema.s_Schemas.Add(m_Guid, schema);
             return schema;
         }
@@ -59,23 +58,21 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal ContainerType Container { get; }
         internal Type KeyType { get; }
         internal Type ValueType { get; }
-        internal UnitType Unit { get; private set; } = UnitType.UT_Undefined;
 
-        public FieldBuilder SetUnitType(UnitType unitType) { Unit = unitType; return this; }
+        public FieldBuilder SetUnitType(UnitType unitType) => this;
     }
 
     public partial class Field
     {
-        internal Field(string name, ContainerType container, Type keyType, Type valueType, UnitType unitType)
+        internal Field(string name, ContainerType container, Type keyType, Type valueType)
         {
-            FieldName = name; ContainerType = container; KeyType = keyType; ValueType = valueType; UnitType = unitType;
+            FieldName = name; ContainerType = container; KeyType = keyType; ValueType = valueType;
         }
 
-        public string FieldName { get; }
-        public ContainerType ContainerType { get; }
-        public Type KeyType { get; }
-        public Type ValueType { get; }
-        public UnitType UnitType { get; }
+        internal string FieldName { get; }
+        internal ContainerType ContainerType { get; }
+        internal Type KeyType { get; }
+        internal Type ValueType { get; }
 
         // the .NET type Entity.Get/Set use for this field
         internal Type StorageType =>
@@ -115,14 +112,9 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal static readonly Dictionary<Guid, Schema> s_Schemas = new Dictionary<Guid, Schema>();
         internal readonly List<Field> m_Fields = new List<Field>();
 
-        internal Schema(Guid guid, string name, string vendorId)
-        {
-            GUID = guid; SchemaName = name; VendorId = vendorId;
-        }
+        internal Schema(Guid guid) { GUID = guid; }
 
         public Guid GUID { get; }
-        public string SchemaName { get; }
-        public string VendorId { get; }
 
         public static Schema Lookup(Guid guid)
         {
