@@ -244,7 +244,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Element
     {
-        public ElementId GroupId { get; internal set; } = ElementId.InvalidElementId;
+        internal ElementId GroupId { get; set; } = ElementId.InvalidElementId;
     }
 
     // a model curve is deleted with its group

@@ -43,7 +43,7 @@ namespace Autodesk.Revit.DB
             return deleted;
         }
 
-        public T AddElement<T>(T element) where T : Element
+        internal T AddElement<T>(T element) where T : Element
         {
             element.Id = new ElementId(m_NextId++);
             element.Document = this;

@@ -51,7 +51,7 @@ namespace Autodesk.Revit.DB
 
         public virtual GeometryElement get_Geometry(Options options) => null;
 
-        public bool IsHidden(View view) => view != null && view.m_HiddenIds.Contains(Id);
+        internal bool IsHidden(View view) => view != null && view.m_HiddenIds.Contains(Id);
 
         public virtual bool CanBeHidden(View view) => !(this is View) && !(this is ElementType) && !(this is DataStorage);
 
