@@ -93,7 +93,7 @@ namespace Autodesk.Revit.DB
             new Arc(transform.OfPoint(Center), transform.OfVector(XDirection), transform.OfVector(YDirection), Radius, m_Start, m_End);
     }
 
-    public enum SetComparisonResult { Disjoint = 2, Overlap = 4, Subset = 8, Superset = 16 }
+    public enum SetComparisonResult { Disjoint, Overlap, Subset, Superset }
 
     public partial class IntersectionResult
     {

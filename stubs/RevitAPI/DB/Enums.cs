@@ -17,20 +17,15 @@ namespace Autodesk.Revit.DB
         OST_Lines = -2000051,
     }
 
-    public enum BuiltInParameter
-    {
-        INVALID = -1,
-        VIEW_DISCIPLINE = -1005101,
-        VIEW_DETAIL_LEVEL = -1005102,
-    }
+    public enum BuiltInParameter { INVALID, VIEW_DISCIPLINE, VIEW_DETAIL_LEVEL }
 
     public enum StorageType { Integer = 1, Double = 2, String = 3 }
 
-    public enum UnitType { UT_Undefined = -2, UT_Custom = -1 }
+    public enum UnitType { UT_Custom = -1 }
 
-    public enum DisplayUnitType { DUT_CUSTOM = -1, DUT_METERS = 0, DUT_MILLIMETERS = 2, DUT_SQUARE_METERS = 12 }
+    public enum DisplayUnitType { DUT_CUSTOM, DUT_METERS, DUT_MILLIMETERS, DUT_SQUARE_METERS }
 
-    public enum ViewFamily { ThreeDimensional = 102 }
+    public enum ViewFamily { ThreeDimensional }
 
-    public enum TransactionStatus { Uninitialized = 0, Started = 1, RolledBack = 2, Committed = 3 }
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
 }

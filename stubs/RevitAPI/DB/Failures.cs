@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum FailureProcessingResult { Continue = 0, WaitForUserInput = 3 }
+    public enum FailureProcessingResult { Continue, WaitForUserInput }
 
     public interface IFailuresPreprocessor
     {

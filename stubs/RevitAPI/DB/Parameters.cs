@@ -10,7 +10,7 @@ namespace Autodesk.Revit.DB
 {
     public enum ParameterType { Text = 1, Number = 3 }
 
-    public enum BuiltInParameterGroup { PG_TEXT = -5000258, PG_ADSK_MODEL_PROPERTIES = -5000208 }
+    public enum BuiltInParameterGroup { PG_TEXT, PG_ADSK_MODEL_PROPERTIES }
 
     public static partial class LabelUtils
     {

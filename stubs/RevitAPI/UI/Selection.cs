@@ -7,7 +7,7 @@ using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI.Selection
 {
-    public enum ObjectType { Nothing = 0, Element = 1, Face = 4 }
+    public enum ObjectType { Nothing, Element, Face }
 
     public interface ISelectionFilter
     {
