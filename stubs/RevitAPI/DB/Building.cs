@@ -221,7 +221,7 @@ namespace Autodesk.Revit.DB
             AddFamily(category, window ? "Окно" : "Дверь", Geometry.Box(new XYZ(-w, -t, 0), new XYZ(w, t, o[3])),
                 Geometry.Box(new XYZ(f - w, -0.05, f), new XYZ(w - f, 0.05, o[3] - (window ? f : 0))));
             XYZ along = (wall.m_End - wall.m_Start).Normalize(), center = wall.At(o[0], o[1] + o[3] / 2);
-            Func<XYZ, Room> roomAt = p => AllElements.OfType<Room>().FirstOrDefault(r => Geometry.Contains((Solid)r.m_Body[0], p));
+            Func<XYZ, Room> roomAt = p => AllElements.OfType<Room>().FirstOrDefault(r => ((Solid)r.m_Body[0]).ContainsPoint(p));
             Transform transform = Transform.CreateTranslation(wall.At(o[0], o[1]));
             transform.BasisX = along;
             transform.BasisY = wall.Orientation.Negate();
@@ -251,9 +251,6 @@ namespace Autodesk.Revit.DB
     {
         internal static Solid Box(XYZ min, XYZ max) => GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop> { CurveLoop.Create(Segments(new List<XYZ> {
             min, new XYZ(max.X, min.Y, min.Z), new XYZ(max.X, max.Y, min.Z), new XYZ(min.X, max.Y, min.Z) }).Cast<Curve>().ToList()) }, XYZ.BasisZ, max.Z - min.Z);
-
-        // a point is inside a convex solid when it is behind every face
-        internal static bool Contains(Solid solid, XYZ point) => solid.m_Faces.All(f => (point - f.Origin).DotProduct(f.FaceNormal) < 0);
     }
 }
 

@@ -62,27 +62,17 @@ namespace Autodesk.Revit.DB
 
     public abstract partial class Face
     {
-        public Surface GetSurface() => new Surface(Evaluate(new UV(0, 0)), ComputeNormal(new UV(0, 0)));
+        public Surface GetSurface() => new Surface(Plane.CreateByNormalAndOrigin(ComputeNormal(new UV(0, 0)), Evaluate(new UV(0, 0))));
     }
 
     // the plane of a planar face
     public partial class Surface
     {
-        private readonly XYZ m_Origin, m_Normal, m_XVector;
+        private readonly Plane m_Plane;
 
-        internal Surface(XYZ origin, XYZ normal)
-        {
-            m_Origin = origin;
-            m_Normal = normal;
-            m_XVector = (Math.Abs(normal.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX).CrossProduct(normal).Normalize();
-        }
+        internal Surface(Plane plane) { m_Plane = plane; }
 
-        public void Project(XYZ point, out UV uv, out double distance)
-        {
-            XYZ d = point - m_Origin;
-            distance = Math.Abs(d.DotProduct(m_Normal));
-            uv = new UV(d.DotProduct(m_XVector), d.DotProduct(m_Normal.CrossProduct(m_XVector)));
-        }
+        public void Project(XYZ point, out UV uv, out double distance) => m_Plane.Project(point, out uv, out distance);
     }
 
     public partial class PolyLine : GeometryObject
