@@ -11,14 +11,13 @@ namespace KEO.Tests
 {
     public class TopologyCreatorTests
     {
-        // a room with a window and a door in its external walls, stairs, and a mass beside
-        private const string House = "view3d {3D}\nwall S 0 0 20 0 0 10 1\nwall E 20 0 20 16 0 10 1\nwall N 20 16 0 16 0 10 1\nwall W 0 16 0 0 0 10 1\n"
-            + "room R 0.5 0.5 0 19.5 15.5 10\nwindow S 10 3 5 4\ndoor E 8 3 7\nstairs\nrun 2 9 0 5 13 5\nlanding 2 13 4.5 5 15.5 5\nmass 40 0 0 60 20 30\n";
-
-        private static UIApplication Open(string description)
+        // the part 004 example's building, shipped beside the tests: a room with a window and a door in its external walls,
+        // stairs, and a mass beside; more lines can be added to it
+        private static UIApplication Open(string moreLines = "")
         {
+            string house = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(TopologyCreatorTests).Assembly.CodeBase).LocalPath), "house.txt");
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, description);
+            File.WriteAllText(file, File.ReadAllText(house) + moreLines);
             UIApplication application = new UIApplication(new Autodesk.Revit.ApplicationServices.Application());
             application.OpenAndActivateDocument(file);
             File.Delete(file);
@@ -46,7 +45,7 @@ namespace KEO.Tests
         [Fact]
         public void CommandCreatesTheLightingModelOfTheActiveView()
         {
-            UIApplication application = Open(House);
+            UIApplication application = Open();
             Document document = application.ActiveUIDocument.Document;
             View parent = document.ActiveView;
 
@@ -82,7 +81,7 @@ namespace KEO.Tests
         [Fact]
         public void CommandGathersOnlyWhatTheActiveViewShows()
         {
-            UIApplication application = Open(House);
+            UIApplication application = Open();
             Document document = application.ActiveUIDocument.Document;
             using (Transaction transaction = new Transaction(document, "hide"))
             {
@@ -101,7 +100,7 @@ namespace KEO.Tests
         [Fact]
         public void UpdateRebuildsTheModelAndItsGroupsFromWhatItIsGiven()
         {
-            UIApplication application = Open(House);
+            UIApplication application = Open();
             Document document = application.ActiveUIDocument.Document;
             Click(application);
             View view = document.ActiveView;
@@ -119,7 +118,7 @@ namespace KEO.Tests
         [Fact]
         public void MaxCountsLimitTheObjectsCreated()
         {
-            Document document = Open(House + "room R2 30 0.5 0 35 5 10\nwindow S 4 3 3 4\ndoor W 4 3 7\nmass 70 0 0 80 10 30\n").ActiveUIDocument.Document;
+            Document document = Open("room R2 30 0.5 0 35 5 10\nwindow S 4 3 3 4\ndoor W 4 3 7\nmass 70 0 0 80 10 30\n").ActiveUIDocument.Document;
             LightingModelTopologyCreator creator = new LightingModelTopologyCreator(document) { MaxRoomsCount = 1, MaxWindowsCount = 1, MaxDoorsCount = 1, MaxFormsCount = 1 };
             creator.SetRooms(new FilteredElementCollector(document).OfClass(typeof(Room)).Cast<SpatialElement>().ToList());
             creator.SetWindows(new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Windows).Cast<FamilyInstance>().ToList());
