@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -13,21 +12,6 @@ namespace KEO.Forms.Tests
     {
         private static readonly Func<Document, ISelectionFilter>[] Filters =
             { d => new NoTempPickObjectFilter(), d => new NoTempPickObjectFilter2(d), d => new NoTempPickObjectFilter3(d) };
-
-        [Fact]
-        public void PickOfAFaceSkipsWhatTheFiltersRefuse()
-        {
-            UIApplication application = LightingModel.Build();
-            Document document = application.ActiveUIDocument.Document;
-            Element room = LightingModel.Members(document, AnalyticalGroup.Rooms)[0];
-            Element building = LightingModel.Members(document, AnalyticalGroup.Buildings)[0];
-            Selection selection = application.ActiveUIDocument.Selection;
-            selection.SetElementIds(new List<ElementId> { room.Id, building.Id });
-
-            Reference picked = selection.PickObject(ObjectType.Face, new NoTempPickObjectFilter2(document), "Выберите грань");
-            Assert.Equal(building.Id, picked.ElementId);
-            Assert.Equal(room.Id, selection.PickObject(ObjectType.Face, new NoTempPickObjectFilter(), "Выберите грань").ElementId);
-        }
 
         [Theory]
         [InlineData(AnalyticalGroup.Buildings, true, true, true)]

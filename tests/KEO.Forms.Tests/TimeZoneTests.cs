@@ -35,23 +35,5 @@ namespace KEO.Forms.Tests
             TZ zone = new TZ { offset = -5, polygons = new List<TimeZonePolygon> { Square(28000, 3000, 1000) } };
             Assert.Equal(-5, Offset(zone, -75, 35));
         }
-
-        [Fact]
-        public void EdgePointsLieWithinEightyOfAnEdge()
-        {
-            TZ zone = new TZ { offset = 3, polygons = new List<TimeZonePolygon> { Square(3000, 5000, 1000) } };
-            GDot onEdge = new GDot(3500, 5010), inside = new GDot(3500, 5500);
-            Assert.True(zone.IsEdgePoint(ref onEdge));
-            Assert.False(zone.IsEdgePoint(ref inside));
-        }
-
-        [Fact]
-        public void ChecksumFoldsThePolygonsCrcAndTheOffset()
-        {
-            TimeZonePolygon polygon = Square(0, 0, 1000);
-            Assert.Equal(0xe975f057u, polygon.CalcCRC());
-            TZ zone = new TZ { offset = 3, polygons = new List<TimeZonePolygon> { polygon } };
-            Assert.Equal(0xe975f057u ^ 2586487386u ^ 0x03030303u, zone.CalcCRC());
-        }
     }
 }

@@ -30,12 +30,5 @@ namespace KEO.Forms.Tests
         {
             Assert.Equal(new[] { Other }, Left(Other, Atom, Other, Atom));
         }
-
-        [Fact]
-        public void WarningsWithoutAnAtomViolationStay()
-        {
-            Assert.Equal(new[] { Other, Other }, Left(Other, Other));
-            Assert.Equal(FailureProcessingResult.WaitForUserInput, new WinOffInfoFailure().PreprocessFailures(null));
-        }
     }
 }

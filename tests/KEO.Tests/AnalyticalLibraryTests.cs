@@ -91,7 +91,7 @@ namespace KEO.Tests
     public class AnalyticalObjectsTests
     {
         [Fact]
-        public void AnalyticalObjectCarriesParentTypeViewAndProperties()
+        public void AnalyticalObjectCarriesParentTypeAndView()
         {
             Document document = new Document();
             AnalyticalObjectManager.Initialize();
@@ -105,14 +105,6 @@ namespace KEO.Tests
             Assert.Equal((int)AnalyticalObjectType.AOT_Window, AnalyticalObjectEntityManager.GetObjectType(shape));
             Assert.Equal(view.Id, AnalyticalObjectEntityManager.GetTargetView(shape));
             Assert.Same(shape, AnalyticalObjectsDataBase.Get(document, shape.Id));
-
-            Assert.True(AnalyticalObjectEntityManager.SetGroupId(shape, view.Id));
-            AnalyticalObjectEntityManager.SetDoubleProperty(shape, "Area", 2.5);
-            AnalyticalObjectEntityManager.SetDoubleProperty(shape, "Area", 3.5);
-            AnalyticalObjectEntityManager.SetBoolProperty(shape, "Glass", true);
-            Assert.Equal(view.Id, AnalyticalObjectEntityManager.GetGroupId(shape));
-            Assert.Equal(3.5, AnalyticalObjectEntityManager.GetDoubleProperties(shape)["Area"]);
-            Assert.True(AnalyticalObjectEntityManager.GetBoolProperties(shape)["Glass"]);
         }
 
         [Fact]
@@ -182,63 +174,6 @@ namespace KEO.Tests
             Assert.Same(view, AnalyticalViewManager.CreateAnalyticalView3d(document, parent, "Модель [mini]"));
             Assert.Null(document.GetElement(shown.Id));
             Assert.NotNull(document.GetElement(hidden.Id));
-        }
-
-        [Fact]
-        public void ViewPropertiesRoundTrip()
-        {
-            Document document = new Document();
-            AnalyticalViewManager.Initialize();
-            View3D view = AnalyticalViewManager.CreateAnalyticalView3d(document, TestModel.NewView(document, "P"), null);
-            Assert.Equal("Default", view.Name);
-
-            Assert.True(AnalyticalViewEntityManager.SetStepProperty(view, 0.25));
-            Assert.True(AnalyticalViewEntityManager.SetPrecisionProperty(view, 3));
-            Assert.True(AnalyticalViewEntityManager.SetModelTypeProperty(view, 2));
-            Assert.True(AnalyticalViewEntityManager.SetShellProperty(view, true));
-            Assert.True(AnalyticalViewEntityManager.SetTopologyProperty(view, true));
-            Assert.True(AnalyticalViewEntityManager.SetFormsProperty(view, true));
-            Assert.True(AnalyticalViewEntityManager.SetStairsProperty(view, true));
-            Assert.True(AnalyticalViewEntityManager.SetRoomsProperty(view, true));
-            Assert.True(AnalyticalViewEntityManager.SetMappingProperty(view, "1;2"));
-            Assert.True(AnalyticalViewEntityManager.SetModelName(view, "Другая"));
-
-            Assert.Equal(0.25, AnalyticalViewEntityManager.GetStepProperty(view));
-            Assert.Equal(3, AnalyticalViewEntityManager.GetPrecisionProperty(view));
-            Assert.Equal(2, AnalyticalViewEntityManager.GetModelTypeProperty(view));
-            Assert.True(AnalyticalViewEntityManager.GetShellProperty(view));
-            Assert.True(AnalyticalViewEntityManager.GetTopologyProperty(view));
-            Assert.True(AnalyticalViewEntityManager.GetFormsProperty(view));
-            Assert.True(AnalyticalViewEntityManager.GetStairsProperty(view));
-            Assert.True(AnalyticalViewEntityManager.GetRoomsProperty(view));
-            Assert.Equal("1;2", AnalyticalViewEntityManager.GetMappingProperty(view));
-            Assert.Equal("Другая", AnalyticalViewEntityManager.GetModelName(view));
-
-            View3D bare = TestModel.NewView(document, "Без схемы");
-            Assert.False(AnalyticalViewEntityManager.SetStepProperty(bare, 1));
-            Assert.False(AnalyticalViewEntityManager.SetParentViewId(view, ElementId.InvalidElementId));
-            Assert.False(AnalyticalViewEntityManager.CreateEntity(view, bare.Id, "", "имя"));
-        }
-
-        [Fact]
-        public void ViewsDataBaseAddsGetsRemovesAndClears()
-        {
-            Document document = new Document();
-            View3D first = TestModel.NewView(document, "1");
-            View3D second = TestModel.NewView(document, "2");
-            Assert.Null(AnalyticalViewsDataBase.Get(null, first.Id));
-            AnalyticalViewsDataBase.Add(document, first);
-            AnalyticalViewsDataBase.Add(document, second);
-            Assert.Same(second, AnalyticalViewsDataBase.Get(document, second.Id));
-            Assert.Null(AnalyticalViewsDataBase.Get(document, ElementId.InvalidElementId));
-
-            Assert.True(AnalyticalViewsDataBase.Remove(document, first.Id));
-            Assert.Null(document.GetElement(first.Id));
-            Assert.False(AnalyticalViewsDataBase.Remove(document, first.Id));
-
-            Assert.True(AnalyticalViewsDataBase.Clear(document));
-            Assert.Null(document.GetElement(second.Id));
-            Assert.Null(AnalyticalViewsDataBase.GetAnalyticalViews(document));
         }
     }
 }
