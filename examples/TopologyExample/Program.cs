@@ -1,6 +1,6 @@
 // Plays Revit's part for part 004: reads the add-in manifest, opens a project description, runs the registered
 // applications' OnStartup as Revit does at its start (an add-in that fails to load is reported and skipped), then the
-// command as a click would (its availability class first, where it has one) and prints the lighting model made.
+// command as a click would, and prints the lighting model made.
 using System;
 using System.IO;
 using System.Linq;
@@ -37,12 +37,6 @@ class Program
         Assembly assembly = Load(addIn);
         Document document = uiApplication.OpenAndActivateDocument(args[1]).Document;
 
-        string availability = (string)addIn.Element("AvailabilityClassName");
-        if (availability != null && !((IExternalCommandAvailability)assembly.CreateInstance(availability)).IsCommandAvailable(uiApplication, new CategorySet()))
-        {
-            Console.WriteLine("The command is not available.");
-            return 1;
-        }
         string message = string.Empty;
         IExternalCommand command = (IExternalCommand)assembly.CreateInstance((string)addIn.Element("FullClassName"));
         Result result = command.Execute(new ExternalCommandData { Application = uiApplication }, ref message, new ElementSet());
