@@ -1,7 +1,6 @@
 // Plain stand-in for the Revit API (the host program), not Revit: the arguments of the user interface's events,
 // and the main window of the session (the stand-in has no window).
 using System;
-using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI.Events
 {
