@@ -70,7 +70,8 @@ public partial class Model : IDisposable
         }
 
         TIME = stopwatch.Elapsed;
-        AddInStatistic(stepGrid, wnd, wndacc, qr, N, FACES.Count, TIME);
+        if (operation)      // в статистику - только законченный расчет
+            AddInStatistic(stepGrid, wnd, wndacc, qr, N, FACES.Count, TIME);
         LightPanel.IsDiagramm(true);
         LightPanel.printInfo(stepGrid, step, selectFace, countOfObjects, QR, SUPPOSEDTIME, TIME, 4, TIME);
         GC.KeepAlive(this);

@@ -29,11 +29,25 @@ namespace KEO.Forms.Tests
             Assert.Null(Offset(new TZ { offset = 3, polygons = new List<TimeZonePolygon> { new TimeZonePolygon { dots = new List<GDot> { new GDot(3000, 5000), new GDot(4000, 5000) } } } }, 35, 50));
         }
 
-        [Fact]
-        public void WesternLongitudesCountFromThreeHundredSixty()
+        // the site's zone as the sun's position reads it: Russia's legal offsets, the 15° belts elsewhere (western longitudes too)
+        [Theory]
+        [InlineData(20.51, 54.71, 2)]       // Калининград
+        [InlineData(37.62, 55.75, 3)]       // Москва
+        [InlineData(30.31, 59.94, 3)]       // Санкт-Петербург
+        [InlineData(50.15, 53.20, 4)]       // Самара
+        [InlineData(60.60, 56.84, 5)]       // Екатеринбург
+        [InlineData(73.37, 54.99, 6)]       // Омск
+        [InlineData(82.92, 55.03, 7)]       // Новосибирск
+        [InlineData(104.28, 52.29, 8)]      // Иркутск
+        [InlineData(129.73, 62.03, 9)]      // Якутск
+        [InlineData(131.89, 43.12, 10)]     // Владивосток
+        [InlineData(150.80, 59.56, 11)]     // Магадан
+        [InlineData(158.65, 53.04, 12)]     // Петропавловск-Камчатский
+        [InlineData(-0.13, 51.50, 0)]
+        [InlineData(-74.00, 40.70, -5)]
+        public void SiteZoneIsRussiasLegalOffsetOrTheBelt(double longitude, double latitude, int offset)
         {
-            TZ zone = new TZ { offset = -5, polygons = new List<TimeZonePolygon> { Square(28000, 3000, 1000) } };
-            Assert.Equal(-5, Offset(zone, -75, 35));
+            Assert.Equal(offset, TimeZones.GetOffset(longitude, latitude));
         }
     }
 }

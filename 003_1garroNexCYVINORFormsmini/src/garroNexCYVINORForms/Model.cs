@@ -232,6 +232,8 @@ $@"Интервалы коэфф. естественной освещеннос�
         foreach (var face in listOfCurrentFace)
         {
             int FacesIndex = FACES.IndexOf(face);
+            if (FacesIndex < 0)
+                continue;   // не грань расчета: значений на ней нет, диаграмма в точке строится и так
 
             var dict = dictOfNKEO_forCyvinor;
             int typeOfValue = LightPanel.getTypeOfValue();

@@ -77,7 +77,13 @@ namespace Autodesk.Revit.DB.Analysis
         public IList<int> GetRegisteredResults() => Enumerable.Range(0, m_Schemas.Count).ToList();
         public AnalysisResultSchema GetResultSchema(int index) => m_Schemas[index];
 
-        public int AddSpatialFieldPrimitive(Reference reference) { m_Primitives.Add(reference); return m_Primitives.Count - 1; }
+        public int AddSpatialFieldPrimitive(Reference reference)
+        {
+            if (reference == null)
+                throw new ArgumentNullException(nameof(reference));
+            m_Primitives.Add(reference);
+            return m_Primitives.Count - 1;
+        }
 
         public void UpdateSpatialFieldPrimitive(int index, FieldDomainPoints points, FieldValues values, int resultIndex)
         {

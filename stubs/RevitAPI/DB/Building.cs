@@ -26,13 +26,21 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetTypeId() => m_TypeId;
 
-        public GeometryObject GetGeometryObjectFromReference(Reference reference) => reference.ElementId == Id ? reference.m_Object : null;
+        // a face's reference gives the face, a reference to the whole element gives the element's geometry
+        public GeometryObject GetGeometryObjectFromReference(Reference reference) =>
+            reference.ElementId != Id ? null : reference.m_Object ?? get_Geometry(new Options { ComputeReferences = true });
 
         // the element's body, each face referenced
         internal void SetBody(params GeometryObject[] body)
         {
             m_Body = body.ToList();
-            foreach (PlanarFace face in m_Body.OfType<Solid>().SelectMany(s => s.m_Faces))
+            ReferenceFaces(m_Body);
+        }
+
+        // the faces of the solids that have no reference yet get one to this element
+        internal void ReferenceFaces(IEnumerable<GeometryObject> geometry)
+        {
+            foreach (PlanarFace face in geometry.OfType<Solid>().SelectMany(s => s.m_Faces).Where(f => f.Reference == null))
                 face.Reference = new Reference(this) { ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_SURFACE, m_Object = face };
         }
     }

@@ -22,7 +22,12 @@ namespace Autodesk.Revit.DB
         public void SetShape(IList<GeometryObject> shape) { m_Shape.Clear(); m_Shape.AddRange(shape); }
         public void SetName(string name) { Name = name; }
 
-        public override GeometryElement get_Geometry(Options options) => new GeometryElement(m_Shape);
+        public override GeometryElement get_Geometry(Options options)
+        {
+            if (options.ComputeReferences)
+                ReferenceFaces(m_Shape);
+            return new GeometryElement(m_Shape);
+        }
     }
 
     public partial class ViewFamilyType : ElementType

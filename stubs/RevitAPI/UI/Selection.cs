@@ -57,12 +57,8 @@ namespace Autodesk.Revit.UI.Selection
                 }
                 GeometryElement geometry = element.get_Geometry(new Options { ComputeReferences = true });
                 foreach (PlanarFace face in (geometry ?? Enumerable.Empty<GeometryObject>()).OfType<Solid>().SelectMany(s => s.m_Faces))
-                {
-                    if (face.Reference == null)
-                        face.Reference = new Reference(element) { ElementReferenceType = ElementReferenceType.REFERENCE_TYPE_SURFACE, m_Object = face };
                     if (filter.AllowReference(face.Reference, face.Origin))
                         yield return face.Reference;
-                }
             }
         }
     }
