@@ -79,6 +79,23 @@ namespace KEO.Tests
         }
 
         [Fact]
+        public void CommandOnAViewThatShowsNothingMakesAnEmptyModel()
+        {
+            UIApplication application = Open();
+            Document document = application.ActiveUIDocument.Document;
+            using (Transaction transaction = new Transaction(document, "hide"))
+            {
+                transaction.Start();
+                document.ActiveView.HideElements(new FilteredElementCollector(document, document.ActiveView.Id).WhereElementIsNotElementType().Select(e => e.Id).ToList());
+                transaction.Commit();
+            }
+            Assert.Equal(Result.Succeeded, Click(application));
+            Assert.Equal("[mini](ОПМ)-(3D)-1", AnalyticalViewEntityManager.GetModelName(document.ActiveView));
+            Assert.Empty(Shapes(document, document.ActiveView));
+            Assert.Empty(Groups(document, document.ActiveView));
+        }
+
+        [Fact]
         public void CommandGathersOnlyWhatTheActiveViewShows()
         {
             UIApplication application = Open();
