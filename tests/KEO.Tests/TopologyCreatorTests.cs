@@ -39,6 +39,16 @@ namespace KEO.Tests
         private static Dictionary<AnalyticalGroup, List<ElementId>> Groups(Document document, View view) => AnalyticalGroupManager.GetAnalyticalGroups(document, view.Id)
             .ToDictionary(AnalyticalGroupEntityManager.GetType, AnalyticalGroupEntityManager.GetMembers);
 
+        private static void Hide(Document document, IEnumerable<Element> elements)
+        {
+            using (Transaction transaction = new Transaction(document, "hide"))
+            {
+                transaction.Start();
+                document.ActiveView.HideElements(elements.Select(e => e.Id).ToList());
+                transaction.Commit();
+            }
+        }
+
         // the group types as numbers, in order: aliased enum members print ambiguously
         private static int[] GroupTypes(params AnalyticalGroup[] types) => types.Select(t => (int)t).OrderBy(t => t).ToArray();
 
@@ -83,12 +93,7 @@ namespace KEO.Tests
         {
             UIApplication application = Open();
             Document document = application.ActiveUIDocument.Document;
-            using (Transaction transaction = new Transaction(document, "hide"))
-            {
-                transaction.Start();
-                document.ActiveView.HideElements(new FilteredElementCollector(document, document.ActiveView.Id).WhereElementIsNotElementType().Select(e => e.Id).ToList());
-                transaction.Commit();
-            }
+            Hide(document, new FilteredElementCollector(document, document.ActiveView.Id).WhereElementIsNotElementType());
             Assert.Equal(Result.Succeeded, Click(application));
             Assert.Equal("[mini](ОПМ)-(3D)-1", AnalyticalViewEntityManager.GetModelName(document.ActiveView));
             Assert.Empty(Shapes(document, document.ActiveView));
@@ -100,13 +105,8 @@ namespace KEO.Tests
         {
             UIApplication application = Open();
             Document document = application.ActiveUIDocument.Document;
-            using (Transaction transaction = new Transaction(document, "hide"))
-            {
-                transaction.Start();
-                document.ActiveView.HideElements(new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_Mass).WhereElementIsNotElementType().Concat(
-                    new FilteredElementCollector(document).OfClass(typeof(Stairs))).Select(e => e.Id).ToList());
-                transaction.Commit();
-            }
+            Hide(document, new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_Mass).WhereElementIsNotElementType().Concat(
+                new FilteredElementCollector(document).OfClass(typeof(Stairs))));
             Click(application);
             Dictionary<int, int> types = CountByType(document, document.ActiveView);
             Assert.False(types.ContainsKey(10));

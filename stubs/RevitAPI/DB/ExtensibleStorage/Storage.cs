@@ -24,7 +24,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
         private FieldBuilder AddField(string name, ContainerType container, Type keyType, Type valueType)
         {
-            if (m_Fields.Any(f => f.Name == name))
+            if (m_Fields.Any(f => f.Field.FieldName == name))
                 throw new ArgumentException("The field \"" + name + "\" is already in the schema.");
             FieldBuilder field = new FieldBuilder(name, container, keyType, valueType);
             m_Fields.Add(field);
@@ -41,7 +41,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
                 throw new InvalidOperationException("A schema with this GUID already exists.");
             Schema schema = new Schema(m_Guid);
             foreach (FieldBuilder field in m_Fields)
-                schema.m_Fields.Add(new Field(field.Name, field.Container, field.KeyType, field.ValueType));
+                schema.m_Fields.Add(field.Field);
             Schema.s_Schemas.Add(m_Guid, schema);
             return schema;
         }
@@ -51,13 +51,11 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         internal FieldBuilder(string name, ContainerType container, Type keyType, Type valueType)
         {
-            Name = name; Container = container; KeyType = keyType; ValueType = valueType;
+            Field = new Field(name, container, keyType, valueType);
         }
 
-        internal string Name { get; }
-        internal ContainerType Container { get; }
-        internal Type KeyType { get; }
-        internal Type ValueType { get; }
+        // the field the schema gets
+        internal Field Field { get; }
 
         public FieldBuilder SetUnitType(UnitType unitType) => this;
     }
