@@ -327,7 +327,6 @@ return y.AngleOnPlaneTo(direction, xYZ);
 internal static double ComputeZenithFromXYZ(XYZ p, XYZ CalcPoint)
 {
 XYZ z = XYZ.BasisZ;
-XYZ xYZ = XYZ.BasisY;
 XYZ direction = p.Subtract(CalcPoint).Normalize();
 return z.AngleTo(direction);
 }
