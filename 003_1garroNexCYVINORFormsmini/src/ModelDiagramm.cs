@@ -113,7 +113,7 @@ public partial class Model : IDisposable
         }
         else
             SetInfoAboutRoomAnalise(TIME);
-        doc.Create.NewGroup(ids).GroupType.Name = "alviria_temp";
+        Module1.NewTempGroup(doc, ids, "alviria_temp");
         ChangeLegendPosition(point, r);
         transaction.Commit();
 

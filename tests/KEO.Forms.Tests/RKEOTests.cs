@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using Autodesk.Revit.DB;
 using Xunit;
 
 namespace KEO.Forms.Tests
@@ -57,7 +58,7 @@ namespace KEO.Forms.Tests
             // with the first coefficient at 1 the table steps the second by 0.4 from 0.1
             equal = false; min = double.MinValue; max = double.MaxValue;
             RKEO.findSegment(r0, 2, 0.35, ref equal, ref min, ref max, true);
-            Assert.Equal(new[] { 0.1, 0.4 }, new[] { min, max });
+            Assert.Equal(new[] { 0.1, 0.5 }, new[] { min, max });
         }
 
         [Fact]
@@ -67,6 +68,12 @@ namespace KEO.Forms.Tests
             RKEO.fillValueOfStructV0(ref r0, ref r0k1);
             Assert.Equal(1.56, RKEO.findr0(r0, 1, 0.5, 0.5));
             Assert.Equal(1.535, RKEO.findr0(r0, 1, 0.5, 0.75), 6);
+            // между строками k1 = 1 и 3 - только ключи строки 1 (0.1, 0.5, 0.9)
+            Assert.Equal(1.27, RKEO.findr0(r0, 2, 0.3, 1), 9);
+            // при нулевой глубине значения растут со вторым коэффициентом
+            Assert.InRange(RKEO.findr0(r0k1, 3, 0.6, 2), RKEO.findr0(r0k1, 3, 0.5, 2), RKEO.findr0(r0k1, 3, 0.7, 2));
+            // глубина между 0 и 0.8 м - доля пути между таблицами
+            Assert.Equal(2.34, RKEO.r0(3, 1, 1.5, 3, UnitUtils.ConvertToInternalUnits(0.4, DisplayUnitType.DUT_METERS)), 9);
         }
 
         [Fact]

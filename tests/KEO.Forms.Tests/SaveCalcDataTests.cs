@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
@@ -39,6 +40,13 @@ namespace KEO.Forms.Tests
                 new[] { "B", "H", "Tw", "D", "Bl", "Br", "Th", "Tl", "Tr", "Pl", "Pr", "TwBalcone", "X", "Y", "Z" }.Select(f => double.Parse(kept.Get<string>(f))));
             Assert.Equal(date, DateTime.Parse(kept.Get<string>("DATE")));
             Assert.Equal(time.ToString(), kept.Get<string>("TIME"));
+
+            // дата, записанная с русскими региональными настройками, читается с другими
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("ru-RU");
+            try { SaveCalcData.RecMyData(entity, data, 3, 2, point, 5, new DateTime(2021, 3, 4), time, 1, 4, 6); }
+            finally { CultureInfo.CurrentCulture = culture; }
+            Assert.Equal(new DateTime(2021, 3, 4), DateTime.Parse(entity.Get<string>("DATE"), new CultureInfo("en-US")));
         }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using Autodesk.Revit.DB;
 using Xunit;
 
@@ -17,6 +19,27 @@ namespace KEO.Forms.Tests
             Assert.Equal(1.0, font.getMaxHeightOfSymbol());
             Assert.NotNull(font.getSymbol('Е'));
             Assert.Null(font.getSymbol('~'));
+        }
+
+        [Fact]
+        public void ArcsAndSubshapesLeaveThePenAtTheirEnds()
+        {
+            string path = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllLines(path, new[]
+            {
+                "*UNIFONT,6,test", "10,0,2,0,0,0",
+                "*65,4,octant", "2,10,(1,001),0",            // дуга в один октант от 0 градусов
+                "*66,5,bulge", "1,4,2,12,(2,0,127),0",       // полуокружность в масштабе 2
+                "*67,3,line", "1,8,(2,0),0",
+                "*68,4,sub", "7,67,8,(1,0),0",               // подформа, затем отрезок
+            });
+            VFont font = new VFont(path);
+            System.IO.File.Delete(path);
+
+            Assert.Equal(Math.Cos(Math.PI / 4) - 1, font.getSymbol('A').Width, 9);
+            Assert.Equal(-2, font.getSymbol('B').pSymb.Min(p => p.V), 9);
+            Assert.Equal(new[] { 0.0, 0, 2, 0, 2, 0, 3, 0, 3, 0 }, Coordinates(font.getSymbol('D')));
+            Assert.Null(new VFont(null).getSymbol('A'));
         }
 
         private static double[] Coordinates(VSymbol symbol)

@@ -26,9 +26,9 @@ namespace KEO.Forms.Tests
         }
 
         [Fact]
-        public void WarningsFromTheAtomViolationOnAreDeleted()
+        public void OnlyTheAtomViolationWarningsAreDeleted()
         {
-            Assert.Equal(new[] { Other }, Left(Other, Atom, Other, Atom));
+            Assert.Equal(new[] { Other, Other }, Left(Other, Atom, Other, Atom));
         }
     }
 }

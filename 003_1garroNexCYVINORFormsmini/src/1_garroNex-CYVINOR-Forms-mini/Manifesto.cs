@@ -25,12 +25,11 @@ class Manifesto
             XYZ end = line.GetEndPoint(1);
 
             XYZ cross;
-            XYZ startn = start.Normalize();
-            XYZ endn = end.Normalize();
-            bool result = startn.IsAlmostEqualTo(endn);
+            XYZ direction = (end - start).Normalize();
+            bool result = end.CrossProduct(start).IsAlmostEqualTo(XYZ.Zero);      // линия на прямой через начало координат
             if (result)
             {
-                  cross = new XYZ(1, 0, 0);
+                  cross = direction.CrossProduct(Math.Abs(direction.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX);
             }
             else
             {
@@ -88,7 +87,7 @@ class Manifesto
                         x += symbol.Width * k;
                   }
             }
-            doc.Create.NewGroup(ids).GroupType.Name = "alviria_temp_manifest";
+            Module1.NewTempGroup(doc, ids, "alviria_temp_manifest");
             return ids;
       }
 }

@@ -27,14 +27,13 @@ class VFont
     public VFont(string path)
     {
         this.heigth = 0;
+        this.pSymbs = new Dictionary<int, VSymbol>();
         if (path != null)
         {
             this.path = path;
-            this.pSymbs = new Dictionary<int, VSymbol>();
-            double scale = 1.0;
             bool pPE = false;
             bool isFirstHeader = true;
-            IEnumerator<string> lines = System.IO.File.ReadLines(this.path).GetEnumerator();
+            using (IEnumerator<string> lines = System.IO.File.ReadLines(this.path).GetEnumerator())
             if (lines.MoveNext())
             {
                 do
@@ -71,6 +70,7 @@ class VFont
                                 }
 
                                 List<string> codes = Module1.SplitConfigLine(definition, ',', '(', ')');
+                                double scale = 1.0;     // масштаб - в пределах формы
                                 double x = 0.0;
                                 double y = 0.0;
                                 double savedX = 0.0;
@@ -141,6 +141,12 @@ class VFont
                                                 else if (point.U < minX)
                                                     minX = point.U;
                                             }
+                                        }
+                                        if (pSymb != null && pSymb.Count > 0)
+                                        {
+                                            // перо - в конец подформы
+                                            x = pSymb[pSymb.Count - 1].U * scale + x;
+                                            y = pSymb[pSymb.Count - 1].V * scale + y;
                                         }
                                     }
                                     else if (code == "8")
@@ -253,7 +259,7 @@ class VFont
                                                     else if (point.U < minX)
                                                         minX = point.U;
                                                 }
-                                                angle = (clockwise ? -30.0 : 30.0) + angle;
+                                                angle = clockwise ? Math.Max(angle - 30.0, endAngle) : Math.Min(angle + 30.0, endAngle);
                                                 if (penDown)
                                                 {
                                                     radians = angle * Math.PI / 180.0;
@@ -307,7 +313,7 @@ class VFont
                                             double endY = double.Parse(values[1]) * scale + y;
                                             double bulge = double.Parse(values[2]);
                                             double chord = Math.Sqrt(Math.Pow(y - endY, 2.0) + Math.Pow(x - endX, 2.0));
-                                            double sagitta = Math.Abs(bulge) * chord / 254.0 * scale;
+                                            double sagitta = Math.Abs(bulge) * chord / 254.0;
                                             double arcRadius = chord * chord / (sagitta * 8.0) + sagitta * 0.5;
                                             double centerOffset = arcRadius - sagitta;
                                             UV middle = new UV((endX + x) * 0.5, (endY + y) * 0.5);

@@ -13,10 +13,10 @@ class WinOffInfoFailure : IFailuresPreprocessor
 	{
 		try
 		{
-			bool b = false;
 			foreach (FailureMessageAccessor f in
 			  failuresAccessor.GetFailureMessages())
 			{
+				bool b = false;
 				if (f.GetFailureDefinitionId()
 				  == BuiltInFailures.GroupFailures
 					 .AtomViolationWhenOnePlaceInstance)

@@ -401,7 +401,7 @@ class RKEO
 
         var v1 = findr0(r0_k1_1, X, M, Y);
 
-        return (findr0(r0_k1_0, X, M, Y) - v1) * Z + v1;
+        return (findr0(r0_k1_0, X, M, Y) - v1) * (Z / UnitUtils.ConvertToInternalUnits(0.8, DisplayUnitType.DUT_METERS)) + v1;
     }
 
     public static void fillValueOfStructV0(ref Dictionary<r0_params, double> r0_1, ref Dictionary<r0_params, double> r0_2) {
@@ -1090,7 +1090,7 @@ class RKEO
             Coefficient1 = 3,
             Coefficient2 = 0.6,
             Coefficient3 = 2
-        }, 1.26);
+        }, 2.26);
         r0_2.Add(new r0_params()
         {
             Coefficient1 = 3,
@@ -1200,7 +1200,7 @@ class RKEO
                         if (k == 0.5 || k == 0.9) { equal = true; }
                     }
 
-                    if (key.Coefficient2 >= k && key.Coefficient2 <= k_max)
+                    if (key.Coefficient1 == 1 && key.Coefficient2 >= k && key.Coefficient2 <= k_max)     // только строки k1 = 1
                     {
                         if (key.Coefficient2 == k) { equal = true; }
                         k_max = key.Coefficient2;

@@ -546,6 +546,8 @@ public partial class Model : IDisposable
         IList<PlanarFace> selectionFacesSet;
         int qq = 0;
         selectionFacesSet = getSelectedFaces(ref qq);
+        if (selectionFacesSet == null)
+            return false;       // нет выбранных граней - нет набора
         FacesSetsDictionary.Add(name, selectionFacesSet);
 
         return true;
@@ -593,8 +595,7 @@ public partial class Model : IDisposable
                             idsForGroup.Add(ds.Id);
                         }
                     }
-                    GroupType gt = doc.Create.NewGroup(idsForGroup).GroupType;
-                    gt.Name = "alviria_temp_facesset";
+                    Module1.NewTempGroup(doc, idsForGroup, "alviria_temp_facesset");
                     t.Commit();
                 }
             }

@@ -467,7 +467,8 @@ return GeometryCreationUtilities.CreateRevolvedGeometry(frame, list, 0.0, 2.0 * 
 
 internal static BitmapFrame GetIcon(string _IconPath)
 {
-return BitmapDecoder.Create(File.OpenText(_IconPath).BaseStream, BitmapCreateOptions.None, BitmapCacheOption.None).Frames[0];
+using (Stream stream = File.OpenRead(_IconPath))
+return BitmapDecoder.Create(stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
 }
 
 internal static void SKPSoftEnableAutoActivation()
@@ -592,7 +593,7 @@ string text4 = "" + kn;
         }
         else if (s[index] == k0)
         {
-        s = s.Substring(1);
+        s = s.Substring(index + 1);
         bool closed = false;
         int position = 0;
           while (position < s.Length && !closed)

@@ -27,7 +27,7 @@ public partial class Model : IDisposable
                 foreach (Element element in collector.OfClass(typeof(Group)).ToElements())
                 {
                     Group group = (Group)element;
-                    if (group.GroupType.Name == "alviria_temp_facesset")
+                    if (group.GroupType.Name.StartsWith("alviria_temp_facesset"))
                     {
                         doc.Delete(element.Id);
                     }

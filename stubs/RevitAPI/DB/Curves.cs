@@ -265,7 +265,20 @@ namespace Autodesk.Revit.DB
         internal override bool IsDependentOn(ElementId id) => id == GroupId;
     }
 
-    public partial class GroupType : ElementType { }
+    public partial class GroupType : ElementType
+    {
+        // a group type's name is unique in its document
+        public override string Name
+        {
+            get => base.Name;
+            set
+            {
+                if (Document != null && Document.AllElements.OfType<GroupType>().Any(t => t != this && t.Name == value))
+                    throw new ArgumentException("The name is already in use.", nameof(value));
+                base.Name = value;
+            }
+        }
+    }
 
     public partial class Group : Element
     {
@@ -301,6 +314,8 @@ namespace Autodesk.Revit.Creation
         // a group of the elements, of a new group type
         public Group NewGroup(ICollection<ElementId> elementIds)
         {
+            if (elementIds.Count == 0)
+                throw new ArgumentException("There are no elements to group.", nameof(elementIds));
             GroupType type = m_Document.AddElement(new GroupType { Name = "Группа " + (m_Document.AllElements.OfType<GroupType>().Count() + 1) });
             Group group = m_Document.AddElement(new Group { GroupType = type });
             foreach (ElementId id in elementIds)

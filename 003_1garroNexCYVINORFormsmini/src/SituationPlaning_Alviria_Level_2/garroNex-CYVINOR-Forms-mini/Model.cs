@@ -60,8 +60,7 @@ using static ZenveRix.garroNexCYVINORForms;
 
                 Autodesk.Revit.DB.ElementId id = CreateElement(list3);
                 doc.ActiveView.SetElementOverrides(id, color_pink);
-                Autodesk.Revit.DB.Group gr = doc.Create.NewGroup(cliEl);
-                gr.GroupType.Name = "alviria_temp";
+                Module1.NewTempGroup(doc, cliEl, "alviria_temp");
 
                 transaction.Commit();
                 GC.KeepAlive(this);

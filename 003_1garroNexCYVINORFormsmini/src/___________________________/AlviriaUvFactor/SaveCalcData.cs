@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
@@ -59,7 +60,7 @@ namespace ZenveRix
             entity.Set<string>("Y", data.Y.ToString());
             entity.Set<string>("Z", data.Z.ToString());
             entity.Set<string>("TS", typeOfSky.ToString());
-            entity.Set<string>("DATE", dt.ToString());
+            entity.Set<string>("DATE", dt.ToString("o", CultureInfo.InvariantCulture));
             entity.Set<string>("TIME", ts.ToString());
             entity.Set<string>("VAL", typeOfValue.ToString());
             entity.Set<string>("WM1", wnd.ToString());
@@ -82,31 +83,32 @@ namespace ZenveRix
             {
                 // построение списка
                 data1 = new EntityData();
-                data1.coord = new DB.UV(double.Parse(coord_list_u[i]), double.Parse(coord_list_v[i]));
+                data1.coord = new DB.UV(ParseNumber(coord_list_u[i]), ParseNumber(coord_list_v[i]));
                 data1.id_face = int.Parse(id_face_list[i]);
-                data1.value = double.Parse(value_list[i]);
+                data1.value = ParseNumber(value_list[i]);
                 diagrammDATA.Add(data1);
 
             }
-            *stepgrid = double.Parse(entity.Get<string>("STEPGRID"));
+            *stepgrid = ParseNumber(entity.Get<string>("STEPGRID"));
             *typeOfSvetoproem = int.Parse(entity.Get<string>("TSP"));
-            data.B = double.Parse(entity.Get<string>("B"));
-            data.H = double.Parse(entity.Get<string>("H"));
-            data.Tw = double.Parse(entity.Get<string>("Tw"));
-            data.D = double.Parse(entity.Get<string>("D"));
-            data.Bl = double.Parse(entity.Get<string>("Bl"));
-            data.Br = double.Parse(entity.Get<string>("Br"));
-            data.Th = double.Parse(entity.Get<string>("Th"));
-            data.Tl = double.Parse(entity.Get<string>("Tl"));
-            data.Tr = double.Parse(entity.Get<string>("Tr"));
-            data.Pl = double.Parse(entity.Get<string>("Pl"));
-            data.Pr = double.Parse(entity.Get<string>("Pr"));
-            data.TwBalcone = double.Parse(entity.Get<string>("TwBalcone"));
-            data.X = double.Parse(entity.Get<string>("X"));
-            data.Y = double.Parse(entity.Get<string>("Y"));
-            data.Z = double.Parse(entity.Get<string>("Z"));
+            data.B = ParseNumber(entity.Get<string>("B"));
+            data.H = ParseNumber(entity.Get<string>("H"));
+            data.Tw = ParseNumber(entity.Get<string>("Tw"));
+            data.D = ParseNumber(entity.Get<string>("D"));
+            data.Bl = ParseNumber(entity.Get<string>("Bl"));
+            data.Br = ParseNumber(entity.Get<string>("Br"));
+            data.Th = ParseNumber(entity.Get<string>("Th"));
+            data.Tl = ParseNumber(entity.Get<string>("Tl"));
+            data.Tr = ParseNumber(entity.Get<string>("Tr"));
+            data.Pl = ParseNumber(entity.Get<string>("Pl"));
+            data.Pr = ParseNumber(entity.Get<string>("Pr"));
+            data.TwBalcone = ParseNumber(entity.Get<string>("TwBalcone"));
+            data.X = ParseNumber(entity.Get<string>("X"));
+            data.Y = ParseNumber(entity.Get<string>("Y"));
+            data.Z = ParseNumber(entity.Get<string>("Z"));
             *typeOfSky = int.Parse(entity.Get<string>("TS"));
-            *dt =  DateTime.Parse(entity.Get<string>("DATE"));
+            string dateStr = entity.Get<string>("DATE");     // дата прежних версий - в формате машины, где она записана
+            *dt = DateTime.TryParseExact(dateStr, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime date) ? date : DateTime.Parse(dateStr);
             string tempStr = entity.Get<string>("TIME");
             *ts = LightingPanel.ParseTime(tempStr);
             *typeOfValue = int.Parse(entity.Get<string>("VAL"));
@@ -117,6 +119,12 @@ namespace ZenveRix
 
 
         }
+        // число, записанное ToString() в культуре любой машины: десятичный разделитель - точка или запятая
+        static double ParseNumber(string s)
+        {
+            return double.Parse(s.Replace(',', '.'), CultureInfo.InvariantCulture);
+        }
+
         public static Schema GetMySchema()
         {
             Schema schema = Schema.Lookup(SaveCalcData.MySchemaGUID);

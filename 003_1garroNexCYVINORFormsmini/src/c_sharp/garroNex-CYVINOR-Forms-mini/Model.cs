@@ -78,7 +78,7 @@ public partial class Model : IDisposable
                     foreach (Element elem in new FilteredElementCollector(doc, doc.ActiveView.Id).OfClass(typeof(Group)).ToElements())
                     {
                         Group grp = (Group)elem;
-                        if (grp.GroupType.Name == "alviria_temp")
+                        if (grp.GroupType.Name.StartsWith("alviria_temp"))
                         {
                             doc.Delete(elem.Id);
                         }
@@ -89,7 +89,7 @@ public partial class Model : IDisposable
                         {
                             doc.Delete(elem.Id);
                         }
-                        if (elem.Name == "alviria_temp_sp")
+                        else if (elem.Name == "alviria_temp_sp")
                         {
                             doc.Delete(elem.Id);
                         }
@@ -139,7 +139,7 @@ public partial class Model : IDisposable
                 {
                     foreach (Element elem in new FilteredElementCollector(doc, doc.ActiveView.Id).OfClass(typeof(Group)).ToElements())
                     {
-                        if (((Group)elem).GroupType.Name == "alviria_temp_manifest")
+                        if (((Group)elem).GroupType.Name.StartsWith("alviria_temp_manifest"))
                         {
                             doc.Delete(elem.Id);
                         }

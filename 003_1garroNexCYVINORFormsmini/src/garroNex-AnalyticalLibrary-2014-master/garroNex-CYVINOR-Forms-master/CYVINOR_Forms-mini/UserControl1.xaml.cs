@@ -71,7 +71,7 @@ using Autodesk.Revit.DB.Visual;
                     return RD_point;
                 else
                 {
-                    RD_point = getIntersectionResult(resultArr, 1);
+                    RD_point = getIntersectionResult(resultArr2, 1);
 
                     if (RD_point != null)
                     {
@@ -98,7 +98,7 @@ using Autodesk.Revit.DB.Visual;
                     return RD_RT_point;
                 else
                 {
-                    RD_RT_point = getIntersectionResult(resultArr, 1);
+                    RD_RT_point = getIntersectionResult(resultArr3, 1);
 
                     if (RD_RT_point != null)
                     {
@@ -125,7 +125,7 @@ using Autodesk.Revit.DB.Visual;
                     return LT_RT_point;
                 else
                 {
-                    LT_RT_point = getIntersectionResult(resultArr, 1);
+                    LT_RT_point = getIntersectionResult(resultArr4, 1);
 
                     if (LT_RT_point != null)
                     {
@@ -180,7 +180,7 @@ using Autodesk.Revit.DB.Visual;
                 if (dx != 0 && dy != 0 && dz != 0)
                 {
                     double r = (py - y1) / dy;
-                    if (((px - x1) / dx == r) && (r == (pz - z1) / dz))
+                    if ((Math.Abs((px - x1) / dx - r) < 1e-9) && (Math.Abs(r - (pz - z1) / dz) < 1e-9))
                     {
                         if (distance1 < distance2)
                             return item.GetEndPoint(0);
@@ -188,11 +188,11 @@ using Autodesk.Revit.DB.Visual;
                             return item.GetEndPoint(1);
                     }
                     else
-                        return point;
+                        continue;
                 }
                 else
                 {
-                    if ((px - x1 == (py - y1)) && ((py - y1) == (pz - z1)))
+                    if (new XYZ(px - x1, py - y1, pz - z1).CrossProduct(new XYZ(dx, dy, dz)).IsAlmostEqualTo(XYZ.Zero))     // точка на прямой ребра
                     {
                         if (distance1 < distance2)
                             return item.GetEndPoint(0);
@@ -200,10 +200,10 @@ using Autodesk.Revit.DB.Visual;
                             return item.GetEndPoint(1);
                     }
                     else
-                        return point;
+                        continue;
                 }
             }
-            return null;
+            return point;
         }
 
         private List<XYZ> allPointInPolygon(List<XYZ> tt, List<XYZ> tt2, Plane plane0)
@@ -431,7 +431,7 @@ using Autodesk.Revit.DB.Visual;
                         double d_new = param.D;
 
                         XYZ XVect = new XYZ(ox.X, ox.Y, 0);
-                        XVect.Normalize();
+                        XVect = XVect.Normalize();
 
                         if (ox.IsAlmostEqualTo(XYZ.BasisZ))
                         {

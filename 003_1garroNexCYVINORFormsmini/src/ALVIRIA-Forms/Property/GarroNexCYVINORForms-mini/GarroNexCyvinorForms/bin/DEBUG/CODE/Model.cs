@@ -113,6 +113,7 @@ public partial class Model : IDisposable
         cellsAboutPlanarFace = new Dictionary<PlanarFace, Dictionary<Cell, double>>();
         dictionary3 = new Dictionary<Solid, Dictionary<PlanarFace, Dictionary<Cell, double>>>();
         solid2 = getSolidForPlanarFace(selectFace[0]);
+        ElementId solid2Id = getSolid_ElementIdForPlanarFace(selectFace[0]);     // геометрия читается каждый раз заново: грани - по элементу
         int num2 = selectFace.Count;
         num = 0;
         plSkyIllumination = 0.0;
@@ -134,10 +135,11 @@ public partial class Model : IDisposable
             {
                 PlanarFace current = enumerator.Current;
                 Solid solid3 = getSolidForPlanarFace(current);
-                if (solid3 != solid2)
+                if (getSolid_ElementIdForPlanarFace(current) != solid2Id)
                 {
                     dictionary3.Add(solid2, cellsAboutPlanarFace);
                     solid2 = solid3;
+                    solid2Id = getSolid_ElementIdForPlanarFace(current);
                     cellsAboutPlanarFace = new Dictionary<PlanarFace, Dictionary<Cell, double>>();
                 }
                 int index = FACES.IndexOf(current);
@@ -189,7 +191,7 @@ public partial class Model : IDisposable
                 cellsAboutPlanarFace.Add(current, dictionary2);
                 if (num == num2 - 1)
                 {
-                    dictionary3.Add(solid3, cellsAboutPlanarFace);
+                    dictionary3.Add(solid2, cellsAboutPlanarFace);
                 }
                 num++;
                 ElementForIntersect.Add(item);
@@ -261,7 +263,11 @@ public partial class Model : IDisposable
         ModelLine modelLine;
         Plane plane;
         SketchPlane skPlane;
-        plane = Plane.CreateByNormalAndOrigin(line.GetEndPoint(1).CrossProduct(endPoint), endPoint);
+        XYZ normal = line.GetEndPoint(1).CrossProduct(endPoint);
+        XYZ direction = (line.GetEndPoint(1) - endPoint).Normalize();
+        if (normal.IsAlmostEqualTo(XYZ.Zero))      // линия на прямой через начало координат
+            normal = direction.CrossProduct(Math.Abs(direction.Z) < 0.9 ? XYZ.BasisZ : XYZ.BasisX);
+        plane = Plane.CreateByNormalAndOrigin(normal, endPoint);
         skPlane = SketchPlane.Create(doc, plane);
         modelLine = (ModelLine)doc.Create.NewModelCurve(line, skPlane);
         View view = doc.ActiveView;
