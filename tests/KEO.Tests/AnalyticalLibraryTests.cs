@@ -180,5 +180,21 @@ namespace KEO.Tests
             Assert.Null(document.GetElement(shown.Id));
             Assert.NotNull(document.GetElement(hidden.Id));
         }
+
+        [Fact]
+        public void ClearingOneDocumentKeepsTheViewsOfAnother()
+        {
+            Document document = new Document();
+            Document other = new Document();
+            View3D view = TestModel.NewView(document, "A");
+            View3D kept = TestModel.NewView(other, "A");
+            AnalyticalViewsDataBase.Add(document, view);
+            AnalyticalViewsDataBase.Add(other, kept);
+
+            new Transaction(document, "test").Start();
+            Assert.True(AnalyticalViewsDataBase.Clear(document));
+            Assert.Null(document.GetElement(view.Id));
+            Assert.Same(kept, AnalyticalViewsDataBase.Get(other, kept.Id));
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace ZenveRix
                 }
             }
 
-            s_AnalyticalViewsMap.Clear();
+            s_AnalyticalViewsMap[document].Clear();
 
             return true;
         }
