@@ -127,6 +127,7 @@ namespace KEO.Tests
 
             AnalyticalObjectsDataBase.Initialize(document);
             Assert.Equal(new[] { kept.Id }, AnalyticalObjectsDataBase.GetAnalyticalObjects(document).Keys);
+            Assert.Null(document.GetElement(orphan.Id));
 
             Assert.True(AnalyticalObjectsDataBase.Remove(document, kept.Id));
             Assert.Null(document.GetElement(kept.Id));

@@ -48,7 +48,7 @@ namespace ZenveRix
 						}
 						else
 						{
-							Remove(document, ds.Id);
+							document.Delete(ds.Id);
 						}
 					}
 				}

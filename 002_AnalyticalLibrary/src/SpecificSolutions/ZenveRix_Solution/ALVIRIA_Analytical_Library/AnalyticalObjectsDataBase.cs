@@ -53,7 +53,7 @@ namespace ZenveRix
                         else
                         {
                             // something wrong
-                            Remove(document, directShape.Id);
+                            document.Delete(directShape.Id);
                         }
                     }
                 }
