@@ -168,7 +168,7 @@ namespace KEO.Tests
 
             Assert.Equal("Модель [mini]", view.Name);
             Assert.Equal(2, view.get_Parameter(BuiltInParameter.VIEW_DISCIPLINE).AsInteger());
-            Assert.Equal(7, view.get_Parameter(BuiltInParameter.VIEW_DETAIL_LEVEL).AsInteger());
+            Assert.Equal(3, view.get_Parameter(BuiltInParameter.VIEW_DETAIL_LEVEL).AsInteger());
             Assert.Equal(parent.Id, AnalyticalViewEntityManager.GetParentViewId(view));
             Assert.Equal("Модель [mini]", AnalyticalViewEntityManager.GetModelName(view));
             Assert.False(string.IsNullOrEmpty(AnalyticalViewEntityManager.GetCreationDateTime(view)));

@@ -101,7 +101,7 @@ namespace ZenveRix
 
                         analyticalView3d.Name = newViewName;
                         analyticalView3d.get_Parameter(BuiltInParameter.VIEW_DISCIPLINE).Set(2);
-                        analyticalView3d.get_Parameter(BuiltInParameter.VIEW_DETAIL_LEVEL).Set(7);
+                        analyticalView3d.get_Parameter(BuiltInParameter.VIEW_DETAIL_LEVEL).Set(3);
                     }
                 }
 
