@@ -22,10 +22,12 @@ namespace ZenveRix
                     }
                 }
 
+                bool removed = true;
                 foreach (var dataStorage in dataStorageElements)
                 {
-                    AnalyticalGroupsDataBase.Remove(document, dataStorage.Id);
+                    removed &= AnalyticalGroupsDataBase.Remove(document, dataStorage.Id);
                 }
+                return removed;
             }
             return false;
         }
@@ -54,7 +56,11 @@ namespace ZenveRix
             {
                 DataStorage newDataStorageElement = DataStorage.Create(document);
 
-                AnalyticalGroupEntityManager.CreateEntity(newDataStorageElement, analyticalGroupType, targetViewId, members);
+                if (!AnalyticalGroupEntityManager.CreateEntity(newDataStorageElement, analyticalGroupType, targetViewId, members))
+                {
+                    document.Delete(newDataStorageElement.Id);
+                    return null;
+                }
 
                 AnalyticalGroupsDataBase.Add(document, newDataStorageElement);
 
@@ -62,8 +68,8 @@ namespace ZenveRix
             }
             catch (Exception exc)
             {
+                throw;
             }
-            return null;
         }
 
         public static DataStorage CreateAnalyticalGroup(Document document, AnalyticalGroup analyticalGroupType, ElementId targetViewId)
@@ -72,7 +78,11 @@ namespace ZenveRix
             {
                 DataStorage newDataStorageElement = DataStorage.Create(document);
 
-                AnalyticalGroupEntityManager.CreateEntity(newDataStorageElement, analyticalGroupType, targetViewId);
+                if (!AnalyticalGroupEntityManager.CreateEntity(newDataStorageElement, analyticalGroupType, targetViewId))
+                {
+                    document.Delete(newDataStorageElement.Id);
+                    return null;
+                }
 
                 AnalyticalGroupsDataBase.Add(document, newDataStorageElement);
 
@@ -80,8 +90,8 @@ namespace ZenveRix
             }
             catch (Exception exc)
             {
+                throw;
             }
-            return null;
         }
     }
 }
