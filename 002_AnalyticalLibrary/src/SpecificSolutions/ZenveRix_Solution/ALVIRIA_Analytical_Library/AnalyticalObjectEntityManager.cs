@@ -392,6 +392,7 @@ namespace ZenveRix
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
         }
@@ -423,6 +424,7 @@ namespace ZenveRix
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
         }
