@@ -65,6 +65,7 @@ namespace KEO.Tests
             Assert.Equal(parent.Id, AnalyticalViewEntityManager.GetParentViewId(view));
             Assert.Equal("[mini](ОПМ)-(3D)-1", AnalyticalViewEntityManager.GetModelName(view));
             Assert.Equal((int)AnalyticalModelType.AMT_SpacePlaning, AnalyticalViewEntityManager.GetModelTypeProperty(view));
+            Assert.DoesNotContain(document.Application.Documents, d => d != document);   // the family documents read are closed
             Assert.Equal(new Dictionary<int, int> { { 1, 1 }, { 2, 1 }, { 3, 1 }, { 4, 1 }, { 5, 1 }, { 6, 1 }, { 8, 2 }, { 9, 4 }, { 10, 1 } }, CountByType(document, view));
 
             DirectShape glass = Shapes(document, view).Single(s => AnalyticalObjectEntityManager.GetObjectType(s) == (int)AnalyticalObjectType.Glass);

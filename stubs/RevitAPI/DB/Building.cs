@@ -142,9 +142,9 @@ namespace Autodesk.Revit.DB
         public Transform GetTransform() => m_Transform;
         public Transform GetTotalTransform() => m_Transform;
 
-        // the symbol's geometry, that of the family document, placed by the instance's transform
+        // the symbol's geometry, that of the family as loaded in the project, placed by the instance's transform
         public override GeometryElement get_Geometry(Options options) => new GeometryElement(new[] { new GeometryInstance(
-            new GeometryElement(Symbol.Family.m_FamilyDocument.AllElements.SelectMany(e => e.m_Body ?? new List<GeometryObject>())), m_Transform) });
+            new GeometryElement(Symbol.Family.m_Body), m_Transform) });
     }
 
     public partial class Material : Element
@@ -162,7 +162,16 @@ namespace Autodesk.Revit.DB
 
     public partial class Document
     {
-        public Document EditFamily(Family family) => family.m_FamilyDocument;
+        // the family's document, open in the project's application until it is closed
+        public Document EditFamily(Family family)
+        {
+            family.m_FamilyDocument.m_Application = Application;
+            if (!Application.Documents.Contains(family.m_FamilyDocument))
+                Application.Documents.Add(family.m_FamilyDocument);
+            return family.m_FamilyDocument;
+        }
+
+        public bool Close(bool saveModified) => Application.Documents.Remove(this);
 
         public void Paint(ElementId elementId, Face face, ElementId materialId)
         {
@@ -237,20 +246,27 @@ namespace Autodesk.Revit.DB
                 m_Transform = transform, FromRoom = roomAt(center + wall.Orientation * (t + 0.5)), ToRoom = roomAt(center - wall.Orientation * (t + 0.5)) });
         }
 
-        // a family of the category, its document holding the body and the glass or panel (with its own material)
+        // a family of the category, its document holding the body and the glass or panel (with its own material);
+        // loaded in the project, its geometry takes the project's material of that name, under the project's id
         private void AddFamily(BuiltInCategory category, string name, Solid body, Solid pane = null)
         {
             Document familyDocument = new Document(name);
             FreeFormElement.Create(familyDocument, body).Category = Category.GetCategory(familyDocument, category);
+            List<GeometryObject> loaded = new List<GeometryObject> { body };
             if (pane != null)
             {
                 bool window = category == BuiltInCategory.OST_Windows;
-                ElementId material = Material.Create(familyDocument, window ? "Стекло" : "Полотно");
+                string materialName = window ? "Стекло" : "Полотно";
+                ElementId material = Material.Create(familyDocument, materialName);
                 foreach (PlanarFace face in pane.m_Faces)
                     face.MaterialElementId = material;
                 FreeFormElement.Create(familyDocument, pane).Category = Category.GetCategory(familyDocument, (BuiltInCategory)(window ? -2000016 : -2000025));
+                Solid projectPane = pane.Transformed(Transform.CreateTranslation(XYZ.Zero));
+                ElementId projectMaterial = AllElements.OfType<Material>().FirstOrDefault(m => m.Name == materialName)?.Id ?? Material.Create(this, materialName);
+                projectPane.m_Faces.ForEach(f => f.MaterialElementId = projectMaterial);
+                loaded.Add(projectPane);
             }
-            Family family = AddElement(new Family { Name = name, m_FamilyDocument = familyDocument });
+            Family family = AddElement(new Family { Name = name, m_FamilyDocument = familyDocument, m_Body = loaded });
             AddElement(new FamilySymbol { Name = name, Family = family, Category = Category.GetCategory(this, category) });
         }
     }

@@ -49,40 +49,56 @@ namespace ZenveRix.Analysis
 
                 Family family = window.Symbol.Family;
 
-                // заполняем геометрию
+                // документ семейства, открытый для чтения, закрывается без сохранения
 
-                foreach (Element familyElement in new FilteredElementCollector(document.EditFamily(family)).
-                    OfCategory((BuiltInCategory)WindowGlassCategoryId).ToElements())
+                Document familyDocument = document.EditFamily(family);
+
+                try
                 {
-                    foreach (GeometryObject geometryObject in familyElement.get_Geometry(options))
+                    // заполняем геометрию
+
+                    foreach (Element familyElement in new FilteredElementCollector(familyDocument).
+                        OfCategory((BuiltInCategory)WindowGlassCategoryId).ToElements())
                     {
-                        if (geometryObject.GetType() == typeof(Solid))
+                        foreach (GeometryObject geometryObject in familyElement.get_Geometry(options))
                         {
-                            // получаем все материалы стекла, у которого тип объекта устанавливается обязательно как "Стекло"
-
-                            foreach (Face face in ((Solid)geometryObject).Faces)
+                            if (geometryObject.GetType() == typeof(Solid))
                             {
-                                if (face != null)
+                                // получаем все материалы стекла, у которого тип объекта устанавливается обязательно как "Стекло"
+
+                                foreach (Face face in ((Solid)geometryObject).Faces)
                                 {
-                                    // получаем ID материала
-
-                                    ElementId materialID = face.MaterialElementId;
-
-                                    // проверяем, есть ли материал в коллекции
-
-                                    if (materialID != ElementId.InvalidElementId)
+                                    if (face != null)
                                     {
-                                        if (!materialIDs.Contains(materialID))
-                                        {
-                                            // запоминаем ID материала для будущего сравнения, так как на 1 объекте может быть несколько лицевых сторон с разными материалами
+                                        // получаем ID материала
 
-                                            materialIDs.Add(materialID);
+                                        ElementId materialID = face.MaterialElementId;
+
+                                        // проверяем, есть ли материал в коллекции
+
+                                        if (materialID != ElementId.InvalidElementId)
+                                        {
+                                            if (!materialIDs.Contains(materialID))
+                                            {
+                                                // запоминаем ID материала для будущего сравнения, так как на 1 объекте может быть несколько лицевых сторон с разными материалами
+
+                                                materialIDs.Add(materialID);
+                                            }
                                         }
                                     }
                                 }
                             }
                         }
                     }
+
+                    // у материалов семейства в проекте другие ID: берем материалы проекта с теми же именами
+
+                    materialIDs = new FilteredElementCollector(document).OfClass(typeof(Material)).
+                        Where(material => materialIDs.Any(id => familyDocument.GetElement(id).Name == material.Name)).Select(material => material.Id).ToList();
+                }
+                finally
+                {
+                    familyDocument.Close(false);
                 }
 
                 // если нет материалов
@@ -172,20 +188,31 @@ namespace ZenveRix.Analysis
 
                 Family family = door.Symbol.Family;
 
-                // составляем список геометрии панели двери
+                // документ семейства, открытый для чтения, закрывается без сохранения
 
-                foreach (Element familyElement in new FilteredElementCollector(document.EditFamily(family)).
-                    OfCategory((BuiltInCategory)DoorPanelCategoryId).ToElements())
+                Document familyDocument = document.EditFamily(family);
+
+                try
                 {
-                    foreach (GeometryObject geometryObject in familyElement.get_Geometry(options))
-                    {
-                        if (geometryObject.GetType() == typeof(Solid))
-                        {
-                            // добавляем геометрию в список
+                    // составляем список геометрии панели двери
 
-                            appropriatedGeometry.Add(SolidUtils.CreateTransformed((Solid)geometryObject, door.GetTotalTransform()));
+                    foreach (Element familyElement in new FilteredElementCollector(familyDocument).
+                        OfCategory((BuiltInCategory)DoorPanelCategoryId).ToElements())
+                    {
+                        foreach (GeometryObject geometryObject in familyElement.get_Geometry(options))
+                        {
+                            if (geometryObject.GetType() == typeof(Solid))
+                            {
+                                // добавляем геометрию в список
+
+                                appropriatedGeometry.Add(SolidUtils.CreateTransformed((Solid)geometryObject, door.GetTotalTransform()));
+                            }
                         }
                     }
+                }
+                finally
+                {
+                    familyDocument.Close(false);
                 }
 
                 // возвращаем список
