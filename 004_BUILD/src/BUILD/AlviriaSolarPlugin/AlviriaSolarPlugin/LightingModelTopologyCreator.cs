@@ -250,7 +250,7 @@ namespace ZenveRix
                         {
                             objectType = "Оболочка помещения";
                         }
-                        else if (analyticalType == (int)AnalyticalModelType.Window)
+                        else if (analyticalType == (int)AnalyticalObjectType.AOT_Door)
                         {
                             objectType = "Двери";
                         }
@@ -266,7 +266,7 @@ namespace ZenveRix
                         {
                             objectType = "Лестница";
                         }
-                        else if (analyticalType == (int)AnalyticalModelType.Panel)
+                        else if (analyticalType == (int)AnalyticalObjectType.AOT_Window)
                         {
                             objectType = "Окно";
                         }
