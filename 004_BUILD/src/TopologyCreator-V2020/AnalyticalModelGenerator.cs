@@ -364,6 +364,7 @@ namespace ZenveRix
             if (geo == null) return null;
 
             var t_minmax = GetMinMax(geo);
+            if (t_minmax == null) return null;
             var t = t_minmax.Item1;
             var t2 = t_minmax.Item2;
             var wallHeight = t2.Z-t.Z;

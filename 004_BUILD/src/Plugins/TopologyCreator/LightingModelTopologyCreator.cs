@@ -11,15 +11,15 @@ namespace ZenveRix
     {
         private Tuple<XYZ, XYZ> GetMinMax(GeometryElement _Geometry)
         {
-            double num = double.MaxValue;
-            double num2 = double.MaxValue;
-            double num3 = double.MaxValue;
-            double num4 = double.MinValue;
-            double num5 = double.MinValue;
-            double num6 = double.MinValue;
+            double num = 2147483647.0;
+            double num2 = 2147483647.0;
+            double num3 = 2147483647.0;
+            double num4 = -2147483648.0;
+            double num5 = -2147483648.0;
+            double num6 = -2147483648.0;
             foreach (GeometryObject item in _Geometry)
             {
-                if (item.GetType() == typeof(Autodesk.Revit.DB.Face))
+                if (item is Autodesk.Revit.DB.Face)
                 {
                     Autodesk.Revit.DB.Face face = (Autodesk.Revit.DB.Face)item;
                     Tuple<XYZ, XYZ> faceMinMax = GetFaceMinMax(face);
@@ -73,7 +73,7 @@ namespace ZenveRix
                     num6 = (new double[3] { num6, curveMinMax.Item1.Z, curveMinMax.Item2.Z }).Max();
                     continue;
                 }
-                if (item.GetType() == typeof(Autodesk.Revit.DB.Curve))
+                if (item is Autodesk.Revit.DB.Curve)
                 {
                     Autodesk.Revit.DB.Curve curve2 = (Autodesk.Revit.DB.Curve)(object)item;
                     Tuple<XYZ, XYZ> curveMinMax2 = GetCurveMinMax(curve2);

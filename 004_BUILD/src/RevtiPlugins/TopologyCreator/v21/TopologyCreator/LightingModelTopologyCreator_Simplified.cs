@@ -16,7 +16,7 @@ namespace ZenveRix
 
             foreach (var geometry in geometryList)
             {
-                if (geometry.GetType() == typeof(Face))
+                if (geometry is Face)
                 {
                     Face face = (Face)geometry;
 
@@ -73,7 +73,7 @@ namespace ZenveRix
                     yMax = new[] { yMax, pp.Item1.Y, pp.Item2.Y }.Max();
                     zMax = new[] { zMax, pp.Item1.Z, pp.Item2.Z }.Max();
                 }
-                else if (geometry.GetType() == typeof(Curve))
+                else if (geometry is Curve)
                 {
                     Curve curve = (Curve)geometry;
 
