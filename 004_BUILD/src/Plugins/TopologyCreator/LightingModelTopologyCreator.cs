@@ -316,11 +316,11 @@ namespace ZenveRix
 
         private static void CreateProjectParameter(Autodesk.Revit.DB.Document document, string parameterName, BuiltInParameterGroup parameterGroup, ParameterType parameterType, bool instance, IEnumerable<Autodesk.Revit.DB.Category> categoryList)
         {
+            string sharedParametersFilename = document.Application.SharedParametersFilename;
+            string text = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".txt");
             try
             {
                 Binding binding;
-                string sharedParametersFilename = document.Application.SharedParametersFilename;
-                string text = Path.GetTempFileName() + ".txt";
                 File.WriteAllText(text, "");
                 document.Application.SharedParametersFilename = text;
                 Autodesk.Revit.DB.CategorySet categorySet = ToCategorySet(document, categoryList);
@@ -334,12 +334,15 @@ namespace ZenveRix
                     binding = document.Application.Create.NewTypeBinding(categorySet);
                 }
                 document.ParameterBindings.Insert(definition, binding, parameterGroup);
-                document.Application.SharedParametersFilename = sharedParametersFilename;
-                File.Delete(text);
             }
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                document.Application.SharedParametersFilename = sharedParametersFilename;
+                File.Delete(text);
             }
         }
 
