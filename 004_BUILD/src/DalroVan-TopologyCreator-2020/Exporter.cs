@@ -60,6 +60,8 @@ namespace ZenveRix
                                     }
                                     catch (Exception)
                                     {
+                                        // not united: the solid still counts by its own extent
+                                        Lines.Add(SolidUtils.CreateTransformed(solid, transfINV));
                                     }
                                 }
                             }
@@ -84,6 +86,8 @@ namespace ZenveRix
                             }
                             catch (Exception)
                             {
+                                // not united: the solid still counts by its own extent
+                                Lines.Add(SolidUtils.CreateTransformed(solid, transfINV));
                             }
                         }
                     }
@@ -177,6 +181,8 @@ namespace ZenveRix
                                     }
                                     catch (Exception)
                                     {
+                                        // not united: the solid still counts by its own extent
+                                        Lines.Add(SolidUtils.CreateTransformed(solid, transfINV));
                                     }
                                 }
                             }
@@ -201,6 +207,8 @@ namespace ZenveRix
                             }
                             catch (Exception)
                             {
+                                // not united: the solid still counts by its own extent
+                                Lines.Add(SolidUtils.CreateTransformed(solid, transfINV));
                             }
                         }
                     }

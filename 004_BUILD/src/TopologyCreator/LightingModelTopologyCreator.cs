@@ -337,7 +337,6 @@ namespace ZenveRix
                                                 try
                                                 {
                                                     doorDirectShape.SetShape(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.DoorPanel].Id));
-                                                    continue;
                                                 }
                                                 catch (Exception)
                                                 {
@@ -345,6 +344,7 @@ namespace ZenveRix
                                                     ElementId idToRemove = doorDirectShape.Id;
                                                     AnalyticalObjectsDataBase.Remove(m_Document, idToRemove);
                                                 }
+                                                continue;
                                             }
                                         }
                                         else if (geomNormal.IsAlmostEqualTo(wallNormal.Negate()))

@@ -558,7 +558,7 @@ namespace ZenveRix
                         glassShape.SetShape(glazingObjectList);
                         WindowsCount = WindowsCount + 1;
                     }
-                    if (frameObjectList != null && frameObjectList.Count > 0)
+                    if (frameShape != null && frameObjectList != null && frameObjectList.Count > 0)
                     {
                         frameShape.SetShape(frameObjectList);
                     }
@@ -568,6 +568,8 @@ namespace ZenveRix
                     // Remove objects without a visible geometry (because of invalid Face Boundaries)
                     ElementId badId = glassShape.Id;
                     AnalyticalObjectsDataBase.Remove(m_Document, badId);
+                    if (frameShape != null)
+                        AnalyticalObjectsDataBase.Remove(m_Document, frameShape.Id);
                 }
             }
         }
