@@ -46,7 +46,7 @@ namespace ZenveRix
 		AMT_SpacePlaning = 1,
 		AMT_UrbanPlaning = 2,
 		Space = AnalyticalObjectType.AOT_Space, SpaceShell = AnalyticalObjectType.AOT_Shell,
-		Window = AnalyticalObjectType.AOT_Door, Opening = AnalyticalObjectType.AOT_ExteriorAperture,
+		Window = AnalyticalObjectType.AOT_Window, Opening = AnalyticalObjectType.AOT_ExteriorAperture,
 		Door = AnalyticalObjectType.AOT_InteriorAperture, Stair = AnalyticalObjectType.AOT_Stair,
 		Panel = AnalyticalObjectType.AOT_Window, ExternalShell = AnalyticalObjectType.AOT_ShellBuilding,
 		FormShell = AnalyticalObjectType.AOT_ShellForm,

@@ -49,57 +49,48 @@ namespace ZenveRix.Analysis
 
                 Family family = window.Symbol.Family;
 
-                // документ семейства, открытый для чтения, закрывается без сохранения
+                // заполняем геометрию
 
                 Document familyDocument = document.EditFamily(family);
-
-                try
+                foreach (Element familyElement in new FilteredElementCollector(familyDocument).
+                    OfCategory((BuiltInCategory)WindowGlassCategoryId).ToElements())
                 {
-                    // заполняем геометрию
-
-                    foreach (Element familyElement in new FilteredElementCollector(familyDocument).
-                        OfCategory((BuiltInCategory)WindowGlassCategoryId).ToElements())
+                    foreach (GeometryObject geometryObject in familyElement.get_Geometry(options))
                     {
-                        foreach (GeometryObject geometryObject in familyElement.get_Geometry(options))
+                        if (geometryObject.GetType() == typeof(Solid))
                         {
-                            if (geometryObject.GetType() == typeof(Solid))
+                            // получаем все материалы стекла, у которого тип объекта устанавливается обязательно как "Стекло"
+
+                            foreach (Face face in ((Solid)geometryObject).Faces)
                             {
-                                // получаем все материалы стекла, у которого тип объекта устанавливается обязательно как "Стекло"
-
-                                foreach (Face face in ((Solid)geometryObject).Faces)
+                                if (face != null)
                                 {
-                                    if (face != null)
+                                    // получаем ID материала
+
+                                    ElementId materialID = face.MaterialElementId;
+
+                                    // проверяем, есть ли материал в коллекции
+
+                                    if (materialID != ElementId.InvalidElementId)
                                     {
-                                        // получаем ID материала
-
-                                        ElementId materialID = face.MaterialElementId;
-
-                                        // проверяем, есть ли материал в коллекции
-
-                                        if (materialID != ElementId.InvalidElementId)
+                                        if (!materialIDs.Contains(materialID))
                                         {
-                                            if (!materialIDs.Contains(materialID))
-                                            {
-                                                // запоминаем ID материала для будущего сравнения, так как на 1 объекте может быть несколько лицевых сторон с разными материалами
+                                            // запоминаем ID материала для будущего сравнения, так как на 1 объекте может быть несколько лицевых сторон с разными материалами
 
-                                                materialIDs.Add(materialID);
-                                            }
+                                            materialIDs.Add(materialID);
                                         }
                                     }
                                 }
                             }
                         }
                     }
-
-                    // у материалов семейства в проекте другие ID: берем материалы проекта с теми же именами
-
-                    materialIDs = new FilteredElementCollector(document).OfClass(typeof(Material)).
-                        Where(material => materialIDs.Any(id => familyDocument.GetElement(id).Name == material.Name)).Select(material => material.Id).ToList();
                 }
-                finally
-                {
-                    familyDocument.Close(false);
-                }
+
+                // у материалов семейства в проекте другие ID: берем материалы проекта с теми же именами; документ семейства закрываем
+
+                materialIDs = new FilteredElementCollector(document).OfClass(typeof(Material)).
+                    Where(material => materialIDs.Any(id => familyDocument.GetElement(id).Name == material.Name)).Select(material => material.Id).ToList();
+                familyDocument.Close(false);
 
                 // если нет материалов
 
@@ -188,32 +179,23 @@ namespace ZenveRix.Analysis
 
                 Family family = door.Symbol.Family;
 
-                // документ семейства, открытый для чтения, закрывается без сохранения
+                // составляем список геометрии панели двери
 
                 Document familyDocument = document.EditFamily(family);
-
-                try
+                foreach (Element familyElement in new FilteredElementCollector(familyDocument).
+                    OfCategory((BuiltInCategory)DoorPanelCategoryId).ToElements())
                 {
-                    // составляем список геометрии панели двери
-
-                    foreach (Element familyElement in new FilteredElementCollector(familyDocument).
-                        OfCategory((BuiltInCategory)DoorPanelCategoryId).ToElements())
+                    foreach (GeometryObject geometryObject in familyElement.get_Geometry(options))
                     {
-                        foreach (GeometryObject geometryObject in familyElement.get_Geometry(options))
+                        if (geometryObject.GetType() == typeof(Solid))
                         {
-                            if (geometryObject.GetType() == typeof(Solid))
-                            {
-                                // добавляем геометрию в список
+                            // добавляем геометрию в список
 
-                                appropriatedGeometry.Add(SolidUtils.CreateTransformed((Solid)geometryObject, door.GetTotalTransform()));
-                            }
+                            appropriatedGeometry.Add(SolidUtils.CreateTransformed((Solid)geometryObject, door.GetTotalTransform()));
                         }
                     }
                 }
-                finally
-                {
-                    familyDocument.Close(false);
-                }
+                familyDocument.Close(false);     // документ семейства, открытый для чтения, - без сохранения
 
                 // возвращаем список
 
