@@ -91,7 +91,7 @@ namespace ZenveRix
         /// <param name="A">A</param>
         public void SetRoomsColor(int R, int G, int B, int A)
         {
-            m_TypeColorsMap[AnalyticalObjectType.AOT_Space] = Tuple.Create(new Color((byte)R, (byte)G, (byte)B), A);
+            m_TypeColorsMap[AnalyticalObjectType.AOT_Room] = Tuple.Create(new Color((byte)R, (byte)G, (byte)B), A);
         }
 
         /// <summary>
@@ -342,23 +342,21 @@ namespace ZenveRix
 
                         string resultString = string.Empty;
                         int type = AnalyticalObjectEntityManager.GetObjectType(directShape);
-                        if (type == (int)AnalyticalObjectType.AOT_Space)
+                        if (type == (int)AnalyticalObjectType.AOT_Room)
                             resultString = "Помещения";
-                        else if (type == (int)AnalyticalObjectType.AOT_Shell)
+                        else if (type == (int)AnalyticalObjectType.AOT_RoomShell)
                             resultString = "Оболочка помещения";
                         else if (type == (int)AnalyticalObjectType.AOT_Door)
                             resultString = "Двери";
-                        else if (type == (int)AnalyticalObjectType.AOT_ExteriorAperture)
-                            resultString = "Проем";
-                        else if (type == (int)AnalyticalObjectType.AOT_InteriorAperture)
+                        else if (type == (int)AnalyticalObjectType.AOT_Opening)
                             resultString = "Проем";
                         else if (type == (int)AnalyticalObjectType.AOT_Stair)
                             resultString = "Лестница";
                         else if (type == (int)AnalyticalObjectType.AOT_Window)
                             resultString = "Окно";
-                        else if (type == (int)AnalyticalObjectType.AOT_ShellBuilding)
+                        else if (type == (int)AnalyticalObjectType.AOT_ExternalShellObject)
                             resultString = "Оболочка зданий";
-                        else if (type == (int)AnalyticalObjectType.AOT_ShellForm)
+                        else if (type == (int)AnalyticalObjectType.AOT_ShadingObject)
                             resultString = "Оболочка форм";
 
                         AddTextProperty(m_Document, directShape, ObjectTypeParameterName, resultString);

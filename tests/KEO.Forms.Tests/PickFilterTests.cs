@@ -14,9 +14,9 @@ namespace KEO.Forms.Tests
             { d => new NoTempPickObjectFilter(), d => new NoTempPickObjectFilter2(d), d => new NoTempPickObjectFilter3(d) };
 
         [Theory]
-        [InlineData(AnalyticalGroup.Buildings, true, true, true)]
-        [InlineData(AnalyticalGroup.Wall, true, true, true)]
-        [InlineData(AnalyticalGroup.Rooms, true, false, false)]
+        [InlineData(AnalyticalGroup.AG_Buildings, true, true, true)]
+        [InlineData(AnalyticalGroup.AG_BuildingShells, true, true, true)]
+        [InlineData(AnalyticalGroup.AG_Rooms, true, false, false)]
         public void ShapesAreAllowedByTheirGroup(AnalyticalGroup group, bool first, bool second, bool third)
         {
             Document document = LightingModel.Build().ActiveUIDocument.Document;
@@ -29,7 +29,7 @@ namespace KEO.Forms.Tests
         {
             UIApplication application = LightingModel.Build();
             Document document = application.ActiveUIDocument.Document;
-            Element wall = LightingModel.Members(document, AnalyticalGroup.Wall)[0];
+            Element wall = LightingModel.Members(document, AnalyticalGroup.AG_BuildingShells)[0];
             DirectShape temp, results;
             using (Transaction transaction = new Transaction(document, "temp"))
             {
@@ -51,7 +51,7 @@ namespace KEO.Forms.Tests
         public void SecondFilterJudgesShapesByGroupFirstAndOtherElementsByClass()
         {
             Document document = LightingModel.Build().ActiveUIDocument.Document;
-            DirectShape building = (DirectShape)LightingModel.Members(document, AnalyticalGroup.Buildings)[0];
+            DirectShape building = (DirectShape)LightingModel.Members(document, AnalyticalGroup.AG_Buildings)[0];
             building.SetName("alviria_temp");
             Assert.Equal(new[] { false, true, false }, Filters.Select(f => f(document).AllowElement(building)));
             Element sun = document.ActiveView.SunAndShadowSettings;

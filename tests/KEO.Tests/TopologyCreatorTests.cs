@@ -68,7 +68,7 @@ namespace KEO.Tests
             Assert.DoesNotContain(document.Application.Documents, d => d != document);   // the family documents read are closed
             Assert.Equal(new Dictionary<int, int> { { 1, 1 }, { 2, 1 }, { 3, 1 }, { 4, 1 }, { 5, 1 }, { 6, 1 }, { 8, 2 }, { 9, 4 }, { 10, 1 } }, CountByType(document, view));
 
-            DirectShape glass = Shapes(document, view).Single(s => AnalyticalObjectEntityManager.GetObjectType(s) == (int)AnalyticalObjectType.Glass);
+            DirectShape glass = Shapes(document, view).Single(s => AnalyticalObjectEntityManager.GetObjectType(s) == (int)AnalyticalObjectType.AOT_Window);
             Assert.True(AnalyticalObjectEntityManager.GetBoolProperties(glass)["IsExternal"]);
             Assert.Equal(0.45, AnalyticalObjectEntityManager.GetDoubleProperties(glass)["GlassDepth"], 6);
             Assert.Equal(4 * 5 - 2 * 0.15 * 4 - 2 * 0.15 * (5 - 0.3), AnalyticalObjectEntityManager.GetDoubleProperties(glass)["TotalGlassArea"], 6);
@@ -81,10 +81,10 @@ namespace KEO.Tests
                 Shapes(document, view).Select(s => s.LookupParameter(LightingModelTopologyCreator.ObjectTypeParameterName).AsString()).Distinct().OrderBy(s => s, System.StringComparer.Ordinal));
 
             Dictionary<AnalyticalGroup, List<ElementId>> groups = Groups(document, view);
-            Assert.Equal(GroupTypes(AnalyticalGroup.Buildings, AnalyticalGroup.Wall, AnalyticalGroup.Windows, AnalyticalGroup.AG_ExternalDoors,
-                AnalyticalGroup.Rooms, AnalyticalGroup.AG_RoomShells, AnalyticalGroup.AG_Stairs), GroupTypes(groups.Keys.ToArray()));
-            Assert.Equal(4, groups[AnalyticalGroup.Wall].Count);
-            Assert.All(groups[AnalyticalGroup.Buildings], id => Assert.Equal(10, AnalyticalObjectEntityManager.GetObjectType((DirectShape)document.GetElement(id))));
+            Assert.Equal(GroupTypes(AnalyticalGroup.AG_Buildings, AnalyticalGroup.AG_BuildingShells, AnalyticalGroup.AG_ExternalWindows, AnalyticalGroup.AG_ExternalDoors,
+                AnalyticalGroup.AG_Rooms, AnalyticalGroup.AG_RoomShells, AnalyticalGroup.AG_Stairs), GroupTypes(groups.Keys.ToArray()));
+            Assert.Equal(4, groups[AnalyticalGroup.AG_BuildingShells].Count);
+            Assert.All(groups[AnalyticalGroup.AG_Buildings], id => Assert.Equal(10, AnalyticalObjectEntityManager.GetObjectType((DirectShape)document.GetElement(id))));
             foreach (DataStorage group in AnalyticalGroupManager.GetAnalyticalGroups(document, view.Id))
                 Assert.All(AnalyticalGroupEntityManager.GetMembers(group), id => Assert.Equal(group.Id, AnalyticalObjectEntityManager.GetGroupId((DirectShape)document.GetElement(id))));
         }
@@ -143,10 +143,10 @@ namespace KEO.Tests
             creator.SetDoors(new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Doors).Cast<FamilyInstance>().ToList());
             creator.SetExternalShellObjects(new FilteredElementCollector(document).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Mass).ToDictionary(e => e.Id, e => (HashSet<Reference>)null));
             Dictionary<int, int> types = CountByType(document, creator.Create(document.ActiveView, "[mini]"));
-            Assert.Equal(1, types[(int)AnalyticalObjectType.AOT_Space]);
-            Assert.Equal(1, types[(int)AnalyticalObjectType.Glass]);
-            Assert.Equal(1, types[(int)AnalyticalObjectType.DoorPanel]);
-            Assert.Equal(1, types[(int)AnalyticalObjectType.WallExternal]);
+            Assert.Equal(1, types[(int)AnalyticalObjectType.AOT_Room]);
+            Assert.Equal(1, types[(int)AnalyticalObjectType.AOT_Window]);
+            Assert.Equal(1, types[(int)AnalyticalObjectType.AOT_Door]);
+            Assert.Equal(1, types[(int)AnalyticalObjectType.AOT_ShadingObject]);
         }
     }
 }

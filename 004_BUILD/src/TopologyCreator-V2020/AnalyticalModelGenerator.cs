@@ -37,7 +37,7 @@ namespace ZenveRix
 
                                     if (NormalVec.IsAlmostEqualTo(XYZ.BasisZ))
                                     {
-                                        geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.StairsRun].Id));
+                                        geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Stair].Id));
                                     }
                                     else
                                     {
@@ -62,7 +62,7 @@ namespace ZenveRix
 
                                             if (NormalVec.IsAlmostEqualTo(XYZ.BasisZ))
                                             {
-                                                geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.StairsRun].Id));
+                                                geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Stair].Id));
                                             }
                                             else
                                             {
@@ -74,7 +74,7 @@ namespace ZenveRix
                                 }
                             }
                         }
-                        var newAnalyticalObject = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, e, AnalyticalObjectType.StairsRun, targetView);
+                        var newAnalyticalObject = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, e, AnalyticalObjectType.AOT_Stair, targetView);
                         if (newAnalyticalObject != null)
                         {
                             try
@@ -105,7 +105,7 @@ namespace ZenveRix
 
                                     if (NormalVec.IsAlmostEqualTo(XYZ.BasisZ))
                                     {
-                                        geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.StairsRun].Id));
+                                        geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Stair].Id));
                                     }
                                     else
                                     {
@@ -130,7 +130,7 @@ namespace ZenveRix
 
                                             if (NormalVec.IsAlmostEqualTo(XYZ.BasisZ))
                                             {
-                                                geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.StairsRun].Id));
+                                                geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Stair].Id));
                                             }
                                             else
                                             {
@@ -142,7 +142,7 @@ namespace ZenveRix
                                 }
                             }
                         }
-                        var newAnalyticalObject = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, e, AnalyticalObjectType.StairsRun, targetView);
+                        var newAnalyticalObject = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, e, AnalyticalObjectType.AOT_Stair, targetView);
                         if (newAnalyticalObject != null)
                         {
                             try
@@ -187,7 +187,7 @@ namespace ZenveRix
                         Solid s = item as Solid;
                         foreach (Face face in s.Faces)
                         {
-                            geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.WallExternal].Id));
+                            geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_ShadingObject].Id));
                         }
                     }
                     else if (item.GetType() == typeof(GeometryInstance))
@@ -202,14 +202,14 @@ namespace ZenveRix
                                 Solid s = geometryObject as Solid;
                                 foreach (Face face in s.Faces)
                                 {
-                                    geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.WallExternal].Id));
+                                    geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_ShadingObject].Id));
                                 }
                             }
                         }
                     }
                 }
                 var newAnalyticalObject = AnalyticalObjectManager.CreateAnalyticalObject(m_Document,
-                    parentElement, AnalyticalObjectType.WallExternal, targetView);
+                    parentElement, AnalyticalObjectType.AOT_ShadingObject, targetView);
 
                 if (newAnalyticalObject == null)
                 {
@@ -289,7 +289,7 @@ namespace ZenveRix
                                 // Create shape
 
                                 var newAnalytialObject = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentElement,
-                                    AnalyticalObjectType.WallInternal, targetView);
+                                    AnalyticalObjectType.AOT_ExternalShellObject, targetView);
                                 if (newAnalytialObject == null)
                                 {
                                     return;
@@ -327,7 +327,7 @@ namespace ZenveRix
                     {
                         foreach (Face face in geomObjects)
                         {
-                            geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.WallInternal].Id));
+                            geomShape.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_ExternalShellObject].Id));
                         }
                     }
                     catch (Exception)
@@ -336,7 +336,7 @@ namespace ZenveRix
                     
                     if (geomShape.Count > 0)
                     {
-                        var newAnalyticalObject = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentElement, AnalyticalObjectType.WallInternal, targetView);
+                        var newAnalyticalObject = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentElement, AnalyticalObjectType.AOT_ExternalShellObject, targetView);
                         if (newAnalyticalObject != null)
                         {
                             try

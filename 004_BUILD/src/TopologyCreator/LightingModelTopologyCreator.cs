@@ -59,8 +59,8 @@ namespace ZenveRix
                     if (maxSizedFace != null)
                     {
                         Solid frameSolid = GetWindowFrame(parentWindow);
-                        DirectShape frameDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWindow, AnalyticalObjectType.Frame, targetView);
-                        DirectShape glassDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWindow, AnalyticalObjectType.Glass, targetView);
+                        DirectShape frameDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWindow, AnalyticalObjectType.AOT_WindowFrame, targetView);
+                        DirectShape glassDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWindow, AnalyticalObjectType.AOT_Window, targetView);
                         if (glassDirectShape != null && frameDirectShape != null)
                         {
                             try
@@ -74,9 +74,9 @@ namespace ZenveRix
                                     {
                                         XYZ wallNormal = ((Wall)parentWindow.Host).Orientation;
                                         if (!geomNormal.IsAlmostEqualTo(wallNormal))
-                                            geometryElementResult.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.Frame].Id));
+                                            geometryElementResult.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_WindowFrame].Id));
                                         else
-                                            geometryList.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.Glass].Id));
+                                            geometryList.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Window].Id));
                                     }
                                 }
                                 geometryList = Analysis.GeometryAnalyzer.GetGlassGeometryFromWindow(m_Document, parentWindow);
@@ -138,12 +138,12 @@ namespace ZenveRix
                 }
                 if (maxSizedFace != null)
                 {
-                    DirectShape glassDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWall, AnalyticalObjectType.Glass, targetView);
+                    DirectShape glassDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWall, AnalyticalObjectType.AOT_Window, targetView);
                     if (glassDirectShape != null)
                     {
                         try
                         {
-                            glassDirectShape.SetShape(FaceToValidDirectShapeGeometry(maxSizedFace, m_MaterialsMap[AnalyticalObjectType.Glass].Id));
+                            glassDirectShape.SetShape(FaceToValidDirectShapeGeometry(maxSizedFace, m_MaterialsMap[AnalyticalObjectType.AOT_Window].Id));
                         }
                         catch (Exception)
                         {
@@ -153,7 +153,7 @@ namespace ZenveRix
                         }
                     }
 
-                    DirectShape frameDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWall, AnalyticalObjectType.Frame, targetView);
+                    DirectShape frameDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWall, AnalyticalObjectType.AOT_WindowFrame, targetView);
                     if (frameDirectShape != null)
                     {
                         try
@@ -165,7 +165,7 @@ namespace ZenveRix
                                 XYZ geomNormal = face.ComputeNormal(new UV());
                                 if (!geomNormal.IsAlmostEqualTo(wallNormal) && !geomNormal.IsAlmostEqualTo(wallNormal.Negate()))
                                 {
-                                    geometryList.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.Frame].Id));
+                                    geometryList.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_WindowFrame].Id));
                                 }
                                 else
                                     continue;
@@ -212,7 +212,7 @@ namespace ZenveRix
                             {
                                 XYZ wallNormal = ((Wall)parentDoor.Host).Orientation;
                                 if (!geomNormal.IsAlmostEqualTo(wallNormal) && !geomNormal.Negate().IsAlmostEqualTo(wallNormal))
-                                    geometryList.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.DoorFrame].Id));
+                                    geometryList.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_DoorFrame].Id));
                             }
                         }
 
@@ -229,7 +229,7 @@ namespace ZenveRix
                                 {
                                     XYZ hostWallNormal = ((Wall)parentDoor.Host).Orientation;
                                     if (geomNormal.IsAlmostEqualTo(hostWallNormal))
-                                        geomtryListResult.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.DoorPanel].Id));
+                                        geomtryListResult.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Door].Id));
                                 }
                             }
                         }
@@ -237,7 +237,7 @@ namespace ZenveRix
                         // Door panel
                         if (geomtryListResult != null && geomtryListResult.Count > 0)
                         {
-                            DirectShape doorPanelShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentDoor, AnalyticalObjectType.DoorPanel, targetView);
+                            DirectShape doorPanelShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentDoor, AnalyticalObjectType.AOT_Door, targetView);
                             idDoorPanel = doorPanelShape.Id;
                             doorPanelShape.SetShape(geomtryListResult);
                             AnalyticalObjectEntityManager.SetBoolProperty(doorPanelShape, "IsExternal", doorIsExternal);
@@ -247,7 +247,7 @@ namespace ZenveRix
                         // Door Frame
                         if (geometryList != null && geometryList.Count > 0)
                         {
-                            DirectShape frameDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentDoor, AnalyticalObjectType.DoorFrame, targetView);
+                            DirectShape frameDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentDoor, AnalyticalObjectType.AOT_DoorFrame, targetView);
                 
                             id = frameDirectShape.Id;
                             frameDirectShape.SetShape(geometryList);
@@ -316,8 +316,8 @@ namespace ZenveRix
                     }
                     if (maxSizedFace != null)
                     {
-                        DirectShape doorDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentDoor, AnalyticalObjectType.DoorPanel, targetView);
-                        DirectShape frameDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentDoor, AnalyticalObjectType.DoorFrame, targetView);
+                        DirectShape doorDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentDoor, AnalyticalObjectType.AOT_Door, targetView);
+                        DirectShape frameDirectShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentDoor, AnalyticalObjectType.AOT_DoorFrame, targetView);
                         if (frameDirectShape != null)
                         {
                             try
@@ -336,7 +336,7 @@ namespace ZenveRix
                                             {
                                                 try
                                                 {
-                                                    doorDirectShape.SetShape(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.DoorPanel].Id));
+                                                    doorDirectShape.SetShape(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Door].Id));
                                                 }
                                                 catch (Exception)
                                                 {
@@ -352,7 +352,7 @@ namespace ZenveRix
                                             continue;
                                         }                 
                                     }
-                                    geometryList.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.DoorFrame].Id));
+                                    geometryList.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_DoorFrame].Id));
                                     
                                 }
                                 frameDirectShape.SetShape(geometryList);

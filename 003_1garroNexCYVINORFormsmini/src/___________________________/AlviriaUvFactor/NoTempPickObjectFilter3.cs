@@ -23,11 +23,11 @@ class NoTempPickObjectFilter3 : ISelectionFilter
 			string resultsName = "Результаты расчета";
 			if (elem.Name != resultsName)
 			{
-				string pointsType = AnalyticalGroup.CalculationPoints.ToString();
-				string roomsType = AnalyticalGroup.Rooms.ToString();
-				string gridsType = AnalyticalGroup.Grids.ToString();
-				string windowsType = AnalyticalGroup.Windows.ToString();
-				string resultsType = AnalyticalGroup.Results.ToString();
+				string pointsType = AnalyticalGroup.AG_CalculationPoints.ToString();
+				string roomsType = AnalyticalGroup.AG_Rooms.ToString();
+				string gridsType = AnalyticalGroup.AG_Grids.ToString();
+				string windowsType = AnalyticalGroup.AG_ExternalWindows.ToString();
+				string resultsType = AnalyticalGroup.AG_Results.ToString();
 				DirectShape directShape = elem as DirectShape;
 				if (directShape != null)
 				{
@@ -49,7 +49,7 @@ class NoTempPickObjectFilter3 : ISelectionFilter
 						return false;
 					}
 					string groupType = AnalyticalGroupEntityManager.GetType(dataStorage).ToString();
-					if (groupType == AnalyticalGroup.Buildings.ToString())
+					if (groupType == AnalyticalGroup.AG_Buildings.ToString())
 					{
 						return true;
 					}

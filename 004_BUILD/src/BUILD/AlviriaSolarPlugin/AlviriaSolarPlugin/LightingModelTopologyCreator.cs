@@ -242,11 +242,11 @@ namespace ZenveRix
                         //определяем тип объекта согласно принятой типизации, записываем его в строку
                         int analyticalType = AnalyticalObjectEntityManager.GetObjectType(ds);
                         string objectType = string.Empty;
-                        if (analyticalType == (int)AnalyticalModelType.Space)
+                        if (analyticalType == (int)AnalyticalObjectType.AOT_Room)
                         {
                             objectType = "Помещения";
                         }
-                        else if (analyticalType == (int)AnalyticalModelType.SpaceShell)
+                        else if (analyticalType == (int)AnalyticalObjectType.AOT_RoomShell)
                         {
                             objectType = "Оболочка помещения";
                         }
@@ -254,15 +254,11 @@ namespace ZenveRix
                         {
                             objectType = "Двери";
                         }
-                        else if (analyticalType == (int)AnalyticalModelType.Opening)
+                        else if (analyticalType == (int)AnalyticalObjectType.AOT_Opening)
                         {
                             objectType = "Проем";
                         }
-                        else if (analyticalType == (int)AnalyticalModelType.Door)
-                        {
-                            objectType = "Проем";
-                        }
-                        else if (analyticalType == (int)AnalyticalModelType.Stair)
+                        else if (analyticalType == (int)AnalyticalObjectType.AOT_Stair)
                         {
                             objectType = "Лестница";
                         }
@@ -270,11 +266,11 @@ namespace ZenveRix
                         {
                             objectType = "Окно";
                         }
-                        else if (analyticalType == (int)AnalyticalModelType.ExternalShell)
+                        else if (analyticalType == (int)AnalyticalObjectType.AOT_ExternalShellObject)
                         {
                             objectType = "Оболочка зданий";
                         }
-                        else if (analyticalType == (int)AnalyticalModelType.FormShell)
+                        else if (analyticalType == (int)AnalyticalObjectType.AOT_ShadingObject)
                         {
                             objectType = "Оболочка форм";
                         }

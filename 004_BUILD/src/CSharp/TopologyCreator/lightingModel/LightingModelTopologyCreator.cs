@@ -269,8 +269,8 @@ namespace ZenveRix
             m_TypeColorsMap = new Dictionary<AnalyticalObjectType, Tuple<Autodesk.Revit.DB.Color, int>>();
 
             m_TypeColorsMap.Add(AnalyticalObjectType.AOT_None, Tuple.Create(new Autodesk.Revit.DB.Color(0x80, 0x80, 0x80), 50));
-            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Space, Tuple.Create(new Autodesk.Revit.DB.Color(0xFF, 0x00, 0x00), 20));
-            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_SpaceSeparation, Tuple.Create(new Autodesk.Revit.DB.Color(0xFF, 0xc8, 0xc8), 50));
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Room, Tuple.Create(new Autodesk.Revit.DB.Color(0xFF, 0x00, 0x00), 20));
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_RoomShell, Tuple.Create(new Autodesk.Revit.DB.Color(0xFF, 0xc8, 0xc8), 50));
             m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Door, Tuple.Create(new Autodesk.Revit.DB.Color(0x00, 0xc8, 0x00), 50));
 
             m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Window, Tuple.Create(new Autodesk.Revit.DB.Color(0x00, 0x64, 0xc8), 50));
@@ -279,9 +279,9 @@ namespace ZenveRix
 
             m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Stair, Tuple.Create(new Autodesk.Revit.DB.Color(0xFF, 0x80, 0xFF), 50));
 
-            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_ExteriorShellObject, Tuple.Create(new Autodesk.Revit.DB.Color(0x8B, 0x45, 0x13), 50));
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_ExternalShellObject, Tuple.Create(new Autodesk.Revit.DB.Color(0x8B, 0x45, 0x13), 50));
             m_TypeColorsMap.Add(AnalyticalObjectType.AOT_ShadingObject, Tuple.Create(new Autodesk.Revit.DB.Color(0x80, 0x80, 0x80), 50));
-            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Others, Tuple.Create(new Autodesk.Revit.DB.Color(0x80, 0x80, 0x80), 50));
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Other, Tuple.Create(new Autodesk.Revit.DB.Color(0x80, 0x80, 0x80), 50));
         }
 
         /// <summary>
@@ -305,15 +305,15 @@ namespace ZenveRix
                 trans.Start();
 
                 CreateMaterial(AnalyticalObjectType.AOT_None, "Alviria.Abstract.None");
-                CreateMaterial(AnalyticalObjectType.AOT_Space, "Alviria.Abstract.Room");
-                CreateMaterial(AnalyticalObjectType.AOT_SpaceSeparation, "Alviria.Abstract.RoomShell");
+                CreateMaterial(AnalyticalObjectType.AOT_Room, "Alviria.Abstract.Room");
+                CreateMaterial(AnalyticalObjectType.AOT_RoomShell, "Alviria.Abstract.RoomShell");
                 CreateMaterial(AnalyticalObjectType.AOT_Door, "Alviria.Abstract.Door");
                 CreateMaterial(AnalyticalObjectType.AOT_Window, "Alviria.Abstract.Window");
                 CreateMaterial(AnalyticalObjectType.AOT_DoorFrame, "Alviria.Abstract.DoorFrame");
                 CreateMaterial(AnalyticalObjectType.AOT_WindowFrame, "Alviria.Abstract.WindowFrame");
                 CreateMaterial(AnalyticalObjectType.AOT_Stair, "Alviria.Abstract.Stair");
-                CreateMaterial(AnalyticalObjectType.AOT_Others, "Alviria.Abstract.Other");
-                CreateMaterial(AnalyticalObjectType.AOT_ExteriorShellObject, "Alviria.Abstract.ExternalShellObject");
+                CreateMaterial(AnalyticalObjectType.AOT_Other, "Alviria.Abstract.Other");
+                CreateMaterial(AnalyticalObjectType.AOT_ExternalShellObject, "Alviria.Abstract.ExternalShellObject");
                 CreateMaterial(AnalyticalObjectType.AOT_ShadingObject, "Alviria.Abstract.ShadingObject");
 
                 trans.Commit();
@@ -386,17 +386,17 @@ namespace ZenveRix
 
                     if (faceNormal.IsAlmostEqualTo(normalDown))
                     {
-                        topFacesGeometry.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Space].Id));
+                        topFacesGeometry.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Room].Id));
                     }
                     else
                     {
-                        otherFacesGeometry.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_SpaceSeparation].Id));
+                        otherFacesGeometry.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_RoomShell].Id));
                     }
                 }
 
                 if (topFacesGeometry.Count > 0)
                 {
-                    DirectShape spaceShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentArchRoom, AnalyticalObjectType.AOT_Space, targetView);
+                    DirectShape spaceShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentArchRoom, AnalyticalObjectType.AOT_Room, targetView);
                     if (spaceShape != null)
                     {
                         try
@@ -415,7 +415,7 @@ namespace ZenveRix
                 
                 if ( otherFacesGeometry.Count > 0)
                 {    
-                    DirectShape spaceSeparationShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentArchRoom, AnalyticalObjectType.AOT_SpaceSeparation, targetView);
+                    DirectShape spaceSeparationShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentArchRoom, AnalyticalObjectType.AOT_RoomShell, targetView);
                     if (spaceSeparationShape != null)
                     {
                         try
