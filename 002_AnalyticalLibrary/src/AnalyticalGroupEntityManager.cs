@@ -253,12 +253,12 @@ namespace ZenveRix
         public static ElementId GetTargetView(DataStorage dataStorage)
         {
             Entity entity = null;
-            ElementId groupId = null;
+            ElementId targetViewId = null;
             if (s_AnalyticalGroupEntitySchema == null)
             {
                 Initialize();
             }
-            groupId = ElementId.InvalidElementId;
+            targetViewId = ElementId.InvalidElementId;
             if (dataStorage != null)
             {
                 try
@@ -266,7 +266,7 @@ namespace ZenveRix
                     entity = dataStorage.GetEntity(s_AnalyticalGroupEntitySchema);
                     if (entity.IsValid() == true)
                     {
-                        groupId = entity.Get<ElementId>("TargetView");
+                        targetViewId = entity.Get<ElementId>("TargetView");
                     }
 
                 }
@@ -274,7 +274,7 @@ namespace ZenveRix
                 {
                 }
             }
-            return groupId;
+            return targetViewId;
         }
 
         public static List<ElementId> GetMembers(DataStorage dataStorage)
@@ -322,10 +322,7 @@ namespace ZenveRix
                 List<ElementId> members = GetMembers(dataStorage);
                 if (members != null)
                 {
-                    Autodesk.Revit.DB.Options geomOptions
-                          = new Autodesk.
-                            Revit.
-                            DB.Options();
+                    Autodesk.Revit.DB.Options geomOptions = new Autodesk.Revit.DB.Options();
                     Autodesk.Revit.DB.Document dbDoc = dataStorage.Document;
                     foreach (ElementId id in members)
                     {

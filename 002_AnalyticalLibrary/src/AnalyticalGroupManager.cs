@@ -10,11 +10,11 @@ namespace ZenveRix
     {
         public static bool RemoveGroups(Document document, ElementId targetViewId)
         {
-            Dictionary<ElementId, DataStorage> studentStorageDataBase = AnalyticalGroupsDataBase.GetAnalyticalGroups(document);
-            if (studentStorageDataBase != null)
+            Dictionary<ElementId, DataStorage> analyticalGroupsDataBase = AnalyticalGroupsDataBase.GetAnalyticalGroups(document);
+            if (analyticalGroupsDataBase != null)
             {
                 List<DataStorage> dataStorageElements = new List<DataStorage>();
-                foreach (var dataStoragePair in studentStorageDataBase)
+                foreach (var dataStoragePair in analyticalGroupsDataBase)
                 {
                     if (AnalyticalGroupEntityManager.GetTargetView(dataStoragePair.Value) == targetViewId)
                     {
@@ -34,11 +34,11 @@ namespace ZenveRix
 
         public static List<DataStorage> GetAnalyticalGroups(Document document, ElementId targetViewId)
         {
-            Dictionary<ElementId, DataStorage> studentStorageDataBase = AnalyticalGroupsDataBase.GetAnalyticalGroups(document);
-            if (studentStorageDataBase != null)
+            Dictionary<ElementId, DataStorage> analyticalGroupsDataBase = AnalyticalGroupsDataBase.GetAnalyticalGroups(document);
+            if (analyticalGroupsDataBase != null)
             {
                 List<DataStorage> dataStorageElements = new List<DataStorage>();
-                foreach (var dataStoragePair in studentStorageDataBase)
+                foreach (var dataStoragePair in analyticalGroupsDataBase)
                 {
                     if (AnalyticalGroupEntityManager.GetTargetView(dataStoragePair.Value) == targetViewId)
                     {

@@ -46,7 +46,7 @@ namespace ZenveRix
                 FieldBuilder mapFieldBuilder = schemaBuilder.AddMapField("DoubleProperties", typeof(string), typeof(double));
                 mapFieldBuilder.SetUnitType(UnitType.UT_Custom);
 
-                FieldBuilder boolFieldBuilder = schemaBuilder.AddMapField("BoolProperties", typeof(string), typeof(bool));
+                schemaBuilder.AddMapField("BoolProperties", typeof(string), typeof(bool));
                 s_AnalyticalObjectEntitySchema = schemaBuilder.Finish();
             }
         }

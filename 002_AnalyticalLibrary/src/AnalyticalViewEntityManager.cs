@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 
@@ -13,8 +12,7 @@ namespace ZenveRix
 
         static AnalyticalViewEntityManager()
         {
-            System.Guid guid = new System.Guid("F5B118EA-DB3D-4C7D-92DD-45D2AAD4EE68");
-            s_AnalyticalViewEntitySchemaGUID = guid;
+            s_AnalyticalViewEntitySchemaGUID = new System.Guid("F5B118EA-DB3D-4C7D-92DD-45D2AAD4EE68");
             s_AnalyticalViewEntitySchema = null;
         }
 
@@ -30,22 +28,22 @@ namespace ZenveRix
                 schemaBuilder.SetVendorId("ALVIRIA");
                 schemaBuilder.SetSchemaName("LAM_Model_Data");
 
-                FieldBuilder fieldBuilder_parent = schemaBuilder.AddSimpleField("Parent", typeof(ElementId));
-                FieldBuilder fieldBuilder_creationDateTime = schemaBuilder.AddSimpleField("CreationDateTime", typeof(String));
-                FieldBuilder fieldBuilder_modelName = schemaBuilder.AddSimpleField("ModelName", typeof(String));
+                schemaBuilder.AddSimpleField("Parent", typeof(ElementId));
+                schemaBuilder.AddSimpleField("CreationDateTime", typeof(String));
+                schemaBuilder.AddSimpleField("ModelName", typeof(String));
 
                 FieldBuilder fieldBuilder_step = schemaBuilder.AddSimpleField("Step", typeof(double));
                 fieldBuilder_step.SetUnitType(UnitType.UT_Custom);
-                FieldBuilder fieldBuilder_precision = schemaBuilder.AddSimpleField("Precision", typeof(int));
+                schemaBuilder.AddSimpleField("Precision", typeof(int));
 
-                FieldBuilder fieldBuilder_type = schemaBuilder.AddSimpleField("Type", typeof(int));
-                FieldBuilder fieldBuilder_shell = schemaBuilder.AddSimpleField("Shell", typeof(Boolean));
-                FieldBuilder fieldBuilder_stairs = schemaBuilder.AddSimpleField("Stairs", typeof(Boolean));
-                FieldBuilder fieldBuilder_rooms = schemaBuilder.AddSimpleField("Rooms", typeof(Boolean));
-                FieldBuilder fieldBuilder_forms = schemaBuilder.AddSimpleField("Forms", typeof(Boolean));
-                FieldBuilder fieldBuilder_topology = schemaBuilder.AddSimpleField("Topology", typeof(Boolean));
+                schemaBuilder.AddSimpleField("Type", typeof(int));
+                schemaBuilder.AddSimpleField("Shell", typeof(Boolean));
+                schemaBuilder.AddSimpleField("Stairs", typeof(Boolean));
+                schemaBuilder.AddSimpleField("Rooms", typeof(Boolean));
+                schemaBuilder.AddSimpleField("Forms", typeof(Boolean));
+                schemaBuilder.AddSimpleField("Topology", typeof(Boolean));
 
-                FieldBuilder fieldBuilder_mapping = schemaBuilder.AddSimpleField("Mapping", typeof(String));
+                schemaBuilder.AddSimpleField("Mapping", typeof(String));
 
                 s_AnalyticalViewEntitySchema = schemaBuilder.Finish();
             }
@@ -62,7 +60,6 @@ namespace ZenveRix
         }
 
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean SetParentViewId(View analyticalView, ElementId parentViewId)
         {
             if (s_AnalyticalViewEntitySchema == null)
@@ -97,7 +94,6 @@ namespace ZenveRix
         }
 
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean SetCreationDateTime(View analyticalView, String creationDateTimeString)
         {
             if (s_AnalyticalViewEntitySchema == null)
@@ -131,7 +127,6 @@ namespace ZenveRix
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean SetModelName(View analyticalView, String modelName)
         {
             if (s_AnalyticalViewEntitySchema == null)
@@ -165,7 +160,6 @@ namespace ZenveRix
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean SetStepProperty(View analyticalView, double step)
         {
 
@@ -198,7 +192,6 @@ namespace ZenveRix
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean SetPrecisionProperty(View analyticalView, int precision)
         {
 
@@ -230,7 +223,6 @@ namespace ZenveRix
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean SetShellProperty(View analyticalView, Boolean shell)
         {
 
@@ -262,8 +254,7 @@ namespace ZenveRix
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
-        public static Boolean SetTopologyProperty(View analyticalView, Boolean shell)
+        public static Boolean SetTopologyProperty(View analyticalView, Boolean topology)
         {
 
             if (s_AnalyticalViewEntitySchema == null)
@@ -281,7 +272,7 @@ namespace ZenveRix
                 if (!entity.IsValid())
                     return false;
 
-                entity.Set<Boolean>("Topology", shell);
+                entity.Set<Boolean>("Topology", topology);
 
                 analyticalView.SetEntity(entity);
             }
@@ -294,7 +285,6 @@ namespace ZenveRix
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean SetMappingProperty(View analyticalView, String mapping)
         {
 
@@ -329,7 +319,6 @@ namespace ZenveRix
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean SetModelTypeProperty(View analyticalView, int type)
         {
 
@@ -361,7 +350,6 @@ namespace ZenveRix
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean SetFormsProperty(View analyticalView, Boolean forms)
         {
 
@@ -393,7 +381,6 @@ namespace ZenveRix
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean SetStairsProperty(View analyticalView, Boolean stairs)
         {
 
@@ -425,7 +412,6 @@ namespace ZenveRix
             return true;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean SetRoomsProperty(View analyticalView, Boolean rooms)
         {
 
@@ -645,7 +631,6 @@ namespace ZenveRix
             return type;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean GetShellProperty(View analyticalView)
         {
             Boolean shell = false;
@@ -676,7 +661,6 @@ namespace ZenveRix
             return shell;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean GetFormsProperty(View analyticalView)
         {
             Boolean forms = false;
@@ -707,7 +691,6 @@ namespace ZenveRix
             return forms;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean GetStairsProperty(View analyticalView)
         {
             Boolean stairs = false;
@@ -738,7 +721,6 @@ namespace ZenveRix
             return stairs;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean GetRoomsProperty(View analyticalView)
         {
             Boolean rooms = false;
@@ -769,7 +751,6 @@ namespace ZenveRix
             return rooms;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean GetTopologyProperty(View analyticalView)
         {
             Boolean topology = false;
@@ -831,7 +812,6 @@ namespace ZenveRix
         }
 
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean CreateEntity(View analyticalView, ElementId parentViewId,  String creationDateTimeString, String modelName)
         {
             if (s_AnalyticalViewEntitySchema == null)

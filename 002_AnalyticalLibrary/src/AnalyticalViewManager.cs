@@ -3,7 +3,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 namespace ZenveRix
 {
@@ -11,7 +10,6 @@ namespace ZenveRix
     {
         private static String s_AnalyticalViewNamePrefix = "Светотехническая модель";
         
-        [return: MarshalAs(UnmanagedType.U1)]
         public static Boolean Initialize()
         {
             AnalyticalViewEntityManager.Initialize();
@@ -27,14 +25,14 @@ namespace ZenveRix
 
         public static void ActivateView(UIApplication uiApp, View view)
         {
-            UIDocument uiDoc = uiApp.ActiveUIDocument as UIDocument;
+            UIDocument uiDoc = uiApp.ActiveUIDocument;
 
             uiDoc.ActiveView = view;
         }
 
         public static void ActivateView(ExternalCommandData commandData, View view)
         {
-            UIDocument uiDoc = commandData.Application.ActiveUIDocument as UIDocument;
+            UIDocument uiDoc = commandData.Application.ActiveUIDocument;
 
             uiDoc.ActiveView = view;
         }
@@ -88,11 +86,11 @@ namespace ZenveRix
                     {
                         foreach (Element element in collector.OfClass(typeof(ViewFamilyType)).ToElements())
                         {
-                            ViewFamilyType viewFamilyTypes = element as ViewFamilyType;
+                            ViewFamilyType existType = element as ViewFamilyType;
 
-                            if (viewFamilyTypes.ViewFamily == ViewFamily.ThreeDimensional)
+                            if (existType.ViewFamily == ViewFamily.ThreeDimensional)
                             {
-                                viewFamilyType = viewFamilyTypes;
+                                viewFamilyType = existType;
                                 break;
                             }
                         }
