@@ -1,429 +1,577 @@
-using System;
-using System.Collections.Generic;
 using Autodesk.Revit.DB;
-using ZenveRix.Analysis;
 using Autodesk.Revit.DB.Architecture;
-using Autodesk.Revit.DB.ExtensibleStorage;
+using System.Collections.Generic;
+using System.IO;
+using System;
+using System.Linq;
 
 namespace ZenveRix
 {
     /// <summary>
-    /// Класс для создания аналитической модели для освещенности
+    /// Creates the lighting model analytical topology based on the arquitectural elements Revit's model
     /// </summary>
     public partial class LightingModelTopologyCreator
     {
-        static bool AddNumberProperty(Document document, Element element, string propertyName, double propertyValue)
+
+        private int m_MaxRoomsCount;
+        private int m_MaxDoorsCount;
+        private int m_MaxWindowsCount;
+        private int m_MaxShellObjectsCount;
+        private int m_MaxFormsCount;
+        private int m_RoomsCount;
+        private int m_DoorsCount;
+        private int m_WindowsCount;
+        private int m_ShellObjectsCount;
+        private int m_FormsCount;
+
+
+        /// <summary>
+        /// Maximum number of rooms to be created. Less than 0 to create all possible instances
+        /// </summary>
+        public int MaxRoomsCount
         {
-            try
+            get { return m_MaxRoomsCount; }
+            set { m_MaxRoomsCount = value; }
+        }
+
+        /// <summary>
+        /// Maximum number of doors to be created. Less than 0 to create all possible instances
+        /// </summary>
+        public int MaxDoorsCount
+        {
+            get { return m_MaxDoorsCount; }
+            set { m_MaxDoorsCount = value; }
+        }
+
+        /// <summary>
+        /// Maximum number of windows to be created. Less than 0 to create all possible instances
+        /// </summary>
+        public int MaxWindowsCount
+        {
+            get { return m_MaxWindowsCount; }
+            set { m_MaxWindowsCount = value; }
+        }
+
+        /// <summary>
+        /// Maximum number of shell object to be created. Less than 0 to create all possible instances
+        /// </summary>
+        public int MaxShellObjectsCount
+        {
+            get { return m_MaxShellObjectsCount; }
+            set { m_MaxShellObjectsCount = value; }
+        }
+
+        /// <summary>
+        /// Maximum number of forms objects to be created. Less than 0 to create all possible instances
+        /// </summary>
+        public int MaxFormsCount
+        {
+            get { return m_MaxFormsCount; }
+            set { m_MaxFormsCount = value; }
+        }
+
+        /// <summary>
+        /// Number of created room shapes
+        /// </summary>
+        private int RoomsCount
+        {
+            get { return m_RoomsCount; }
+            set { m_RoomsCount = value; }
+        }
+
+        /// <summary>
+        /// Number of created door shapes
+        /// </summary>
+        private int DoorsCount
+        {
+            get { return m_DoorsCount; }
+            set { m_DoorsCount = value; }
+        }
+
+        /// <summary>
+        /// Number of created windows shapes
+        /// </summary>
+        private int WindowsCount
+        {
+            get { return m_WindowsCount; }
+            set { m_WindowsCount = value; }
+        }
+
+        /// <summary>
+        /// Number of created luminaries shapes
+        /// </summary>
+        private int ShellObjectsCount
+        {
+            get { return m_ShellObjectsCount; }
+            set { m_ShellObjectsCount = value; }
+        }
+
+        /// <summary>
+        /// Number of created forms shapes
+        /// </summary>
+        private int FormsCount
+        {
+            get { return m_FormsCount; }
+            set { m_FormsCount = value; }
+        }
+
+        private Document m_Document;
+        private List<SpatialElement> m_Rooms;
+        private List<FamilyInstance> m_Doors;
+        private List<FamilyInstance> m_Windows;
+        private List<Stairs> m_Stairs;
+        private ElementId m_SolidPatternId;
+
+        private Dictionary<ElementId, HashSet<Reference>> m_ExternalShellObjects;
+        private Dictionary<AnalyticalObjectType,Autodesk.Revit.DB.Material> m_MaterialsMap;
+        private Dictionary<string ,ElementId> m_ExistingAbstractMaterials;
+        private Dictionary<AnalyticalObjectType, Tuple<Autodesk.Revit.DB.Color, int>> m_TypeColorsMap;
+        private bool m_OpenShellAsSolid;
+        private AnalyticalModelType m_Type;
+
+        /// <summary>
+        /// Indicates if the windows for the solar model should be created as solids (for shading calculations) or only the window panes.
+        /// </summary>
+        public bool OpenShellAsSolid
+        {
+            set { m_OpenShellAsSolid = value; }
+            get { return m_OpenShellAsSolid; }
+        }
+
+        /// <summary>
+        /// Type of signature of the created geometry instances
+        /// </summary>
+        public AnalyticalModelType Type
+        {
+            get { return m_Type; }
+            set { m_Type = value; }
+        }
+
+        /// <summary>
+        /// Constructor of the creator
+        /// </summary>
+        /// <param name="document"></param>
+        public LightingModelTopologyCreator(Document document)
+        {
+            this.m_Document = document;
+            m_Rooms = null;
+            m_Doors = null;
+            m_Windows = null;
+            m_Stairs = null;
+            m_SolidPatternId = null;
+            m_ExternalShellObjects = null;
+            m_MaterialsMap = null;
+            m_ExistingAbstractMaterials = null;
+            m_TypeColorsMap = null;
+
+            m_Type = AnalyticalModelType.AMT_SpacePlaning;
+
+            m_RoomsCount = 0;
+            m_DoorsCount = 0;
+            m_WindowsCount = 0;
+            m_ShellObjectsCount = 0;
+            m_FormsCount = 0;
+            m_MaxRoomsCount = -1;
+            m_MaxDoorsCount = -1;
+            m_MaxWindowsCount = -1;
+            m_MaxShellObjectsCount = -1;
+            m_MaxFormsCount = -1;
+            m_OpenShellAsSolid = true;
+
+            // Set initial topology creation parameters
+            CreateTypeColorsMap();
+
+            // Create an internal database of materials to be used when creating the topology
+            CreateMaterialsMap();
+
+            this.m_SolidPatternId = ElementId.InvalidElementId;
+
+            foreach(FillPatternElement fillPattern in new FilteredElementCollector(m_Document).OfClass(typeof(FillPatternElement)).ToElements())
             {
-                var propertyInfo = element.LookupParameter(propertyName);
-                if (propertyInfo == null)
+                if (fillPattern.GetFillPattern().IsSolidFill == true)
                 {
-                    CreateProjectParameter(document, propertyName, BuiltInParameterGroup.PG_ADSK_MODEL_PROPERTIES, ParameterType.Number, true, new Category[] { element.Category });
-                    propertyInfo = element.LookupParameter(propertyName);
-                }
-
-                propertyInfo.Set(propertyValue);
-            }
-            catch (Exception e)
-            {
-                // Слишком большое значение не нужно скрывать!
-                throw e;
-            }
-
-            return true;
-        }
-
-
-        /// <summary>
-        /// Вспомогательный метод для определения набора категорий (для привязки параметров из общего файла параметров)
-        /// </summary>
-        /// <param name="document">Проект</param>
-        /// <returns></returns>
-        static CategorySet AllCategories(Document document)
-        {
-            CategorySet categorySet = document.Application.Create.NewCategorySet();
-            foreach (Category category in document.Settings.Categories)
-            {
-                if (category.AllowsBoundParameters)
-                    categorySet.Insert(category);
-            }
-
-            return categorySet;
-        }
-
-        /// <summary>
-        /// Перевод футов в метры
-        /// </summary>
-        /// <param name="value">Значение в футах</param>
-        /// <returns>Значение в метрах</returns>
-        static double Meters(double value)
-        {
-            return UnitUtils.ConvertFromInternalUnits(value, DisplayUnitType.DUT_METERS);
-        }
-
-        /// <summary>
-        /// Перевод квадратных футов в квадратные метры
-        /// </summary>
-        /// <param name="value">Значение в квадратных футах</param>
-        /// <returns>Значение в квадратных метрах</returns>
-        static double SquareMeters(double value)
-        {
-            return UnitUtils.ConvertFromInternalUnits(value, DisplayUnitType.DUT_SQUARE_METERS);
-        }
-
-        /// <summary>
-        /// Перевод футов в мм
-        /// </summary>
-        /// <param name="value">Значение в футах</param>
-        /// <returns>Значение в мм</returns>
-        static double Millimeters(double value)
-        {
-            return UnitUtils.ConvertFromInternalUnits(value, DisplayUnitType.DUT_MILLIMETERS);
-        }
-
-        /// <summary>
-        /// Задание цвета Помещений схемы
-        /// </summary>
-        /// <param name="R">R</param>
-        /// <param name="G">G</param>
-        /// <param name="B">B</param>
-        /// <param name="A">A</param>
-        public void SetRoomsColor(int R, int G, int B, int A)
-        {
-            m_TypeColorsMap[AnalyticalObjectType.AOT_Room] = Tuple.Create(new Color((byte)R, (byte)G, (byte)B), A);
-        }
-
-        /// <summary>
-        /// Задание цвета Окон схемы
-        /// </summary>
-        /// <param name="R">R</param>
-        /// <param name="G">G</param>
-        /// <param name="B">B</param>
-        /// <param name="A">A</param>
-        public void SetWindowsColor(int R, int G, int B, int A)
-        {
-            m_TypeColorsMap[AnalyticalObjectType.AOT_Window] = Tuple.Create(new Color((byte)R, (byte)G, (byte)B), A);
-        }
-
-        /// <summary>
-        /// Задание цвета Дверей схемы
-        /// </summary>
-        /// <param name="R">R</param>
-        /// <param name="G">G</param>
-        /// <param name="B">B</param>
-        /// <param name="A">A</param>
-        public void SetDoorsColor(int R, int G, int B, int A)
-        {
-            m_TypeColorsMap[AnalyticalObjectType.AOT_Door] = Tuple.Create(new Color((byte)R, (byte)G, (byte)B), A);
-        }
-
-        /// <summary>
-        /// Задание цвета Лестницы схемы
-        /// </summary>
-        /// <param name="R">R</param>
-        /// <param name="G">G</param>
-        /// <param name="B">B</param>
-        /// <param name="A">A</param>
-        public void SetStairsColor(int R, int G, int B, int A)
-        {
-            m_TypeColorsMap[AnalyticalObjectType.AOT_Stair] = Tuple.Create(new Color((byte)R, (byte)G, (byte)B), A);
-        }
-
-        /// <summary>
-        /// Установка списка Помещений
-        /// </summary>
-        /// <param name="rooms">Список помещений</param>
-        public void SetRooms(List<SpatialElement> rooms)
-        {
-            m_Rooms = rooms;
-        }
-        /// <summary>
-        /// Установка списка Дверей
-        /// </summary>
-        /// <param name="doors">Список дверей</param>
-        public void SetDoors(List<FamilyInstance> doors)
-        {
-            m_Doors = doors;
-        }
-
-        /// <summary>
-        /// Установка списка Окон
-        /// </summary>
-        /// <param name="windows">Список окон</param>
-        public void SetWindows(List<FamilyInstance> windows)
-        {
-            m_Windows = windows;
-        }
-
-        /// <summary>
-        /// Установка списка Лестниц
-        /// </summary>
-        /// <param name="stairs">Список лестниц</param>
-        public void SetStairs(List<Autodesk.Revit.DB.Architecture.Stairs> stairs)
-        {
-            m_Stairs = stairs;
-        }
-
-        /// <summary>
-        /// Установка списка Проемов
-        /// </summary>
-        /// <param name="externalShellObjects">Словарь "ИД Families" - "Список Reference"</param>
-        public void SetExternalShellObjects(Dictionary<ElementId, HashSet<Reference>> externalShellObjects)
-        {
-            m_ExternalShellObjects = externalShellObjects;
-        }
-
-        /// <summary>
-        /// Создание аналитической топологии
-        /// </summary>
-        /// <returns>Аналитический вид</returns>
-        public View Create(View parentView, string modelName)
-        {
-            View3D analyticalView3d = null;
-
-            AnalyticalViewManager.Initialize();
-            AnalyticalObjectManager.Initialize();
-
-            // Создание вида
-            Transaction tCreateView = new Transaction(m_Document, "ALVIRIA:Создание аналитического вида");
-            tCreateView.Start();
-
-            int numberAV = 1;
-            var analyticalViews = AnalyticalViewsDataBase.GetAnalyticalViews(m_Document);
-            if (analyticalViews != null)
-            {
-                numberAV = analyticalViews.Count + 1;
-            }
-
-            var viewName = parentView.Name.Replace('{', '(').Replace('}', ')');
-            if (m_Type == AnalyticalModelType.AMT_SpacePlaning)
-            {
-                modelName = modelName + string.Format("({0})", "ОПМ");
-            }
-            else if (m_Type == AnalyticalModelType.AMT_UrbanPlaning)
-            {
-                modelName = modelName + string.Format("({0})", "ГМ");
-            }
-            string NameAV = $"{modelName}-{viewName}-{numberAV}";
-            analyticalView3d = AnalyticalViewManager.CreateAnalyticalView3d(m_Document, parentView, NameAV);
-            AnalyticalViewEntityManager.SetModelTypeProperty(analyticalView3d, (int)m_Type);
-            tCreateView.Commit();
-            if (analyticalView3d == null)
-            {
-                return null;
-            }
-
-            Dictionary<FamilyInstance, List<GeometryObject>> Glasses = new Dictionary<FamilyInstance, List<GeometryObject>>();
-            if (m_Windows != null)
-            {
-                foreach (FamilyInstance FI in m_Windows)
-                {
-                    if (FI.Category == null) continue;
-                    if (FI.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Windows)
-                        Glasses.Add(FI, GeometryAnalyzer.GetGlassGeometryFromWindow(m_Document, FI));
+                    m_SolidPatternId = fillPattern.Id;
+                    break;
                 }
             }
+            
+        }
 
-            Dictionary<FamilyInstance, List<GeometryObject>> Panels = new Dictionary<FamilyInstance, List<GeometryObject>>();
-            if (m_Doors != null)
+        /// <summary>
+        /// Applies a material to one element
+        /// </summary>
+        /// <param name="element"></param>
+        public void ApplyMaterial(Element element)
+        {
+            Autodesk.Revit.DB.Options options = new Autodesk.Revit.DB.Options();
+            GeometryElement geometry = element.get_Geometry(options);
+
+            if (geometry != null)
             {
-                foreach (FamilyInstance FI in m_Doors)
-                {
-                    if (FI.Category == null) continue;
-                    if (FI.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Doors)
-                        Panels.Add(FI, GeometryAnalyzer.GetPanelGeometryFromDoor(m_Document, FI));
-                }
+                ApplyMaterialToGeometry(element, geometry);
             }
+        }
 
-            // Создание объектов
-            Transaction tCreateObjects = new Transaction(m_Document, "ALVIRIA: Создание аналитических объектов");
-            tCreateObjects.Start();
+        /// <summary>
+        /// Recursive geometry material application.
+        /// </summary>
+        /// <param name="element"></param>
+        /// <param name="geometry"></param>
+        private void ApplyMaterialToGeometry(Element element, GeometryElement geometry)
+        {
 
-            // Rooms
-            if (m_Rooms != null)
+            AnalyticalObjectType type = (AnalyticalObjectType)AnalyticalObjectEntityManager.GetObjectType((DirectShape)element);
+
+            foreach(GeometryObject geometryObject in geometry)
             {
-                foreach (var room in m_Rooms)
+                if (geometryObject.GetType() == typeof(Solid))
                 {
-                    if (m_MaxRoomsCount > 0)
-                        if (RoomsCount >= m_MaxRoomsCount) break;
-
-                    CreateAnalyticalRoom(room, analyticalView3d);
+                    foreach (Autodesk.Revit.DB.Face face in ((Solid)geometryObject).Faces)
+                    {
+                        // render face
+                        try
+                        {
+                            m_Document.Paint(((DirectShape)element).Id, face, m_MaterialsMap[type].Id);
+                        }
+                        catch (Exception)
+                        { }
+                    }
                 }
-            }
-
-            // DrawDoors
-            if (Panels.Count > 0)
-            {
-                foreach (var panel in Panels)
+                else if (geometryObject.GetType() == typeof(Autodesk.Revit.DB.Face) || geometryObject.GetType().BaseType == typeof(Autodesk.Revit.DB.Face))
                 {
-                    if (m_MaxDoorsCount > 0)
-                        if (DoorsCount >= m_MaxDoorsCount) break;
-
-                    List<GeometryObject> geom = panel.Value;
-                    FamilyInstance instance = panel.Key;
-                    CreateAnalyticalDoor(instance, geom, analyticalView3d);
-                }
-            }
-
-            if (Glasses.Count > 0)
-            {
-                foreach (var panel in Glasses)
-                {
-                    if (m_MaxWindowsCount > 0)
-                        if (WindowsCount >= m_MaxWindowsCount) break;
-
-                    List<GeometryObject> geom = panel.Value;
-                    FamilyInstance instance = panel.Key;
-                    CreateAnalyticalWindow(instance, geom, analyticalView3d);
-                }
-            }
-
-            // Lestnica
-            if (m_Stairs != null)
-            {
-                foreach (var stair in m_Stairs)
-                {
-                    if (stair.Category == null) continue;
-                    if (stair.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Stairs)
-                        CreateAnalyticalStair(stair, analyticalView3d);
-                }
-            }
-
-            // Проем
-            if (m_ExternalShellObjects != null)
-            {
-                foreach (var familyId in m_ExternalShellObjects)
-                {
+                    // render face
                     try
                     {
-                        var element = m_Document.GetElement(familyId.Key);
-                        if (element == null)
-                            continue;
-                        if (familyId.Value == null)
-                        {
-                            if (m_MaxFormsCount > 0 && FormsCount >= m_MaxFormsCount)
-                                continue;
-                        }
-                        if (familyId.Value != null)
-                        {
-                            if (m_MaxShellObjectsCount > 0 && ShellObjectsCount >= m_MaxShellObjectsCount)
-                                continue;
-                        }
-
-                        CreateAnalyticalExternalShellObject(element, familyId.Value, analyticalView3d);
+                        m_Document.Paint(((DirectShape)element).Id, (Autodesk.Revit.DB.Face)geometryObject, m_MaterialsMap[type].Id);
                     }
-                    catch (Exception e)
-                    {
+                    catch (Exception)
+                    { }
+                }
+                else if (geometryObject.GetType() == typeof(GeometryInstance))
+                {
+                    GeometryInstance instance = (GeometryInstance)geometryObject;
+                    ApplyMaterialToGeometry(element, instance.GetInstanceGeometry());
+                }
+                else
+                {
+                    continue;
+                }
+               
+            }
+        }
 
-                    }
+        /// <summary>
+        /// Creates a dictionary with the colors to be associated to the created materials
+        /// for the lighting analysis.
+        /// </summary>
+        private void CreateTypeColorsMap()
+        {
+            m_TypeColorsMap = new Dictionary<AnalyticalObjectType, Tuple<Autodesk.Revit.DB.Color, int>>();
+
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_None, Tuple.Create(new Autodesk.Revit.DB.Color(0x80, 0x80, 0x80), 50));
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Room, Tuple.Create(new Autodesk.Revit.DB.Color(0xFF, 0x00, 0x00), 20));
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_RoomShell, Tuple.Create(new Autodesk.Revit.DB.Color(0xFF, 0xc8, 0xc8), 50));
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Door, Tuple.Create(new Autodesk.Revit.DB.Color(0x00, 0xc8, 0x00), 50));
+
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Window, Tuple.Create(new Autodesk.Revit.DB.Color(0x00, 0x64, 0xc8), 50));
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_DoorFrame, Tuple.Create(new Autodesk.Revit.DB.Color(0xFF, 0xFF, 0x00), 50));
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_WindowFrame, Tuple.Create(new Autodesk.Revit.DB.Color(0xFF, 0xFF, 0x00), 50));
+
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Stair, Tuple.Create(new Autodesk.Revit.DB.Color(0xFF, 0x80, 0xFF), 50));
+
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_ExternalShellObject, Tuple.Create(new Autodesk.Revit.DB.Color(0x8B, 0x45, 0x13), 50));
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_ShadingObject, Tuple.Create(new Autodesk.Revit.DB.Color(0x80, 0x80, 0x80), 50));
+            m_TypeColorsMap.Add(AnalyticalObjectType.AOT_Other, Tuple.Create(new Autodesk.Revit.DB.Color(0x80, 0x80, 0x80), 50));
+        }
+
+        /// <summary>
+        /// Creates a database of materials to be used when rendering the lighting topology model
+        /// </summary>
+        private void CreateMaterialsMap()
+        {
+            m_MaterialsMap = new Dictionary<AnalyticalObjectType, Autodesk.Revit.DB.Material>();
+            m_ExistingAbstractMaterials = new Dictionary<string, ElementId>();
+
+            foreach (Element element in new FilteredElementCollector(m_Document).OfClass(typeof(Autodesk.Revit.DB.Material)).WhereElementIsNotElementType().ToElements())
+            {
+                if (element.Name.Contains("Alviria.Abstract"))
+                {
+                    m_ExistingAbstractMaterials.Add(element.Name, element.Id);
                 }
             }
 
-            tCreateObjects.Commit();
-
-            Transaction EditModel = new Transaction(m_Document, "ALVIRIA: Создание аналитических объектов");
-            EditModel.Start();
-
-            // Прячем геометрию
-            List<ElementId> elementIds = new List<ElementId>();
-            using (var collector = new FilteredElementCollector(m_Document, analyticalView3d.Id))
+            using (Transaction trans = new Transaction(m_Document, "ALVIRIA:Material creation"))
             {
-                foreach (Element elem in collector.WhereElementIsNotElementType().ToElements())
+                trans.Start();
+
+                CreateMaterial(AnalyticalObjectType.AOT_None, "Alviria.Abstract.None");
+                CreateMaterial(AnalyticalObjectType.AOT_Room, "Alviria.Abstract.Room");
+                CreateMaterial(AnalyticalObjectType.AOT_RoomShell, "Alviria.Abstract.RoomShell");
+                CreateMaterial(AnalyticalObjectType.AOT_Door, "Alviria.Abstract.Door");
+                CreateMaterial(AnalyticalObjectType.AOT_Window, "Alviria.Abstract.Window");
+                CreateMaterial(AnalyticalObjectType.AOT_DoorFrame, "Alviria.Abstract.DoorFrame");
+                CreateMaterial(AnalyticalObjectType.AOT_WindowFrame, "Alviria.Abstract.WindowFrame");
+                CreateMaterial(AnalyticalObjectType.AOT_Stair, "Alviria.Abstract.Stair");
+                CreateMaterial(AnalyticalObjectType.AOT_Other, "Alviria.Abstract.Other");
+                CreateMaterial(AnalyticalObjectType.AOT_ExternalShellObject, "Alviria.Abstract.ExternalShellObject");
+                CreateMaterial(AnalyticalObjectType.AOT_ShadingObject, "Alviria.Abstract.ShadingObject");
+
+                trans.Commit();
+            }
+        }
+
+        /// <summary>
+        /// Creates an overwriting <<-only for rendering purposes->> material instance
+        /// for the indicated internal analytical type
+        /// </summary>
+        /// <param name="type"></param>
+        /// <param name="materialName"></param>
+        private void CreateMaterial(AnalyticalObjectType type, String materialName)
+        {
+            ElementId id = ElementId.InvalidElementId;
+            Autodesk.Revit.DB.Material material;
+
+            // Only create new material if some with name materialName does not already exists
+            if (m_ExistingAbstractMaterials.ContainsKey(materialName))
+            {
+                id = m_ExistingAbstractMaterials[materialName];
+                material = (Autodesk.Revit.DB.Material)m_Document.GetElement(id);
+            }
+            else
+            {
+                id = Autodesk.Revit.DB.Material.Create(m_Document, materialName);
+                material = (Autodesk.Revit.DB.Material)m_Document.GetElement(id);
+                material.Color = m_TypeColorsMap[type].Item1;
+                material.Transparency = m_TypeColorsMap[type].Item2;
+            }
+
+            // Save the created or reused material
+            m_MaterialsMap.Add(type, material);
+        }
+
+        /// <summary>
+        /// Geometry creation methods
+        /// </summary>
+        /// <param name="parentRoom"></param>
+
+        private void CreateAnalyticalRoom(SpatialElement parentRoom, View targetView)
+        {
+            if (parentRoom.GetType() != typeof(Autodesk.Revit.DB.Architecture.Room))
+            {
+                return;
+            }
+            
+            Autodesk.Revit.DB.Architecture.Room parentArchRoom = (Autodesk.Revit.DB.Architecture.Room)parentRoom;
+
+            SpatialElementBoundaryOptions boundaryOptions = new SpatialElementBoundaryOptions();
+            boundaryOptions.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Finish;
+            boundaryOptions.StoreFreeBoundaryFaces = true;
+
+            Autodesk.Revit.DB.Options options = new Autodesk.Revit.DB.Options();
+            options.IncludeNonVisibleObjects = true;
+            
+            try
+            {
+                SpatialElementGeometryCalculator spatialGeometryCalculator = new SpatialElementGeometryCalculator(m_Document, boundaryOptions);
+                Solid roomSolid = spatialGeometryCalculator.CalculateSpatialElementGeometry(parentArchRoom).GetGeometry();
+
+                // Separate the downward facing faces from the other faces
+                List < GeometryObject > topFacesGeometry = new List<GeometryObject>();
+                List<GeometryObject> otherFacesGeometry = new List<GeometryObject>();
+
+                foreach (Autodesk.Revit.DB.Face face in roomSolid.Faces)
                 {
-                    if (elem.GetType() != typeof(DirectShape))
+                    XYZ faceNormal = face.ComputeNormal(new UV(0, 0));
+                    XYZ normalDown = XYZ.BasisZ.Negate();
+
+                    if (faceNormal.IsAlmostEqualTo(normalDown))
                     {
-                        if (elem.CanBeHidden(analyticalView3d))
-                            elementIds.Add(elem.Id);
+                        topFacesGeometry.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Room].Id));
                     }
                     else
                     {
-                        DirectShape directShape = (DirectShape)elem;
+                        otherFacesGeometry.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_RoomShell].Id));
+                    }
+                }
 
-                        string resultString = string.Empty;
-                        int type = AnalyticalObjectEntityManager.GetObjectType(directShape);
-                        if (type == (int)AnalyticalObjectType.AOT_Room)
-                            resultString = "Помещения";
-                        else if (type == (int)AnalyticalObjectType.AOT_RoomShell)
-                            resultString = "Оболочка помещения";
-                        else if (type == (int)AnalyticalObjectType.AOT_Door)
-                            resultString = "Двери";
-                        else if (type == (int)AnalyticalObjectType.AOT_Opening)
-                            resultString = "Проем";
-                        else if (type == (int)AnalyticalObjectType.AOT_Stair)
-                            resultString = "Лестница";
-                        else if (type == (int)AnalyticalObjectType.AOT_Window)
-                            resultString = "Окно";
-                        else if (type == (int)AnalyticalObjectType.AOT_ExternalShellObject)
-                            resultString = "Оболочка зданий";
-                        else if (type == (int)AnalyticalObjectType.AOT_ShadingObject)
-                            resultString = "Оболочка форм";
-
-                        AddTextProperty(m_Document, directShape, ObjectTypeParameterName, resultString);
-                        AddNumberProperty(m_Document, directShape, DiffuseReflectionParameterName, 0.5);
-                        AddNumberProperty(m_Document, directShape, DirectReflectionParameterName, 0);
-
-                        if (AnalyticalObjectEntityManager.GetTargetView(directShape) != analyticalView3d.Id)
+                if (topFacesGeometry.Count > 0)
+                {
+                    DirectShape spaceShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentArchRoom, AnalyticalObjectType.AOT_Room, targetView);
+                    if (spaceShape != null)
+                    {
+                        try
                         {
-                            if (elem.CanBeHidden(analyticalView3d))
-                                elementIds.Add(elem.Id);
+                            spaceShape.SetShape(topFacesGeometry);
+                            RoomsCount = RoomsCount + 1;
                         }
-                        else
+                        catch (Exception)
                         {
-                            ApplyMaterial(elem);
+                            // Remove objects without a visible geometry (because of invalid Face Boundaries)
+                            ElementId badId = spaceShape.Id;
+                            AnalyticalObjectsDataBase.Remove(m_Document, badId);
                         }
                     }
                 }
-            }
-
-            if (elementIds.Count > 0)
-            {
-                analyticalView3d.HideElements(elementIds);
-            }
-
-            // Прячем элемент
-            using (var collector = new FilteredElementCollector(m_Document))
-            {
-                foreach (View view in collector.WhereElementIsNotElementType().OfClass(typeof(View)).ToElements())
-                {
-                    elementIds.Clear();
-
-                    try
+                
+                if ( otherFacesGeometry.Count > 0)
+                {    
+                    DirectShape spaceSeparationShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentArchRoom, AnalyticalObjectType.AOT_RoomShell, targetView);
+                    if (spaceSeparationShape != null)
                     {
-                        using (var collector2 = new FilteredElementCollector(m_Document, view.Id))
+                        try
                         {
-                            foreach (Element elem in collector2.WhereElementIsNotElementType().OfClass(typeof(DirectShape)).ToElements())
+                            spaceSeparationShape.SetShape(otherFacesGeometry);
+                        }
+                        catch (Exception)
+                        {
+                            // Remove objects without a visible geometry (because of invalid Face Boundaries)
+                            ElementId badId = spaceSeparationShape.Id;
+                            AnalyticalObjectsDataBase.Remove(m_Document, badId);
+                        }
+                    }
+                }                
+            }
+            catch (Exception) { }
+        }
+
+        /// <summary>
+        /// Creates a analytical abstraction for a rvt window instance
+        /// </summary>
+        /// <param name="parentWindow"></param>
+        private void CreateAnalyticalWindow(FamilyInstance parentWindow, List<GeometryObject> windowGeometry, View targetView)
+        {
+            // some validation
+            if (((parentWindow == null) || (parentWindow.Host == null)) || (windowGeometry == null) || (parentWindow.Host.GetType() != typeof(Autodesk.Revit.DB.Wall)) || (m_Document.GetElement(parentWindow.Host.GetTypeId()) == null))
+            {
+                return;
+            }
+            
+            // create frame head
+            DirectShape frameShape = null;
+            Autodesk.Revit.DB.Face hostFace = null;
+
+            // create frame shape
+            frameShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWindow, AnalyticalObjectType.AOT_WindowFrame, targetView);
+            DirectShape glassShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentWindow, AnalyticalObjectType.AOT_Window, targetView);
+
+            // Get external perimeter of glazing solid in order to obtain a projected coordinate in its parent wall face
+            if (glassShape != null)
+            {
+                AnalyticalObjectEntityManager.SetBoolProperty(glassShape, "IsExternal", parentWindow.FromRoom == null || parentWindow.ToRoom == null );
+                AnalyticalObjectEntityManager.SetBoolProperty(frameShape, "IsExternal", parentWindow.FromRoom == null || parentWindow.ToRoom == null );
+
+                // obtain frame geometry
+                try
+                {
+                    Solid frameSolid = GetWindowFrame(parentWindow);
+
+                    // get face in wall to project glazing position
+                    List<GeometryObject> frameObjectList = new List<GeometryObject>();
+                    foreach (Autodesk.Revit.DB.Face face in frameSolid.Faces)
+                    {
+                        // Try to find the Window Host's Exterior Face
+                        if (parentWindow.Host.GetType() == typeof(Autodesk.Revit.DB.Wall))
+                        {
+                            // EXTERIOR Face
+                            XYZ faceNormal = face.ComputeNormal(new UV(0, 0));
+                            
+                            if(faceNormal.IsAlmostEqualTo(((Autodesk.Revit.DB.Wall)parentWindow.Host).Orientation))
                             {
-                                if (elem.GetType() == typeof(DirectShape))
+                                hostFace = face;
+                            }
+                            else if (faceNormal.Negate().IsAlmostEqualTo(((Autodesk.Revit.DB.Wall)parentWindow.Host).Orientation))
+                            {
+                                continue;
+                            }
+                            else
+                            {
+                                // Create AOT_WindowFrame shape
+                                frameObjectList.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_WindowFrame].Id));
+                            }
+                        }
+                    }
+                    
+                    double externalPerimeter = 0;
+
+                    List<double> panesArea = new List<double>();
+                    List<double> panesProjectedDepth = new List<double>();
+
+                    List<GeometryObject> glazingObjectList = new List<GeometryObject>();
+                    
+                    // iterate through input geometry to obtain glazing depth and area
+                    foreach (GeometryObject curEdge in windowGeometry)
+                    {
+                        if (curEdge.GetType() != typeof(Solid))
+                        {
+                            continue;
+                        }
+
+                        foreach (Autodesk.Revit.DB.Face face in ((Solid)curEdge).Faces)
+                        {
+                            XYZ faceNormal = face.ComputeNormal(new UV(0, 0));
+                            if (parentWindow.Host.GetType() == typeof(Autodesk.Revit.DB.Wall))
+                            {
+                                // NOTE that the is no depth if the surface normal and the wall orientation are not parallel
+                                if (faceNormal.IsAlmostEqualTo(((Autodesk.Revit.DB.Wall)parentWindow.Host).Orientation)) // Should be parallel to the Host Wall
                                 {
-                                    ElementId id = AnalyticalObjectEntityManager.GetTargetView((DirectShape)elem);
-                                    if (id != ElementId.InvalidElementId && id != view.Id)
+                                    double curProjectedDistance = 0;
+
+                                    XYZ faceCenter = face.Evaluate(new UV(0, 0));
+                                    UV pointInWall;
+
+                                    if (hostFace != null) // already set from frame geometry
                                     {
-                                        if (elem.CanBeHidden(view))
-                                            elementIds.Add(elem.Id);
-                                    }
+                                        hostFace.GetSurface().Project(faceCenter, out pointInWall, out curProjectedDistance);                                        
+                                    }                                    
+                                    
+                                    // add face are to overall dimension for both glazing and frame
+                                    externalPerimeter = face.Area + externalPerimeter;
+                                    panesArea.Add(face.Area);
+                                    panesProjectedDepth.Add(curProjectedDistance);
+                                    glazingObjectList.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Window].Id));
+                                    break;
                                 }
                             }
                         }
                     }
-                    catch (Exception)
+
+
+                    // Compute AVERAGE DEPTH OF THE WINDOW glazing based on a weighted mean of the areas and thir corresponding projected distances
+                    double averageDepth = 0;
+
+                    for (ulong index = 0; index < (ulong)panesArea.Count; ++index)
                     {
-                        continue;
+                        int tmpIdx = (int)index;
+                        double ratio = panesArea[tmpIdx] / externalPerimeter;
+                        averageDepth = panesProjectedDepth[tmpIdx]*ratio + averageDepth;
                     }
 
-                    if (elementIds.Count > 0)
+                    AnalyticalObjectEntityManager.SetDoubleProperty(glassShape, "GlassDepth", averageDepth);
+                    AnalyticalObjectEntityManager.SetDoubleProperty(glassShape, "TotalGlassArea", externalPerimeter);
+
+                    var values = AnalyticalObjectEntityManager.GetDoubleProperties(glassShape);
+                    
+
+                    // set shapes
+                    if (glazingObjectList != null && glazingObjectList.Count > 0)
                     {
-                        view.HideElements(elementIds);
+                        glassShape.SetShape(glazingObjectList);
+                        WindowsCount = WindowsCount + 1;
+                    }
+                    if (frameShape != null && frameObjectList != null && frameObjectList.Count > 0)
+                    {
+                        frameShape.SetShape(frameObjectList);
                     }
                 }
+                catch (Exception)
+                {
+                    // Remove objects without a visible geometry (because of invalid Face Boundaries)
+                    ElementId badId = glassShape.Id;
+                    AnalyticalObjectsDataBase.Remove(m_Document, badId);
+                    if (frameShape != null)
+                        AnalyticalObjectsDataBase.Remove(m_Document, frameShape.Id);
+                }
             }
-
-            EditModel.Commit();
-
-            //создаем группы
-            CreateGroups(analyticalView3d);
-
-            return analyticalView3d;
         }
     }
 }
