@@ -11,24 +11,24 @@ namespace ZenveRix
     {
         private Tuple<XYZ, XYZ> GetMinMax(GeometryElement _Geometry)
         {
-            double num = 2147483647.0;
-            double num2 = 2147483647.0;
-            double num3 = 2147483647.0;
-            double num4 = -2147483648.0;
-            double num5 = -2147483648.0;
-            double num6 = -2147483648.0;
+            double xMin = int.MaxValue;
+            double yMin = int.MaxValue;
+            double zMin = int.MaxValue;
+            double xMax = int.MinValue;
+            double yMax = int.MinValue;
+            double zMax = int.MinValue;
             foreach (GeometryObject item in _Geometry)
             {
                 if (item is Autodesk.Revit.DB.Face)
                 {
                     Autodesk.Revit.DB.Face face = (Autodesk.Revit.DB.Face)item;
                     Tuple<XYZ, XYZ> faceMinMax = GetFaceMinMax(face);
-                    num = (new double[3] { num, faceMinMax.Item1.X, faceMinMax.Item2.X }).Min();
-                    num2 = (new double[3] { num2, faceMinMax.Item1.Y, faceMinMax.Item2.Y }).Min();
-                    num3 = (new double[3] { num3, faceMinMax.Item1.Z, faceMinMax.Item2.Z }).Min();
-                    num4 = (new double[3] { num4, faceMinMax.Item1.X, faceMinMax.Item2.X }).Max();
-                    num5 = (new double[3] { num5, faceMinMax.Item1.Y, faceMinMax.Item2.Y }).Max();
-                    num6 = (new double[3] { num6, faceMinMax.Item1.Z, faceMinMax.Item2.Z }).Max();
+                    xMin = (new double[3] { xMin, faceMinMax.Item1.X, faceMinMax.Item2.X }).Min();
+                    yMin = (new double[3] { yMin, faceMinMax.Item1.Y, faceMinMax.Item2.Y }).Min();
+                    zMin = (new double[3] { zMin, faceMinMax.Item1.Z, faceMinMax.Item2.Z }).Min();
+                    xMax = (new double[3] { xMax, faceMinMax.Item1.X, faceMinMax.Item2.X }).Max();
+                    yMax = (new double[3] { yMax, faceMinMax.Item1.Y, faceMinMax.Item2.Y }).Max();
+                    zMax = (new double[3] { zMax, faceMinMax.Item1.Z, faceMinMax.Item2.Z }).Max();
                     continue;
                 }
                 if (item.GetType() == typeof(GeometryInstance))
@@ -39,74 +39,74 @@ namespace ZenveRix
                     {
                         continue;
                     }
-                    num = (new double[3] { num, minMax.Item1.X, minMax.Item2.X }).Min();
-                    num2 = (new double[3] { num2, minMax.Item1.Y, minMax.Item2.Y }).Min();
-                    num3 = (new double[3] { num3, minMax.Item1.Z, minMax.Item2.Z }).Min();
-                    num4 = (new double[3] { num4, minMax.Item1.X, minMax.Item2.X }).Max();
-                    num5 = (new double[3] { num5, minMax.Item1.Y, minMax.Item2.Y }).Max();
-                    num6 = (new double[3] { num6, minMax.Item1.Z, minMax.Item2.Z }).Max();
+                    xMin = (new double[3] { xMin, minMax.Item1.X, minMax.Item2.X }).Min();
+                    yMin = (new double[3] { yMin, minMax.Item1.Y, minMax.Item2.Y }).Min();
+                    zMin = (new double[3] { zMin, minMax.Item1.Z, minMax.Item2.Z }).Min();
+                    xMax = (new double[3] { xMax, minMax.Item1.X, minMax.Item2.X }).Max();
+                    yMax = (new double[3] { yMax, minMax.Item1.Y, minMax.Item2.Y }).Max();
+                    zMax = (new double[3] { zMax, minMax.Item1.Z, minMax.Item2.Z }).Max();
                     continue;
                 }
                 if (item.GetType() == typeof(Autodesk.Revit.DB.Solid))
                 {
-                    foreach (Autodesk.Revit.DB.Face face2 in ((Autodesk.Revit.DB.Solid)(object)item).Faces)
+                    foreach (Autodesk.Revit.DB.Face face2 in ((Autodesk.Revit.DB.Solid)item).Faces)
                     {
                         Tuple<XYZ, XYZ> faceMinMax2 = GetFaceMinMax(face2);
-                        num = (new double[3] { num, faceMinMax2.Item1.X, faceMinMax2.Item2.X }).Min();
-                        num2 = (new double[3] { num2, faceMinMax2.Item1.Y, faceMinMax2.Item2.Y }).Min();
-                        num3 = (new double[3] { num3, faceMinMax2.Item1.Z, faceMinMax2.Item2.Z }).Min();
-                        num4 = (new double[3] { num4, faceMinMax2.Item1.X, faceMinMax2.Item2.X }).Max();
-                        num5 = (new double[3] { num5, faceMinMax2.Item1.Y, faceMinMax2.Item2.Y }).Max();
-                        num6 = (new double[3] { num6, faceMinMax2.Item1.Z, faceMinMax2.Item2.Z }).Max();
+                        xMin = (new double[3] { xMin, faceMinMax2.Item1.X, faceMinMax2.Item2.X }).Min();
+                        yMin = (new double[3] { yMin, faceMinMax2.Item1.Y, faceMinMax2.Item2.Y }).Min();
+                        zMin = (new double[3] { zMin, faceMinMax2.Item1.Z, faceMinMax2.Item2.Z }).Min();
+                        xMax = (new double[3] { xMax, faceMinMax2.Item1.X, faceMinMax2.Item2.X }).Max();
+                        yMax = (new double[3] { yMax, faceMinMax2.Item1.Y, faceMinMax2.Item2.Y }).Max();
+                        zMax = (new double[3] { zMax, faceMinMax2.Item1.Z, faceMinMax2.Item2.Z }).Max();
                     }
                     continue;
                 }
                 if (item.GetType() == typeof(Autodesk.Revit.DB.Line))
                 {
-                    Autodesk.Revit.DB.Curve curve = (Autodesk.Revit.DB.Curve)(object)item;
+                    Autodesk.Revit.DB.Curve curve = (Autodesk.Revit.DB.Curve)item;
                     Tuple<XYZ, XYZ> curveMinMax = GetCurveMinMax(curve);
-                    num = (new double[3] { num, curveMinMax.Item1.X, curveMinMax.Item2.X }).Min();
-                    num2 = (new double[3] { num2, curveMinMax.Item1.Y, curveMinMax.Item2.Y }).Min();
-                    num3 = (new double[3] { num3, curveMinMax.Item1.Z, curveMinMax.Item2.Z }).Min();
-                    num4 = (new double[3] { num4, curveMinMax.Item1.X, curveMinMax.Item2.X }).Max();
-                    num5 = (new double[3] { num5, curveMinMax.Item1.Y, curveMinMax.Item2.Y }).Max();
-                    num6 = (new double[3] { num6, curveMinMax.Item1.Z, curveMinMax.Item2.Z }).Max();
+                    xMin = (new double[3] { xMin, curveMinMax.Item1.X, curveMinMax.Item2.X }).Min();
+                    yMin = (new double[3] { yMin, curveMinMax.Item1.Y, curveMinMax.Item2.Y }).Min();
+                    zMin = (new double[3] { zMin, curveMinMax.Item1.Z, curveMinMax.Item2.Z }).Min();
+                    xMax = (new double[3] { xMax, curveMinMax.Item1.X, curveMinMax.Item2.X }).Max();
+                    yMax = (new double[3] { yMax, curveMinMax.Item1.Y, curveMinMax.Item2.Y }).Max();
+                    zMax = (new double[3] { zMax, curveMinMax.Item1.Z, curveMinMax.Item2.Z }).Max();
                     continue;
                 }
                 if (item is Autodesk.Revit.DB.Curve)
                 {
-                    Autodesk.Revit.DB.Curve curve2 = (Autodesk.Revit.DB.Curve)(object)item;
+                    Autodesk.Revit.DB.Curve curve2 = (Autodesk.Revit.DB.Curve)item;
                     Tuple<XYZ, XYZ> curveMinMax2 = GetCurveMinMax(curve2);
-                    num = (new double[3] { num, curveMinMax2.Item1.X, curveMinMax2.Item2.X }).Min();
-                    num2 = (new double[3] { num2, curveMinMax2.Item1.Y, curveMinMax2.Item2.Y }).Min();
-                    num3 = (new double[3] { num3, curveMinMax2.Item1.Z, curveMinMax2.Item2.Z }).Min();
-                    num4 = (new double[3] { num4, curveMinMax2.Item1.X, curveMinMax2.Item2.X }).Max();
-                    num5 = (new double[3] { num5, curveMinMax2.Item1.Y, curveMinMax2.Item2.Y }).Max();
-                    num6 = (new double[3] { num6, curveMinMax2.Item1.Z, curveMinMax2.Item2.Z }).Max();
+                    xMin = (new double[3] { xMin, curveMinMax2.Item1.X, curveMinMax2.Item2.X }).Min();
+                    yMin = (new double[3] { yMin, curveMinMax2.Item1.Y, curveMinMax2.Item2.Y }).Min();
+                    zMin = (new double[3] { zMin, curveMinMax2.Item1.Z, curveMinMax2.Item2.Z }).Min();
+                    xMax = (new double[3] { xMax, curveMinMax2.Item1.X, curveMinMax2.Item2.X }).Max();
+                    yMax = (new double[3] { yMax, curveMinMax2.Item1.Y, curveMinMax2.Item2.Y }).Max();
+                    zMax = (new double[3] { zMax, curveMinMax2.Item1.Z, curveMinMax2.Item2.Z }).Max();
                     continue;
                 }
                 if (item.GetType() == typeof(Autodesk.Revit.DB.Edge))
                 {
-                    Autodesk.Revit.DB.Curve curve3 = ((Autodesk.Revit.DB.Edge)(object)item).AsCurve();
+                    Autodesk.Revit.DB.Curve curve3 = ((Autodesk.Revit.DB.Edge)item).AsCurve();
                     Tuple<XYZ, XYZ> curveMinMax3 = GetCurveMinMax(curve3);
-                    num = (new double[3] { num, curveMinMax3.Item1.X, curveMinMax3.Item2.X }).Min();
-                    num2 = (new double[3] { num2, curveMinMax3.Item1.Y, curveMinMax3.Item2.Y }).Min();
-                    num3 = (new double[3] { num3, curveMinMax3.Item1.Z, curveMinMax3.Item2.Z }).Min();
-                    num4 = (new double[3] { num4, curveMinMax3.Item1.X, curveMinMax3.Item2.X }).Max();
-                    num5 = (new double[3] { num5, curveMinMax3.Item1.Y, curveMinMax3.Item2.Y }).Max();
-                    num6 = (new double[3] { num6, curveMinMax3.Item1.Z, curveMinMax3.Item2.Z }).Max();
+                    xMin = (new double[3] { xMin, curveMinMax3.Item1.X, curveMinMax3.Item2.X }).Min();
+                    yMin = (new double[3] { yMin, curveMinMax3.Item1.Y, curveMinMax3.Item2.Y }).Min();
+                    zMin = (new double[3] { zMin, curveMinMax3.Item1.Z, curveMinMax3.Item2.Z }).Min();
+                    xMax = (new double[3] { xMax, curveMinMax3.Item1.X, curveMinMax3.Item2.X }).Max();
+                    yMax = (new double[3] { yMax, curveMinMax3.Item1.Y, curveMinMax3.Item2.Y }).Max();
+                    zMax = (new double[3] { zMax, curveMinMax3.Item1.Z, curveMinMax3.Item2.Z }).Max();
                     continue;
                 }
                 if (item.GetType() == typeof(Autodesk.Revit.DB.PolyLine))
                 {
-                    Autodesk.Revit.DB.PolyLine polyLine = (Autodesk.Revit.DB.PolyLine)(object)item;
+                    Autodesk.Revit.DB.PolyLine polyLine = (Autodesk.Revit.DB.PolyLine)item;
                     Tuple<XYZ, XYZ> polylineMinMax = GetPolylineMinMax(polyLine);
-                    num = (new double[3] { num, polylineMinMax.Item1.X, polylineMinMax.Item2.X }).Min();
-                    num2 = (new double[3] { num2, polylineMinMax.Item1.Y, polylineMinMax.Item2.Y }).Min();
-                    num3 = (new double[3] { num3, polylineMinMax.Item1.Z, polylineMinMax.Item2.Z }).Min();
-                    num4 = (new double[3] { num4, polylineMinMax.Item1.X, polylineMinMax.Item2.X }).Max();
-                    num5 = (new double[3] { num5, polylineMinMax.Item1.Y, polylineMinMax.Item2.Y }).Max();
-                    num6 = (new double[3] { num6, polylineMinMax.Item1.Z, polylineMinMax.Item2.Z }).Max();
+                    xMin = (new double[3] { xMin, polylineMinMax.Item1.X, polylineMinMax.Item2.X }).Min();
+                    yMin = (new double[3] { yMin, polylineMinMax.Item1.Y, polylineMinMax.Item2.Y }).Min();
+                    zMin = (new double[3] { zMin, polylineMinMax.Item1.Z, polylineMinMax.Item2.Z }).Min();
+                    xMax = (new double[3] { xMax, polylineMinMax.Item1.X, polylineMinMax.Item2.X }).Max();
+                    yMax = (new double[3] { yMax, polylineMinMax.Item1.Y, polylineMinMax.Item2.Y }).Max();
+                    zMax = (new double[3] { zMax, polylineMinMax.Item1.Z, polylineMinMax.Item2.Z }).Max();
                     continue;
                 }
                 if (item.GetType() == typeof(Autodesk.Revit.DB.Profile))
@@ -114,12 +114,12 @@ namespace ZenveRix
                     foreach (Autodesk.Revit.DB.Curve curve4 in ((Autodesk.Revit.DB.Profile)(object)item).Curves)
                     {
                         Tuple<XYZ, XYZ> curveMinMax4 = GetCurveMinMax(curve4);
-                        num = (new double[3] { num, curveMinMax4.Item1.X, curveMinMax4.Item2.X }).Min();
-                        num2 = (new double[3] { num2, curveMinMax4.Item1.Y, curveMinMax4.Item2.Y }).Min();
-                        num3 = (new double[3] { num3, curveMinMax4.Item1.Z, curveMinMax4.Item2.Z }).Min();
-                        num4 = (new double[3] { num4, curveMinMax4.Item1.X, curveMinMax4.Item2.X }).Max();
-                        num5 = (new double[3] { num5, curveMinMax4.Item1.Y, curveMinMax4.Item2.Y }).Max();
-                        num6 = (new double[3] { num6, curveMinMax4.Item1.Z, curveMinMax4.Item2.Z }).Max();
+                        xMin = (new double[3] { xMin, curveMinMax4.Item1.X, curveMinMax4.Item2.X }).Min();
+                        yMin = (new double[3] { yMin, curveMinMax4.Item1.Y, curveMinMax4.Item2.Y }).Min();
+                        zMin = (new double[3] { zMin, curveMinMax4.Item1.Z, curveMinMax4.Item2.Z }).Min();
+                        xMax = (new double[3] { xMax, curveMinMax4.Item1.X, curveMinMax4.Item2.X }).Max();
+                        yMax = (new double[3] { yMax, curveMinMax4.Item1.Y, curveMinMax4.Item2.Y }).Max();
+                        zMax = (new double[3] { zMax, curveMinMax4.Item1.Z, curveMinMax4.Item2.Z }).Max();
                     }
                     continue;
                 }
@@ -127,43 +127,42 @@ namespace ZenveRix
                 {
                     continue;
                 }
-                Autodesk.Revit.DB.Mesh mesh = (Autodesk.Revit.DB.Mesh)(object)item;
+                Autodesk.Revit.DB.Mesh mesh = (Autodesk.Revit.DB.Mesh)item;
                 for (int i = 0; i < mesh.NumTriangles; i++)
                 {
                     MeshTriangle triangle = mesh.get_Triangle(i);
                     for (int j = 0; j < 3; j++)
                     {
-                        if (triangle.get_Vertex(j).X < num)
+                        if (triangle.get_Vertex(j).X < xMin)
                         {
-                            num = triangle.get_Vertex(j).X;
+                            xMin = triangle.get_Vertex(j).X;
                         }
-                        if (triangle.get_Vertex(j).X > num4)
+                        if (triangle.get_Vertex(j).X > xMax)
                         {
-                            num4 = triangle.get_Vertex(j).X;
+                            xMax = triangle.get_Vertex(j).X;
                         }
-                        if (triangle.get_Vertex(j).Y < num2)
+                        if (triangle.get_Vertex(j).Y < yMin)
                         {
-                            num2 = triangle.get_Vertex(j).Y;
+                            yMin = triangle.get_Vertex(j).Y;
                         }
-                        if (triangle.get_Vertex(j).Y > num5)
+                        if (triangle.get_Vertex(j).Y > yMax)
                         {
-                            num5 = triangle.get_Vertex(j).Y;
+                            yMax = triangle.get_Vertex(j).Y;
                         }
-                        if (triangle.get_Vertex(j).Z < num3)
+                        if (triangle.get_Vertex(j).Z < zMin)
                         {
-                            num3 = triangle.get_Vertex(j).Z;
+                            zMin = triangle.get_Vertex(j).Z;
                         }
-                        if (triangle.get_Vertex(j).Z > num6)
+                        if (triangle.get_Vertex(j).Z > zMax)
                         {
-                            num6 = triangle.get_Vertex(j).Z;
+                            zMax = triangle.get_Vertex(j).Z;
                         }
                     }
                 }
             }
-            if (num != 2147483647.0 && num2 != 2147483647.0 && num3 != 2147483647.0 && num4 != -2147483648.0)
+            if (xMin != int.MaxValue && yMin != int.MaxValue && zMin != int.MaxValue && xMax != int.MinValue)
             {
-                XYZ item2 = new XYZ(num4, num5, num6);
-                return Tuple.Create(new XYZ(num, num2, num3), item2);
+                return Tuple.Create(new XYZ(xMin, yMin, zMin), new XYZ(xMax, yMax, zMax));
             }
             return null;
         }
@@ -172,41 +171,40 @@ namespace ZenveRix
         {
             if (_Geometry != null)
             {
-                double num = 2147483647.0;
-                double num2 = 2147483647.0;
-                double num3 = 2147483647.0;
-                double num4 = -2147483648.0;
-                double num5 = -2147483648.0;
-                double num6 = -2147483648.0;
-                foreach (XYZ item2 in _Geometry.Tessellate())
+                double xMin = int.MaxValue;
+                double yMin = int.MaxValue;
+                double zMin = int.MaxValue;
+                double xMax = int.MinValue;
+                double yMax = int.MinValue;
+                double zMax = int.MinValue;
+                foreach (XYZ point in _Geometry.Tessellate())
                 {
-                    if (item2.X < num)
+                    if (point.X < xMin)
                     {
-                        num = item2.X;
+                        xMin = point.X;
                     }
-                    if (item2.X > num4)
+                    if (point.X > xMax)
                     {
-                        num4 = item2.X;
+                        xMax = point.X;
                     }
-                    if (item2.Y < num2)
+                    if (point.Y < yMin)
                     {
-                        num2 = item2.Y;
+                        yMin = point.Y;
                     }
-                    if (item2.Y > num5)
+                    if (point.Y > yMax)
                     {
-                        num5 = item2.Y;
+                        yMax = point.Y;
                     }
-                    if (item2.Z < num3)
+                    if (point.Z < zMin)
                     {
-                        num3 = item2.Z;
+                        zMin = point.Z;
                     }
-                    if (item2.Z > num6)
+                    if (point.Z > zMax)
                     {
-                        num6 = item2.Z;
+                        zMax = point.Z;
                     }
                 }
-                XYZ item = new XYZ(num4, num5, num6);
-                return Tuple.Create(new XYZ(num, num2, num3), item);
+                return Tuple.Create(new XYZ(xMin, yMin, zMin), new XYZ(xMax, yMax, zMax));
             }
             return null;
         }
@@ -215,45 +213,44 @@ namespace ZenveRix
         {
             if (_Geometry != null)
             {
-                double num = 2147483647.0;
-                double num2 = 2147483647.0;
-                double num3 = 2147483647.0;
-                double num4 = -2147483648.0;
-                double num5 = -2147483648.0;
-                double num6 = -2147483648.0;
+                double xMin = int.MaxValue;
+                double yMin = int.MaxValue;
+                double zMin = int.MaxValue;
+                double xMax = int.MinValue;
+                double yMax = int.MinValue;
+                double zMax = int.MinValue;
                 foreach (CurveLoop edgesAsCurveLoop in _Geometry.GetEdgesAsCurveLoops())
                 {
-                    foreach (Autodesk.Revit.DB.Curve item2 in edgesAsCurveLoop)
+                    foreach (Autodesk.Revit.DB.Curve curve in edgesAsCurveLoop)
                     {
-                        Tuple<XYZ, XYZ> curveMinMax = GetCurveMinMax(item2);
-                        if (curveMinMax.Item1.X < num)
+                        Tuple<XYZ, XYZ> curveMinMax = GetCurveMinMax(curve);
+                        if (curveMinMax.Item1.X < xMin)
                         {
-                            num = curveMinMax.Item1.X;
+                            xMin = curveMinMax.Item1.X;
                         }
-                        if (curveMinMax.Item2.X > num4)
+                        if (curveMinMax.Item2.X > xMax)
                         {
-                            num4 = curveMinMax.Item2.X;
+                            xMax = curveMinMax.Item2.X;
                         }
-                        if (curveMinMax.Item1.Y < num2)
+                        if (curveMinMax.Item1.Y < yMin)
                         {
-                            num2 = curveMinMax.Item1.Y;
+                            yMin = curveMinMax.Item1.Y;
                         }
-                        if (curveMinMax.Item2.Y > num5)
+                        if (curveMinMax.Item2.Y > yMax)
                         {
-                            num5 = curveMinMax.Item2.Y;
+                            yMax = curveMinMax.Item2.Y;
                         }
-                        if (curveMinMax.Item1.Z < num3)
+                        if (curveMinMax.Item1.Z < zMin)
                         {
-                            num3 = curveMinMax.Item1.Z;
+                            zMin = curveMinMax.Item1.Z;
                         }
-                        if (curveMinMax.Item2.Z > num6)
+                        if (curveMinMax.Item2.Z > zMax)
                         {
-                            num6 = curveMinMax.Item2.Z;
+                            zMax = curveMinMax.Item2.Z;
                         }
                     }
                 }
-                XYZ item = new XYZ(num4, num5, num6);
-                return Tuple.Create(new XYZ(num, num2, num3), item);
+                return Tuple.Create(new XYZ(xMin, yMin, zMin), new XYZ(xMax, yMax, zMax));
             }
             return null;
         }
@@ -262,41 +259,40 @@ namespace ZenveRix
         {
             if (_Geometry != null)
             {
-                double num = 2147483647.0;
-                double num2 = 2147483647.0;
-                double num3 = 2147483647.0;
-                double num4 = -2147483648.0;
-                double num5 = -2147483648.0;
-                double num6 = -2147483648.0;
+                double xMin = int.MaxValue;
+                double yMin = int.MaxValue;
+                double zMin = int.MaxValue;
+                double xMax = int.MinValue;
+                double yMax = int.MinValue;
+                double zMax = int.MinValue;
                 foreach (XYZ coordinate in _Geometry.GetCoordinates())
                 {
-                    if (coordinate.X < num)
+                    if (coordinate.X < xMin)
                     {
-                        num = coordinate.X;
+                        xMin = coordinate.X;
                     }
-                    if (coordinate.X > num4)
+                    if (coordinate.X > xMax)
                     {
-                        num4 = coordinate.X;
+                        xMax = coordinate.X;
                     }
-                    if (coordinate.Y < num2)
+                    if (coordinate.Y < yMin)
                     {
-                        num2 = coordinate.Y;
+                        yMin = coordinate.Y;
                     }
-                    if (coordinate.Y > num5)
+                    if (coordinate.Y > yMax)
                     {
-                        num5 = coordinate.Y;
+                        yMax = coordinate.Y;
                     }
-                    if (coordinate.Z < num3)
+                    if (coordinate.Z < zMin)
                     {
-                        num3 = coordinate.Z;
+                        zMin = coordinate.Z;
                     }
-                    if (coordinate.Z > num6)
+                    if (coordinate.Z > zMax)
                     {
-                        num6 = coordinate.Z;
+                        zMax = coordinate.Z;
                     }
                 }
-                XYZ item = new XYZ(num4, num5, num6);
-                return Tuple.Create(new XYZ(num, num2, num3), item);
+                return Tuple.Create(new XYZ(xMin, yMin, zMin), new XYZ(xMax, yMax, zMax));
             }
             return null;
         }
@@ -317,12 +313,12 @@ namespace ZenveRix
         private static void CreateProjectParameter(Autodesk.Revit.DB.Document document, string parameterName, BuiltInParameterGroup parameterGroup, ParameterType parameterType, bool instance, IEnumerable<Autodesk.Revit.DB.Category> categoryList)
         {
             string sharedParametersFilename = document.Application.SharedParametersFilename;
-            string text = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".txt");
+            string temporaryFileName = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".txt");
             try
             {
                 Binding binding;
-                File.WriteAllText(text, "");
-                document.Application.SharedParametersFilename = text;
+                File.WriteAllText(temporaryFileName, "");
+                document.Application.SharedParametersFilename = temporaryFileName;
                 Autodesk.Revit.DB.CategorySet categorySet = ToCategorySet(document, categoryList);
                 Definition definition = document.Application.OpenSharedParameterFile().Groups.Create(LabelUtils.GetLabelFor(parameterGroup)).Definitions.Create(new ExternalDefinitionCreationOptions(parameterName, parameterType));
                 if (instance)
@@ -342,7 +338,7 @@ namespace ZenveRix
             finally
             {
                 document.Application.SharedParametersFilename = sharedParametersFilename;
-                File.Delete(text);
+                File.Delete(temporaryFileName);
             }
         }
 
