@@ -32,17 +32,17 @@ namespace ZenveRix
                 else if (geometry.GetType() == typeof(GeometryInstance))
                 {
                     GeometryInstance geoInstance = (GeometryInstance)geometry;
-                    var solids = GetMinMax(geoInstance.GetInstanceGeometry());
+                    var minMax = GetMinMax(geoInstance.GetInstanceGeometry());
 
-                    if (solids != null)
+                    if (minMax != null)
                     {
 
-                        xMin = new[] { xMin, solids.Item1.X, solids.Item2.X }.Min();
-                        yMin = new[] { yMin, solids.Item1.Y, solids.Item2.Y }.Min();
-                        zMin = new[] { zMin, solids.Item1.Z, solids.Item2.Z }.Min();
-                        xMax = new[] { xMax, solids.Item1.X, solids.Item2.X }.Max();
-                        yMax = new[] { yMax, solids.Item1.Y, solids.Item2.Y }.Max();
-                        zMax = new[] { zMax, solids.Item1.Z, solids.Item2.Z }.Max();
+                        xMin = new[] { xMin, minMax.Item1.X, minMax.Item2.X }.Min();
+                        yMin = new[] { yMin, minMax.Item1.Y, minMax.Item2.Y }.Min();
+                        zMin = new[] { zMin, minMax.Item1.Z, minMax.Item2.Z }.Min();
+                        xMax = new[] { xMax, minMax.Item1.X, minMax.Item2.X }.Max();
+                        yMax = new[] { yMax, minMax.Item1.Y, minMax.Item2.Y }.Max();
+                        zMax = new[] { zMax, minMax.Item1.Z, minMax.Item2.Z }.Max();
                     }
                 }
                 else if (geometry.GetType() == typeof(Solid))

@@ -268,13 +268,13 @@ namespace ZenveRix
 
             if (Glasses.Count > 0)
             {
-                foreach (var panel in Glasses)
+                foreach (var glass in Glasses)
                 {
                     if (m_MaxWindowsCount > 0)
                         if (WindowsCount >= m_MaxWindowsCount) break;
 
-                    List<GeometryObject> geom = panel.Value;
-                    FamilyInstance instance = panel.Key;
+                    List<GeometryObject> geom = glass.Value;
+                    FamilyInstance instance = glass.Key;
                     CreateAnalyticalWindow(instance, geom, analyticalView3d);
                 }
             }

@@ -325,7 +325,7 @@ namespace ZenveRix
 
         private List<TessellatedFace> FaceToTesselatedFace(Face _InputFace, ElementId materialId)
         {
-            List<TessellatedFace> file = new List<TessellatedFace>();
+            List<TessellatedFace> faces = new List<TessellatedFace>();
             List<IList<XYZ>> profiles = new List<IList<XYZ>>();
             if (m_Type == AnalyticalModelType.AMT_SpacePlaning)
             {
@@ -348,13 +348,13 @@ namespace ZenveRix
                 {
                     myprofiles.Add(profiles[0]);
                     myprofiles.AddRange(transOpenings);
-                    file.Add(new TessellatedFace(myprofiles, materialId));
+                    faces.Add(new TessellatedFace(myprofiles, materialId));
                 }
                 else if (profiles.Count > 1)
                 {
                     foreach (IList<XYZ> profile in profiles)
                     {
-                        file.Add(new TessellatedFace(profile, materialId));
+                        faces.Add(new TessellatedFace(profile, materialId));
                     }
                 }
             }
@@ -369,10 +369,10 @@ namespace ZenveRix
                 }
                 foreach (IList<XYZ> profile in profiles)
                 {
-                    file.Add(new TessellatedFace(profile, materialId));
+                    faces.Add(new TessellatedFace(profile, materialId));
                 }
             }
-            return file;
+            return faces;
         }
 
         private List<XYZ> OptimizeFaceLoops(CurveLoop loop)

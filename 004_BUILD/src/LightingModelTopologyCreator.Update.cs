@@ -101,7 +101,7 @@ namespace ZenveRix
 
                     // геометрия окон
 
-                    Dictionary<FamilyInstance, List<GeometryObject>> doors = new Dictionary<FamilyInstance, List<GeometryObject>>();
+                    Dictionary<FamilyInstance, List<GeometryObject>> glasses = new Dictionary<FamilyInstance, List<GeometryObject>>();
 
                     // заполняем геометрию окон
 
@@ -113,7 +113,7 @@ namespace ZenveRix
                             {
                                 // добавляем окно только если оно не экземпляр семейства проемов
 
-                                doors.Add(window, GeometryAnalyzer.GetGlassGeometryFromWindow(m_Document, window));
+                                glasses.Add(window, GeometryAnalyzer.GetGlassGeometryFromWindow(m_Document, window));
                             }
                         }
                     }
@@ -168,13 +168,13 @@ namespace ZenveRix
 
                     // если есть окна
 
-                    if (doors.Count > 0)
+                    if (glasses.Count > 0)
                     {
-                        foreach (var doorData in doors)
+                        foreach (var glassData in glasses)
                         {
-                            List<GeometryObject> door = doorData.Value;
-                            FamilyInstance window = doorData.Key;
-                            CreateAnalyticalWindow(window, door, analyticalView);
+                            List<GeometryObject> glass = glassData.Value;
+                            FamilyInstance window = glassData.Key;
+                            CreateAnalyticalWindow(window, glass, analyticalView);
                         }
                     }
 
