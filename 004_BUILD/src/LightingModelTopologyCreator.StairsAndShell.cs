@@ -254,7 +254,7 @@ namespace ZenveRix
                             {
                                 if (element.GetType() == typeof(PlanarFace))
                                 {
-                                    if ((GeometryObject)element == (GeometryObject)geoObject)
+                                    if (element == geoObject)
                                     {
                                         geoObjectToCompare = element;
                                         break;
@@ -264,7 +264,7 @@ namespace ZenveRix
                                 {
                                     foreach (Face face in ((Solid)element).Faces)
                                     {
-                                        if ((GeometryObject)face == (GeometryObject)geoObject)
+                                        if (face == geoObject)
                                         {
                                             geoObjectToCompare = element;
                                             break;
@@ -386,9 +386,7 @@ namespace ZenveRix
             var frameLoop = new CurveLoop[]{
                 CurveLoop.Create(frameLoopList) };
 
-            var solid2 = Autodesk.Revit.DB.GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop>(frameLoop), XYZ.BasisZ, wallHeight);
-
-            return solid2;
+            return Autodesk.Revit.DB.GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop>(frameLoop), XYZ.BasisZ, wallHeight);
 
 
         }

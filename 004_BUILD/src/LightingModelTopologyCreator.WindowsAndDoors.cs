@@ -86,10 +86,8 @@ namespace ZenveRix
                             }
                             catch (Exception)
                             {
-                                ElementId id = glassDirectShape.Id;
-                                AnalyticalObjectsDataBase.Remove(m_Document, id);
-                                ElementId id2 = frameDirectShape.Id;
-                                AnalyticalObjectsDataBase.Remove(m_Document, id2);
+                                AnalyticalObjectsDataBase.Remove(m_Document, glassDirectShape.Id);
+                                AnalyticalObjectsDataBase.Remove(m_Document, frameDirectShape.Id);
                             }
                         }
                     }

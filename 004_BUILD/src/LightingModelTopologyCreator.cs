@@ -231,7 +231,7 @@ namespace ZenveRix
                         // render face
                         try
                         {
-                            m_Document.Paint(((DirectShape)element).Id, face, m_MaterialsMap[type].Id);
+                            m_Document.Paint(element.Id, face, m_MaterialsMap[type].Id);
                         }
                         catch (Exception)
                         { }
@@ -242,7 +242,7 @@ namespace ZenveRix
                     // render face
                     try
                     {
-                        m_Document.Paint(((DirectShape)element).Id, (Autodesk.Revit.DB.Face)geometryObject, m_MaterialsMap[type].Id);
+                        m_Document.Paint(element.Id, (Autodesk.Revit.DB.Face)geometryObject, m_MaterialsMap[type].Id);
                     }
                     catch (Exception)
                     { }
@@ -539,11 +539,10 @@ namespace ZenveRix
                     // Compute AVERAGE DEPTH OF THE WINDOW glazing based on a weighted mean of the areas and thir corresponding projected distances
                     double averageDepth = 0;
 
-                    for (ulong index = 0; index < (ulong)panesArea.Count; ++index)
+                    for (int index = 0; index < panesArea.Count; ++index)
                     {
-                        int tmpIdx = (int)index;
-                        double ratio = panesArea[tmpIdx] / externalPerimeter;
-                        averageDepth = panesProjectedDepth[tmpIdx]*ratio + averageDepth;
+                        double ratio = panesArea[index] / externalPerimeter;
+                        averageDepth = panesProjectedDepth[index]*ratio + averageDepth;
                     }
 
                     AnalyticalObjectEntityManager.SetDoubleProperty(glassShape, "GlassDepth", averageDepth);
