@@ -18,18 +18,18 @@ namespace CrtImplementationDetails
         [SecuritySafeCritical]
         internal void AddHandler(EventHandler handler)
         {
-            bool flag = false;
+            bool lockTaken = false;
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
                 RuntimeHelpers.PrepareConstrainedRegions();
-                Monitor.Enter(@lock, ref flag);
+                Monitor.Enter(@lock, ref lockTaken);
                 RuntimeHelpers.PrepareDelegate(handler);
                 base.Push(handler);
             }
             finally
             {
-                if (flag)
+                if (lockTaken)
                 {
                     Monitor.Exit(@lock);
                 }
@@ -55,12 +55,12 @@ namespace CrtImplementationDetails
         [SecurityCritical]
         private void SingletonDomainUnload(object source, EventArgs arguments)
         {
-            bool flag = false;
+            bool lockTaken = false;
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
                 RuntimeHelpers.PrepareConstrainedRegions();
-                Monitor.Enter(@lock, ref flag);
+                Monitor.Enter(@lock, ref lockTaken);
                 IEnumerator enumerator = GetEnumerator();
                 try
                 {
@@ -80,7 +80,7 @@ namespace CrtImplementationDetails
             }
             finally
             {
-                if (flag)
+                if (lockTaken)
                 {
                     Monitor.Exit(@lock);
                 }
@@ -156,32 +156,32 @@ namespace CrtImplementationDetails
 
         public override string ToString()
         {
-            string text;
+            string innerExceptionText;
             if (InnerException != null)
             {
-                text = InnerException.ToString();
+                innerExceptionText = InnerException.ToString();
             }
             else
             {
-                text = string.Empty;
+                innerExceptionText = string.Empty;
             }
 
-            string text2;
+            string nestedExceptionText;
             if (NestedException != null)
             {
-                text2 = NestedException.ToString();
+                nestedExceptionText = NestedException.ToString();
             }
             else
             {
-                text2 = string.Empty;
+                nestedExceptionText = string.Empty;
             }
 
-            return string.Format("\n{0}: {1}\n--- Start of primary exception ---\n{2}\n--- End of primary exception ---\n\n--- Start of nested exception ---\n{3}\n--- End of nested exception ---\n", new object[]
+            return string.Format(formatString, new object[]
             {
                     base.GetType(),
                     (Message != null) ? Message : string.Empty,
-                    (text != null) ? text : string.Empty,
-                    (text2 != null) ? text2 : string.Empty
+                    (innerExceptionText != null) ? innerExceptionText : string.Empty,
+                    (nestedExceptionText != null) ? nestedExceptionText : string.Empty
             });
         }
 
