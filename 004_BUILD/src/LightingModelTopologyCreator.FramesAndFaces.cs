@@ -26,7 +26,7 @@ namespace ZenveRix
             {
                 return null;
             }
-            Solid geometryGlass = null;
+            Solid unitedSolid = null;
 
             foreach (GeometryObject geomObj in GeomElem)
             {
@@ -48,15 +48,15 @@ namespace ZenveRix
 
                             if (solid.Faces.Size > 0)
                             {
-                                if (null == geometryGlass)
+                                if (null == unitedSolid)
                                 {
-                                    geometryGlass = solid;
+                                    unitedSolid = solid;
                                 }
                                 else
                                 {
                                     try
                                     {
-                                        geometryGlass = BooleanOperationsUtils.ExecuteBooleanOperation(geometryGlass, solid, BooleanOperationsType.Union);
+                                        unitedSolid = BooleanOperationsUtils.ExecuteBooleanOperation(unitedSolid, solid, BooleanOperationsType.Union);
                                     }
                                     catch (Exception)
                                     {
@@ -74,15 +74,15 @@ namespace ZenveRix
                     Solid solid = (Solid)geomObj;
                     if (solid.Faces.Size > 0)
                     {
-                        if (null == geometryGlass)
+                        if (null == unitedSolid)
                         {
-                            geometryGlass = solid;
+                            unitedSolid = solid;
                         }
                         else
                         {
                             try
                             {
-                                geometryGlass = BooleanOperationsUtils.ExecuteBooleanOperation(geometryGlass, solid, BooleanOperationsType.Union);
+                                unitedSolid = BooleanOperationsUtils.ExecuteBooleanOperation(unitedSolid, solid, BooleanOperationsType.Union);
                             }
                             catch (Exception)
                             {
@@ -95,9 +95,9 @@ namespace ZenveRix
             }
 
             ///second step:extrude the rectangular framework
-            if (geometryGlass != null)
+            if (unitedSolid != null)
             {
-                Lines.Add(SolidUtils.CreateTransformed(geometryGlass, transfINV));
+                Lines.Add(SolidUtils.CreateTransformed(unitedSolid, transfINV));
             }
 
             Tuple<XYZ, XYZ> min_max = GetMinMax(Lines);
@@ -146,7 +146,7 @@ namespace ZenveRix
             }
 
             List<GeometryObject> Lines = new List<GeometryObject>();
-            Solid geometryGlass = null;
+            Solid unitedSolid = null;
 
             foreach (GeometryObject geomObj in panelsGeometry)
             {
@@ -169,15 +169,15 @@ namespace ZenveRix
                             Solid solid = (Solid)insGeomObj;
                             if (solid.Faces.Size > 0)
                             {
-                                if (null == geometryGlass)
+                                if (null == unitedSolid)
                                 {
-                                    geometryGlass = solid;
+                                    unitedSolid = solid;
                                 }
                                 else
                                 {
                                     try
                                     {
-                                        geometryGlass = BooleanOperationsUtils.ExecuteBooleanOperation(geometryGlass, solid, BooleanOperationsType.Union);
+                                        unitedSolid = BooleanOperationsUtils.ExecuteBooleanOperation(unitedSolid, solid, BooleanOperationsType.Union);
                                     }
                                     catch (Exception)
                                     {
@@ -195,15 +195,15 @@ namespace ZenveRix
                     Solid solid = (Solid)geomObj;
                     if (solid.Faces.Size > 0)
                     {
-                        if (null == geometryGlass)
+                        if (null == unitedSolid)
                         {
-                            geometryGlass = solid;
+                            unitedSolid = solid;
                         }
                         else
                         {
                             try
                             {
-                                geometryGlass = BooleanOperationsUtils.ExecuteBooleanOperation(geometryGlass, solid, BooleanOperationsType.Union);
+                                unitedSolid = BooleanOperationsUtils.ExecuteBooleanOperation(unitedSolid, solid, BooleanOperationsType.Union);
                             }
                             catch (Exception)
                             {
@@ -216,9 +216,9 @@ namespace ZenveRix
             }
 
             ///second step:extrude the rectangular framework
-            if (geometryGlass != null)
+            if (unitedSolid != null)
             {
-                Lines.Add(SolidUtils.CreateTransformed(geometryGlass, transfINV));
+                Lines.Add(SolidUtils.CreateTransformed(unitedSolid, transfINV));
             }
 
             Tuple<XYZ, XYZ> min_max = GetMinMax(Lines);
