@@ -234,7 +234,7 @@ namespace ZenveRix
                 if (CurtainWallTest != null)
                 {
                     var wallTypeKind = CurtainWallTest.WallType.Kind;
-                    if (Convert.ToString(wallTypeKind) == "Curtain")
+                    if (wallTypeKind == WallKind.Curtain)
                     {
                         CreateAnalyticalWindowFromCurtainWall(CurtainWallTest,targetView);
                         return;
