@@ -376,7 +376,7 @@ namespace ZenveRix
                 Solid roomSolid = spatialGeometryCalculator.CalculateSpatialElementGeometry(parentArchRoom).GetGeometry();
 
                 // Separate the downward facing faces from the other faces
-                List < GeometryObject > topFacesGeometry = new List<GeometryObject>();
+                List < GeometryObject > floorFacesGeometry = new List<GeometryObject>();
                 List<GeometryObject> otherFacesGeometry = new List<GeometryObject>();
 
                 foreach (Autodesk.Revit.DB.Face face in roomSolid.Faces)
@@ -386,7 +386,7 @@ namespace ZenveRix
 
                     if (faceNormal.IsAlmostEqualTo(normalDown))
                     {
-                        topFacesGeometry.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Room].Id));
+                        floorFacesGeometry.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Room].Id));
                     }
                     else
                     {
@@ -394,14 +394,14 @@ namespace ZenveRix
                     }
                 }
 
-                if (topFacesGeometry.Count > 0)
+                if (floorFacesGeometry.Count > 0)
                 {
                     DirectShape spaceShape = AnalyticalObjectManager.CreateAnalyticalObject(m_Document, parentArchRoom, AnalyticalObjectType.AOT_Room, targetView);
                     if (spaceShape != null)
                     {
                         try
                         {
-                            spaceShape.SetShape(topFacesGeometry);
+                            spaceShape.SetShape(floorFacesGeometry);
                             RoomsCount = RoomsCount + 1;
                         }
                         catch (Exception)
@@ -491,7 +491,7 @@ namespace ZenveRix
                         }
                     }
                     
-                    double externalPerimeter = 0;
+                    double totalGlassArea = 0;
 
                     List<double> panesArea = new List<double>();
                     List<double> panesProjectedDepth = new List<double>();
@@ -499,14 +499,14 @@ namespace ZenveRix
                     List<GeometryObject> glazingObjectList = new List<GeometryObject>();
                     
                     // iterate through input geometry to obtain glazing depth and area
-                    foreach (GeometryObject curEdge in windowGeometry)
+                    foreach (GeometryObject glassObject in windowGeometry)
                     {
-                        if (curEdge.GetType() != typeof(Solid))
+                        if (glassObject.GetType() != typeof(Solid))
                         {
                             continue;
                         }
 
-                        foreach (Autodesk.Revit.DB.Face face in ((Solid)curEdge).Faces)
+                        foreach (Autodesk.Revit.DB.Face face in ((Solid)glassObject).Faces)
                         {
                             XYZ faceNormal = face.ComputeNormal(new UV(0, 0));
                             if (parentWindow.Host.GetType() == typeof(Autodesk.Revit.DB.Wall))
@@ -525,7 +525,7 @@ namespace ZenveRix
                                     }                                    
                                     
                                     // add face are to overall dimension for both glazing and frame
-                                    externalPerimeter = face.Area + externalPerimeter;
+                                    totalGlassArea = face.Area + totalGlassArea;
                                     panesArea.Add(face.Area);
                                     panesProjectedDepth.Add(curProjectedDistance);
                                     glazingObjectList.AddRange(FaceToValidDirectShapeGeometry(face, m_MaterialsMap[AnalyticalObjectType.AOT_Window].Id));
@@ -541,12 +541,12 @@ namespace ZenveRix
 
                     for (int index = 0; index < panesArea.Count; ++index)
                     {
-                        double ratio = panesArea[index] / externalPerimeter;
+                        double ratio = panesArea[index] / totalGlassArea;
                         averageDepth = panesProjectedDepth[index]*ratio + averageDepth;
                     }
 
                     AnalyticalObjectEntityManager.SetDoubleProperty(glassShape, "GlassDepth", averageDepth);
-                    AnalyticalObjectEntityManager.SetDoubleProperty(glassShape, "TotalGlassArea", externalPerimeter);
+                    AnalyticalObjectEntityManager.SetDoubleProperty(glassShape, "TotalGlassArea", totalGlassArea);
 
                     var values = AnalyticalObjectEntityManager.GetDoubleProperties(glassShape);
                     
