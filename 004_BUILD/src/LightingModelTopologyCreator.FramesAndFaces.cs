@@ -26,7 +26,7 @@ namespace ZenveRix
             {
                 return null;
             }
-            Solid geometryGlass = null;
+            Solid unitedSolid = null;
 
             foreach (GeometryObject geomObj in GeomElem)
             {
@@ -48,15 +48,15 @@ namespace ZenveRix
 
                             if (solid.Faces.Size > 0)
                             {
-                                if (null == geometryGlass)
+                                if (null == unitedSolid)
                                 {
-                                    geometryGlass = solid;
+                                    unitedSolid = solid;
                                 }
                                 else
                                 {
                                     try
                                     {
-                                        geometryGlass = BooleanOperationsUtils.ExecuteBooleanOperation(geometryGlass, solid, BooleanOperationsType.Union);
+                                        unitedSolid = BooleanOperationsUtils.ExecuteBooleanOperation(unitedSolid, solid, BooleanOperationsType.Union);
                                     }
                                     catch (Exception)
                                     {
@@ -74,15 +74,15 @@ namespace ZenveRix
                     Solid solid = (Solid)geomObj;
                     if (solid.Faces.Size > 0)
                     {
-                        if (null == geometryGlass)
+                        if (null == unitedSolid)
                         {
-                            geometryGlass = solid;
+                            unitedSolid = solid;
                         }
                         else
                         {
                             try
                             {
-                                geometryGlass = BooleanOperationsUtils.ExecuteBooleanOperation(geometryGlass, solid, BooleanOperationsType.Union);
+                                unitedSolid = BooleanOperationsUtils.ExecuteBooleanOperation(unitedSolid, solid, BooleanOperationsType.Union);
                             }
                             catch (Exception)
                             {
@@ -95,9 +95,9 @@ namespace ZenveRix
             }
 
             ///second step:extrude the rectangular framework
-            if (geometryGlass != null)
+            if (unitedSolid != null)
             {
-                Lines.Add(SolidUtils.CreateTransformed(geometryGlass, transfINV));
+                Lines.Add(SolidUtils.CreateTransformed(unitedSolid, transfINV));
             }
 
             Tuple<XYZ, XYZ> min_max = GetMinMax(Lines);
@@ -146,7 +146,7 @@ namespace ZenveRix
             }
 
             List<GeometryObject> Lines = new List<GeometryObject>();
-            Solid geometryGlass = null;
+            Solid unitedSolid = null;
 
             foreach (GeometryObject geomObj in panelsGeometry)
             {
@@ -169,15 +169,15 @@ namespace ZenveRix
                             Solid solid = (Solid)insGeomObj;
                             if (solid.Faces.Size > 0)
                             {
-                                if (null == geometryGlass)
+                                if (null == unitedSolid)
                                 {
-                                    geometryGlass = solid;
+                                    unitedSolid = solid;
                                 }
                                 else
                                 {
                                     try
                                     {
-                                        geometryGlass = BooleanOperationsUtils.ExecuteBooleanOperation(geometryGlass, solid, BooleanOperationsType.Union);
+                                        unitedSolid = BooleanOperationsUtils.ExecuteBooleanOperation(unitedSolid, solid, BooleanOperationsType.Union);
                                     }
                                     catch (Exception)
                                     {
@@ -195,15 +195,15 @@ namespace ZenveRix
                     Solid solid = (Solid)geomObj;
                     if (solid.Faces.Size > 0)
                     {
-                        if (null == geometryGlass)
+                        if (null == unitedSolid)
                         {
-                            geometryGlass = solid;
+                            unitedSolid = solid;
                         }
                         else
                         {
                             try
                             {
-                                geometryGlass = BooleanOperationsUtils.ExecuteBooleanOperation(geometryGlass, solid, BooleanOperationsType.Union);
+                                unitedSolid = BooleanOperationsUtils.ExecuteBooleanOperation(unitedSolid, solid, BooleanOperationsType.Union);
                             }
                             catch (Exception)
                             {
@@ -216,9 +216,9 @@ namespace ZenveRix
             }
 
             ///second step:extrude the rectangular framework
-            if (geometryGlass != null)
+            if (unitedSolid != null)
             {
-                Lines.Add(SolidUtils.CreateTransformed(geometryGlass, transfINV));
+                Lines.Add(SolidUtils.CreateTransformed(unitedSolid, transfINV));
             }
 
             Tuple<XYZ, XYZ> min_max = GetMinMax(Lines);
@@ -325,7 +325,7 @@ namespace ZenveRix
 
         private List<TessellatedFace> FaceToTesselatedFace(Face _InputFace, ElementId materialId)
         {
-            List<TessellatedFace> file = new List<TessellatedFace>();
+            List<TessellatedFace> faces = new List<TessellatedFace>();
             List<IList<XYZ>> profiles = new List<IList<XYZ>>();
             if (m_Type == AnalyticalModelType.AMT_SpacePlaning)
             {
@@ -348,13 +348,13 @@ namespace ZenveRix
                 {
                     myprofiles.Add(profiles[0]);
                     myprofiles.AddRange(transOpenings);
-                    file.Add(new TessellatedFace(myprofiles, materialId));
+                    faces.Add(new TessellatedFace(myprofiles, materialId));
                 }
                 else if (profiles.Count > 1)
                 {
                     foreach (IList<XYZ> profile in profiles)
                     {
-                        file.Add(new TessellatedFace(profile, materialId));
+                        faces.Add(new TessellatedFace(profile, materialId));
                     }
                 }
             }
@@ -369,10 +369,10 @@ namespace ZenveRix
                 }
                 foreach (IList<XYZ> profile in profiles)
                 {
-                    file.Add(new TessellatedFace(profile, materialId));
+                    faces.Add(new TessellatedFace(profile, materialId));
                 }
             }
-            return file;
+            return faces;
         }
 
         private List<XYZ> OptimizeFaceLoops(CurveLoop loop)
