@@ -315,13 +315,13 @@ class RKEO
         return 0.0;
     }
 
-    public static double qY(double vert) {
+    public static double OvercastSkyFactor(double vert) {
         const double kz = 0.7;
         double pow1 = -kz / Math.Sin(Math.PI / 2 - vert);
         return (1 + 4 * Math.Exp(pow1)) * 0.429;
     }
 
-    public static double bFj(double rF) {
+    public static double FacadeBrightness(double rF) {
         SortedDictionary<double, double> myDictionary = new SortedDictionary<double, double>() {
             {0.9,0.55},
             {0.6,0.37},
@@ -1446,7 +1446,7 @@ class RKEO
     {
         double r0 = RKEO.r0(dP, h0l, lT, bP, Z);
         double cN = RKEO.CN(Model.ADMREG, hor);
-        double bF = RKEO.bFj(rF);
+        double bF = RKEO.FacadeBrightness(rF);
 
         double tmpCalc1 = RKEO.BaseOpticalDepth * (cN * r0);
         double tmpCalc2 = RKEO.MassFactor * tmpCalc1;
@@ -1457,7 +1457,7 @@ class RKEO
 
     public static double getValueFromDictionary(Dictionary<r0_params, double> r0, r0_params p) {
         foreach (var key in r0.Keys) {
-            if (key.op_Equality(p)) { return r0[key]; }
+            if (key.IsEqual(p)) { return r0[key]; }
         }
 
         EntityManager.printLine("Ошибка " + p.ToString());

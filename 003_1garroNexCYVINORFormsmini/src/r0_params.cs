@@ -14,7 +14,7 @@ using Autodesk.Revit.UI;
             Coefficient2 = k2_;
             Coefficient3 = k3_;
         }
-        public bool op_Equality(r0_params p1)
+        public bool IsEqual(r0_params p1)
         {
             if (p1.Coefficient1 == this.Coefficient1 && p1.Coefficient2 == this.Coefficient2 && p1.Coefficient3 == this.Coefficient3)
                 return true;

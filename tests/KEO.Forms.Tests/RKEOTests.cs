@@ -30,13 +30,13 @@ namespace KEO.Forms.Tests
         [InlineData(0.05, 0.06)]
         public void ReflectionFactorIsInterpolatedInItsTable(double reflection, double expected)
         {
-            Assert.Equal(expected, RKEO.bFj(reflection), 9);
+            Assert.Equal(expected, RKEO.FacadeBrightness(reflection), 9);
         }
 
         [Fact]
         public void SkyBrightnessFollowsTheSunsZenithAngle()
         {
-            Assert.Equal((1 + 4 * Math.Exp(-0.7)) * 0.429, RKEO.qY(0), 12);
+            Assert.Equal((1 + 4 * Math.Exp(-0.7)) * 0.429, RKEO.OvercastSkyFactor(0), 12);
         }
 
         [Fact]
