@@ -7,11 +7,11 @@ using ZenveRix;
 
 class NoTempPickObjectFilter2 : ISelectionFilter
 {
-	private Autodesk.Revit.DB.Document _doc_;
+	private Autodesk.Revit.DB.Document doc;
 
 	public NoTempPickObjectFilter2(Autodesk.Revit.DB.Document doc)
 	{
-		this._doc_ = doc;
+		this.doc = doc;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -26,8 +26,8 @@ class NoTempPickObjectFilter2 : ISelectionFilter
 		if (directShape != null)
 		{
 			ElementId groupId = AnalyticalObjectEntityManager.GetGroupId(directShape);
-			ElementId viewId = this._doc_.ActiveView.Id;
-			List<DataStorage> analyticalGroups = AnalyticalGroupManager.GetAnalyticalGroups(this._doc_, viewId);
+			ElementId viewId = this.doc.ActiveView.Id;
+			List<DataStorage> analyticalGroups = AnalyticalGroupManager.GetAnalyticalGroups(this.doc, viewId);
 			bool found = false;
 			DataStorage dataStorage = null;
 			foreach (DataStorage group in analyticalGroups)

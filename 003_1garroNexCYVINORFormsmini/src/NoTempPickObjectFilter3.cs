@@ -7,11 +7,11 @@ using ZenveRix;
 
 class NoTempPickObjectFilter3 : ISelectionFilter
 {
-	private Autodesk.Revit.DB.Document _doc_;
+	private Autodesk.Revit.DB.Document doc;
 
 	public NoTempPickObjectFilter3(Autodesk.Revit.DB.Document doc)
 	{
-		this._doc_ = doc;
+		this.doc = doc;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -32,8 +32,8 @@ class NoTempPickObjectFilter3 : ISelectionFilter
 				if (directShape != null)
 				{
 					ElementId groupId = AnalyticalObjectEntityManager.GetGroupId(directShape);
-					ElementId viewId = this._doc_.ActiveView.Id;
-					List<DataStorage> analyticalGroups = AnalyticalGroupManager.GetAnalyticalGroups(this._doc_, viewId);
+					ElementId viewId = this.doc.ActiveView.Id;
+					List<DataStorage> analyticalGroups = AnalyticalGroupManager.GetAnalyticalGroups(this.doc, viewId);
 					bool found = false;
 					DataStorage dataStorage = null;
 					foreach (DataStorage group in analyticalGroups)
