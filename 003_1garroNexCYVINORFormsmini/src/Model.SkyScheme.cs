@@ -72,7 +72,7 @@ using static ZenveRix.garroNexCYVINORForms;
 
 
 
-        private void tempfunc()
+        private void ImitateEscAfterDelay()
         {
             System.Threading.Thread.Sleep(10);
             LightPanel.imitatorESC();
@@ -191,10 +191,10 @@ using static ZenveRix.garroNexCYVINORForms;
                         double z = direction.Z;
                         Autodesk.Revit.DB.Plane geomPlane = Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(new Autodesk.Revit.DB.XYZ(z - y, x - z, y - x), item.GetEndPoint(1));
                         Autodesk.Revit.DB.SketchPlane sketchPlane = Autodesk.Revit.DB.SketchPlane.Create(doc, geomPlane);
-                        Autodesk.Revit.DB.ModelLine ey1 = doc.Create.NewModelCurve(item, sketchPlane) as Autodesk.Revit.DB.ModelLine;
-                        doc.ActiveView.SetElementOverrides(ey1.Id, color_black);
+                        Autodesk.Revit.DB.ModelLine modelLine = doc.Create.NewModelCurve(item, sketchPlane) as Autodesk.Revit.DB.ModelLine;
+                        doc.ActiveView.SetElementOverrides(modelLine.Id, color_black);
 
-                        ids.Add(ey1.Id);
+                        ids.Add(modelLine.Id);
                     }
                 }
 
@@ -240,9 +240,9 @@ using static ZenveRix.garroNexCYVINORForms;
                         double z = direction.Z;
                         Autodesk.Revit.DB.Plane geomPlane = Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(new Autodesk.Revit.DB.XYZ(z - y, x - z, y - x), item.GetEndPoint(1));
                         Autodesk.Revit.DB.SketchPlane sketchPlane = Autodesk.Revit.DB.SketchPlane.Create(doc, geomPlane);
-                        Autodesk.Revit.DB.ModelLine ey1 = doc.Create.NewModelCurve(item, sketchPlane) as Autodesk.Revit.DB.ModelLine;
-                        doc.ActiveView.SetElementOverrides(ey1.Id, color_black);
-                        ids.Add(ey1.Id);
+                        Autodesk.Revit.DB.ModelLine modelLine = doc.Create.NewModelCurve(item, sketchPlane) as Autodesk.Revit.DB.ModelLine;
+                        doc.ActiveView.SetElementOverrides(modelLine.Id, color_black);
+                        ids.Add(modelLine.Id);
                     }
 
                 }

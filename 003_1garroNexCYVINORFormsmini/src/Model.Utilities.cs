@@ -556,7 +556,7 @@ public partial class Model : IDisposable
 
     public void updateProgressBar()
     {
-        Thread t = new Thread(tempfunc);
+        Thread t = new Thread(ImitateEscAfterDelay);
         t.Start();
         try
         {
