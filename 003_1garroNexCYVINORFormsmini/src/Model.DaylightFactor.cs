@@ -742,7 +742,7 @@ public partial class Model : IDisposable
 
                             qSolid = (Solid)oj;
 
-                            if (null == (GeometryObject)qSolid)
+                            if (null == qSolid)
                             {
                                 continue;
                             }
@@ -752,7 +752,7 @@ public partial class Model : IDisposable
                             {
                                 while (enum1.MoveNext())
                                 {
-                                    if (((Face)enum1.Current) == (GeometryObject)qFace)
+                                    if (((Face)enum1.Current) == qFace)
                                     {
                                         resISolid = iofSolid;
                                         resIFace = iofFace;                                        

@@ -433,7 +433,7 @@ public partial class Model : IDisposable
             {
                 iList2 = getSelectedFacesforInfo();
 
-                if ((object)displayStyle != null)
+                if (displayStyle != null)
                 {
                     num8 = QObectForInfo;
                 }

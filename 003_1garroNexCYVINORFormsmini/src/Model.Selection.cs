@@ -64,7 +64,6 @@ public partial class Model : IDisposable
         DrawDiagrammFromEntity();
 
     }
-    // f4) is Entity
     public bool isEntity()
     {
         View view = doc.ActiveView;
@@ -73,7 +72,6 @@ public partial class Model : IDisposable
 
         return entity.IsValid();
     }
-    // g) get selected Faces
     public IList<PlanarFace> getSelectedFaces(ref int qO)
     {
         if (FACES != null)
@@ -116,7 +114,7 @@ public partial class Model : IDisposable
 
                             foreach (Face geomFace in geomSolid.Faces)
                             {
-                                if ((GeometryObject)geomFace == (GeometryObject)selectedFace)
+                                if (geomFace == selectedFace)
                                 {
                                     int index = FACES.IndexOf(selectedFace);
                                     if (index < 0) break;     // не грань расчета
@@ -453,7 +451,6 @@ public partial class Model : IDisposable
         else
             ZenveRix.garroNexCYVINORForms.LightPanel.setSupposedTime(null, 0, 3);
     }
-    // f5) is data for entity
     public bool isDataForEntity()
     {
         return diagrammDATA != null ? true : false;
@@ -478,7 +475,7 @@ public partial class Model : IDisposable
         listOfObjectsInShape.Add(resultSolidFromCurves);
         DirectShape ds = DirectShape.CreateElement(doc, new ElementId(BuiltInCategory.OST_GenericModel));
         ds_intersect = ds;
-        ds.SetShape((IList<GeometryObject>)listOfObjectsInShape);
+        ds.SetShape(listOfObjectsInShape);
         ds_intersect.SetName("alviria_temp_sp");
 
         byte A = System.Windows.Media.Color.FromArgb((byte)a, (byte)r, (byte)g, (byte)b).A;
@@ -589,7 +586,7 @@ public partial class Model : IDisposable
                             solidList = new List<GeometryObject>();
                             solidList.Add(resultSolid);
                             DirectShape ds = DirectShape.CreateElement(this.doc, new ElementId(BuiltInCategory.OST_GenericModel));
-                            ds.SetShape((IList<GeometryObject>)solidList);
+                            ds.SetShape(solidList);
                             OverrideGraphicSettings settings = createColor(0, 191, 255, 255);
                             this.doc.ActiveView.SetElementOverrides(ds.Id, settings);
                             idsForGroup.Add(ds.Id);

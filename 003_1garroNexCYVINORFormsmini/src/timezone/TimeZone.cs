@@ -30,7 +30,7 @@ namespace timezone
         {
             int y = this.y;
             int x = this.x;
-            return (int) Math.Sqrt((double) ((x * x) + (y * y)));
+            return (int) Math.Sqrt((x * x) + (y * y));
         }
     }
 
