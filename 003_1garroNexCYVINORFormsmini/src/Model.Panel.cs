@@ -2,7 +2,6 @@ using Autodesk.Revit.DB;
 using static ZenveRix.garroNexCYVINORForms;
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 
 public partial class Model : IDisposable
 {
@@ -253,7 +252,7 @@ $@"Интервалы коэфф. естественной освещеннос�
     /// <summary>
     /// Освобождение памяти
     /// </summary>
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {

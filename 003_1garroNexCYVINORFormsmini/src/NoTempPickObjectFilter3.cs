@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI.Selection;
@@ -14,7 +13,6 @@ class NoTempPickObjectFilter3 : ISelectionFilter
 		this.doc = doc;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool AllowElement(Element elem)
 	{
 		string tempName = "alviria_temp";
@@ -64,7 +62,6 @@ class NoTempPickObjectFilter3 : ISelectionFilter
 		return false;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool AllowReference(Reference reference, XYZ position)
 	{
 		return true;

@@ -6,7 +6,6 @@ namespace timezone
 {
     using System;
     using System.Collections.Generic;
-    using System.Runtime.InteropServices;
 
     internal class GDot
     {
@@ -38,7 +37,6 @@ namespace timezone
     {
         public List<GDot> dots;
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool IsEdgePoint(ref GDot d)
         {
             for (int i = 0; i < dots.Count; i++)
@@ -56,7 +54,6 @@ namespace timezone
             return false;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool IsInside(double dolg, double shir)
         {
             if (dots.Count < 3)
@@ -89,7 +86,6 @@ namespace timezone
             return (uint)(b << 8 * 3 ^ (b << 8 * 2 ^ (b << 8 * 1 ^ b))) ^ num;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool IsEdgePoint(ref GDot d) {
             uint num;
             if ((num = 0) < polygons.Count)
@@ -106,7 +102,6 @@ namespace timezone
             return false;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool GetTimeZoneOffset(double dolg, double shir, int* zone) {
             uint num;
             if ((num = 0) < polygons.Count)
