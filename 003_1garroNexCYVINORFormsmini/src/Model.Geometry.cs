@@ -39,26 +39,26 @@ public partial class Model : IDisposable
 
     private double getCoeffForPlanarFace(PlanarFace face, int coeff)
     {
-        double num = 0.0;
-        int num2 = 0;
+        double coefficient = 0.0;
+        int faceIndex = 0;
         IList<PlanarFace> faces;
         if ((faces = FACES) != null)
         {
             if (faces.Contains(face))
             {
-                num2 = FACES.IndexOf(face);
+                faceIndex = FACES.IndexOf(face);
             }
-            Element element = doc.GetElement(FACES_ID[num2]);
+            Element element = doc.GetElement(FACES_ID[faceIndex]);
             if (coeff == 1)
             {
-                num = element.LookupParameter("СитисСолярис.Диффузное отражение").AsDouble();
+                coefficient = element.LookupParameter("СитисСолярис.Диффузное отражение").AsDouble();
             }
             else if (coeff == 2)
             {
-                num = element.LookupParameter("СитисСолярис.Направленное отражение").AsDouble();
+                coefficient = element.LookupParameter("СитисСолярис.Направленное отражение").AsDouble();
             }
         }
-        return num;
+        return coefficient;
     }
 
     private void coordOfFaceBoundinBox(PlanarFace face, ref double bbMinV, ref double bbMaxV, ref double bbMinU, ref double bbMaxU)
@@ -66,28 +66,28 @@ public partial class Model : IDisposable
         BoundingBoxUV boundingBox = face.GetBoundingBox();
         XYZ xVector = face.XVector;
         XYZ yVector = face.YVector;
-        double num;
-        XYZ uVW;
-        XYZ uVW2;
+        double halfStep;
+        XYZ minPoint;
+        XYZ maxPoint;
         Module1.ComputeRotationAngles(xVector, yVector);
-        num = UnitUtils.ConvertToInternalUnits(stepGrid, DisplayUnitType.DUT_METERS) * 0.5;
-        uVW = face.Evaluate(boundingBox.Min);
-        uVW2 = face.Evaluate(boundingBox.Max);
+        halfStep = UnitUtils.ConvertToInternalUnits(stepGrid, DisplayUnitType.DUT_METERS) * 0.5;
+        minPoint = face.Evaluate(boundingBox.Min);
+        maxPoint = face.Evaluate(boundingBox.Max);
         bbMinV = boundingBox.Min.V;
         bbMaxV = boundingBox.Max.V;
         bbMinU = boundingBox.Min.U;
         bbMaxU = boundingBox.Max.U;
-        if (!(uVW.Z < Math.Pow(10.0, -10.0)) || !(uVW2.Z < Math.Pow(10.0, -10.0)))
+        if (!(minPoint.Z < Math.Pow(10.0, -10.0)) || !(maxPoint.Z < Math.Pow(10.0, -10.0)))
         {
-            if (uVW.Z < Math.Pow(10.0, -10.0))
+            if (minPoint.Z < Math.Pow(10.0, -10.0))
             {
-                bbMinV += num;
-                bbMinU += num;
+                bbMinV += halfStep;
+                bbMinU += halfStep;
             }
-            if (uVW2.Z < Math.Pow(10.0, -10.0))
+            if (maxPoint.Z < Math.Pow(10.0, -10.0))
             {
-                bbMaxV -= num;
-                bbMaxU -= num;
+                bbMaxV -= halfStep;
+                bbMaxU -= halfStep;
             }
         }
         GC.KeepAlive(this);
@@ -100,52 +100,52 @@ public partial class Model : IDisposable
         Dictionary<PlanarFace, Dictionary<Cell, double>> cellsAboutPlanarFace;
         double dX;
         double dY;
-        PARAM_OF_PANEL pARAM_OF_PANEL;
-        int num;
-        Solid solid2;
-        int num3;
+        PARAM_OF_PANEL paramsOfCalc;
+        int faceNumber;
+        Solid currentSolid;
+        int typeOfMKO;
         double plSkyIllumination;
         double bbMinV = 0.0;
         double bbMaxV = 0.0;
         double bbMinU = 0.0;
         double bbMaxU = 0.0;
-        Dictionary<Solid, Dictionary<PlanarFace, Dictionary<Cell, double>>> dictionary3;
+        Dictionary<Solid, Dictionary<PlanarFace, Dictionary<Cell, double>>> dictOfNKEO;
         cellsAboutPlanarFace = new Dictionary<PlanarFace, Dictionary<Cell, double>>();
-        dictionary3 = new Dictionary<Solid, Dictionary<PlanarFace, Dictionary<Cell, double>>>();
-        solid2 = getSolidForPlanarFace(selectFace[0]);
-        ElementId solid2Id = getSolid_ElementIdForPlanarFace(selectFace[0]);     // геометрия читается каждый раз заново: грани - по элементу
-        int num2 = selectFace.Count;
-        num = 0;
+        dictOfNKEO = new Dictionary<Solid, Dictionary<PlanarFace, Dictionary<Cell, double>>>();
+        currentSolid = getSolidForPlanarFace(selectFace[0]);
+        ElementId currentSolidId = getSolid_ElementIdForPlanarFace(selectFace[0]);     // геометрия читается каждый раз заново: грани - по элементу
+        int faceCount = selectFace.Count;
+        faceNumber = 0;
         plSkyIllumination = 0.0;
-        pARAM_OF_PANEL = currentParamsOfCalc;
-        num3 = pARAM_OF_PANEL.typeOfMKO;
-        if (num3 > 0)
+        paramsOfCalc = currentParamsOfCalc;
+        typeOfMKO = paramsOfCalc.typeOfMKO;
+        if (typeOfMKO > 0)
         {
-            double hor = pARAM_OF_PANEL.hor;
-            double vert = pARAM_OF_PANEL.vert;
-            SkyBrightnessParams model = SkyBrightnessParamsDictionary[num3];
+            double hor = paramsOfCalc.hor;
+            double vert = paramsOfCalc.vert;
+            SkyBrightnessParams model = SkyBrightnessParamsDictionary[typeOfMKO];
             double radius = UnitUtils.ConvertToInternalUnits(R_model, DisplayUnitType.DUT_METERS);
-            double num6 = ZenveRix.garroNexCYVINORForms.LightPanel.getStep();
-            XYZ zero = new XYZ(0.0, 0.0, 0.0);
-            plSkyIllumination = BrightnessOfSky(zero, num6, radius, vert, hor, model);
+            double angleStep = ZenveRix.garroNexCYVINORForms.LightPanel.getStep();
+            XYZ zero = XYZ.Zero;
+            plSkyIllumination = BrightnessOfSky(zero, angleStep, radius, vert, hor, model);
         }
         using (enumerator = selectFace.GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
                 PlanarFace current = enumerator.Current;
-                Solid solid3 = getSolidForPlanarFace(current);
-                if (getSolid_ElementIdForPlanarFace(current) != solid2Id)
+                Solid faceSolid = getSolidForPlanarFace(current);
+                if (getSolid_ElementIdForPlanarFace(current) != currentSolidId)
                 {
-                    dictionary3.Add(solid2, cellsAboutPlanarFace);
-                    solid2 = solid3;
-                    solid2Id = getSolid_ElementIdForPlanarFace(current);
+                    dictOfNKEO.Add(currentSolid, cellsAboutPlanarFace);
+                    currentSolid = faceSolid;
+                    currentSolidId = getSolid_ElementIdForPlanarFace(current);
                     cellsAboutPlanarFace = new Dictionary<PlanarFace, Dictionary<Cell, double>>();
                 }
                 int index = FACES.IndexOf(current);
                 ElementId item = FACES_ID[index];
                 ElementForIntersect.Remove(item);
-                Dictionary<Cell, double> dictionary2 = new Dictionary<Cell, double>();
+                Dictionary<Cell, double> cellValues = new Dictionary<Cell, double>();
                 coordOfFaceBoundinBox(current, ref bbMinV, ref bbMaxV, ref bbMinU, ref bbMaxU);
                 dX = bbMinU;
                 while (dX <= bbMaxU)
@@ -160,15 +160,15 @@ public partial class Model : IDisposable
                         }
                         else
                         {
-                            XYZ uVW = current.Evaluate(uv);
+                            XYZ point = current.Evaluate(uv);
                             int pointState = 0;
-                            double value = VALUE(1, current, uVW, ref pointState, null, plSkyIllumination);
-                            double num9 = dY - halfDist;
-                            double num10 = dX + halfDist;
-                            double num11 = dY + halfDist;
-                            double num12 = dX - halfDist;
-                            Cell cell = new Cell(current.Evaluate(new UV(num12, num9)), current.Evaluate(new UV(num12, num11)), current.Evaluate(new UV(num10, num11)), current.Evaluate(new UV(num10, num9)));
-                            dictionary2.Add(cell, value);
+                            double value = VALUE(1, current, point, ref pointState, null, plSkyIllumination);
+                            double vMin = dY - halfDist;
+                            double uMax = dX + halfDist;
+                            double vMax = dY + halfDist;
+                            double uMin = dX - halfDist;
+                            Cell cell = new Cell(current.Evaluate(new UV(uMin, vMin)), current.Evaluate(new UV(uMin, vMax)), current.Evaluate(new UV(uMax, vMax)), current.Evaluate(new UV(uMax, vMin)));
+                            cellValues.Add(cell, value);
                             if (dY < bbMaxV && dY + dist > bbMaxV)
                             {
                                 dY = bbMaxV;
@@ -188,16 +188,16 @@ public partial class Model : IDisposable
                         dX += dist;
                     }
                 }
-                cellsAboutPlanarFace.Add(current, dictionary2);
-                if (num == num2 - 1)
+                cellsAboutPlanarFace.Add(current, cellValues);
+                if (faceNumber == faceCount - 1)
                 {
-                    dictionary3.Add(solid2, cellsAboutPlanarFace);
+                    dictOfNKEO.Add(currentSolid, cellsAboutPlanarFace);
                 }
-                num++;
+                faceNumber++;
                 ElementForIntersect.Add(item);
             }
         }
-        return dictionary3;
+        return dictOfNKEO;
     }
 
     private Solid getSolidForPlanarFace(PlanarFace face)
@@ -281,33 +281,33 @@ public partial class Model : IDisposable
         List<ElementId> items = new List<ElementId>();
         Plane plane = Plane.CreateByNormalAndOrigin(XYZ.BasisZ, point);
         SketchPlane skPlane = SketchPlane.Create(doc, plane);
-        XYZ xYZ = new XYZ(0.0, -1.0, 0.0);
-        XYZ xYZ2 = point + xYZ * r;
-        Line line = Line.CreateBound(point, xYZ2);
+        XYZ southDirection = new XYZ(0.0, -1.0, 0.0);
+        XYZ southPoint = point + southDirection * r;
+        Line line = Line.CreateBound(point, southPoint);
         ModelLine modelLine = (ModelLine)doc.Create.NewModelCurve(line, skPlane);
         ElementId id = modelLine.Id;
         doc.ActiveView.SetElementOverrides(id, color_green);
         items.Add(modelLine.Id);
-        XYZ xYZ3 = xYZ2 + new XYZ(0.01, 0.01, 0.0) * r;
-        XYZ xYZ4 = xYZ2 + new XYZ(0.01, -0.01, 0.0) * r;
-        XYZ xYZ5 = xYZ2 + new XYZ(-0.01, -0.01, 0.0) * r;
-        XYZ xYZ6 = xYZ2 + new XYZ(-0.01, 0.01, 0.0) * r;
-        Line line2 = Line.CreateBound(xYZ3, xYZ4);
+        XYZ corner1 = southPoint + new XYZ(0.01, 0.01, 0.0) * r;
+        XYZ corner2 = southPoint + new XYZ(0.01, -0.01, 0.0) * r;
+        XYZ corner3 = southPoint + new XYZ(-0.01, -0.01, 0.0) * r;
+        XYZ corner4 = southPoint + new XYZ(-0.01, 0.01, 0.0) * r;
+        Line line2 = Line.CreateBound(corner1, corner2);
         ModelLine modelLine2 = (ModelLine)doc.Create.NewModelCurve(line2, skPlane);
         ElementId id2 = modelLine2.Id;
         doc.ActiveView.SetElementOverrides(id2, color_green);
         items.Add(modelLine2.Id);
-        Line line3 = Line.CreateBound(xYZ4, xYZ5);
+        Line line3 = Line.CreateBound(corner2, corner3);
         ModelLine modelLine3 = (ModelLine)doc.Create.NewModelCurve(line3, skPlane);
         ElementId id3 = modelLine3.Id;
         doc.ActiveView.SetElementOverrides(id3, color_green);
         items.Add(modelLine3.Id);
-        Line line4 = Line.CreateBound(xYZ5, xYZ6);
+        Line line4 = Line.CreateBound(corner3, corner4);
         ModelLine modelLine4 = (ModelLine)doc.Create.NewModelCurve(line4, skPlane);
         ElementId id4 = modelLine4.Id;
         doc.ActiveView.SetElementOverrides(id4, color_green);
         items.Add(modelLine4.Id);
-        Line line5 = Line.CreateBound(xYZ6, xYZ3);
+        Line line5 = Line.CreateBound(corner4, corner1);
         ModelLine modelLine5 = (ModelLine)doc.Create.NewModelCurve(line5, skPlane);
         ElementId id5 = modelLine5.Id;
         doc.ActiveView.SetElementOverrides(id5, color_green);
@@ -327,7 +327,7 @@ public partial class Model : IDisposable
         ElementId id8 = modelLine8.Id;
         doc.ActiveView.SetElementOverrides(id8, color_green);
         items.Add(modelLine8.Id);
-        Arc arc = Arc.Create(plane, r * 0.9, 0.0, 6.2831853071795862);
+        Arc arc = Arc.Create(plane, r * 0.9, 0.0, 2 * Math.PI);
         ModelArc modelArc = (ModelArc)doc.Create.NewModelCurve(arc, skPlane);
         ElementId id9 = modelArc.Id;
         doc.ActiveView.SetElementOverrides(id9, color_green);
@@ -389,7 +389,7 @@ public partial class Model : IDisposable
         return GeometryCreationUtilities.CreateRevolvedGeometry(baseFrame: frame,
                                                                 loops: new List<CurveLoop>(1) { curveLoop},
                                                                 startAngle: 0.0,
-                                                                endAngle: 6.283185307179586);
+                                                                endAngle: 2 * Math.PI);
     }
 
     private Solid createSolidAboutPoint(XYZ p1, XYZ p2, XYZ p3, XYZ p4)
@@ -404,55 +404,55 @@ public partial class Model : IDisposable
 
     private void SetInfoAboutRoomAnalise(ValueType ts)
     {
-        int num = ZenveRix.garroNexCYVINORForms.LightPanel.getWindowModel(1);
-        int num4 = ZenveRix.garroNexCYVINORForms.LightPanel.getWindowModel(2);
-        int num5 = ZenveRix.garroNexCYVINORForms.LightPanel.getRoomModel(1);
-        int num6 = ZenveRix.garroNexCYVINORForms.LightPanel.getRoomModel(2);
-        int num8;
-        IList<PlanarFace> iList2;
+        int windowModel1 = ZenveRix.garroNexCYVINORForms.LightPanel.getWindowModel(1);
+        int windowModel2 = ZenveRix.garroNexCYVINORForms.LightPanel.getWindowModel(2);
+        int roomModel1 = ZenveRix.garroNexCYVINORForms.LightPanel.getRoomModel(1);
+        int roomModel2 = ZenveRix.garroNexCYVINORForms.LightPanel.getRoomModel(2);
+        int infoObjectCount;
+        IList<PlanarFace> faces;
         int objectCount;
-        ValueType timeSpan;
-        ValueType timeSpan2;
+        ValueType time;
+        ValueType supposedTime;
         double step;
-        double step2;
+        double gridStep;
         if (ZenveRix.garroNexCYVINORForms.LightPanel.getTypeOfCalc() == 0)
         {
-            timeSpan = TIME;
-            timeSpan2 = SUPPOSEDTIME;
+            time = TIME;
+            supposedTime = SUPPOSEDTIME;
             objectCount = qObjects;
-            iList2 = FACES;
+            faces = FACES;
             step = this.step;
-            step2 = this.stepGrid;
-            ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(step2, step, iList2, objectCount, num6 * num6 * num5 * num5 * num4 * num4 * num * num, timeSpan2, timeSpan, 4, ts);
+            gridStep = this.stepGrid;
+            ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(gridStep, step, faces, objectCount, roomModel2 * roomModel2 * roomModel1 * roomModel1 * windowModel2 * windowModel2 * windowModel1 * windowModel1, supposedTime, time, 4, ts);
         }
         else
         {
-            int num7 = 0;
-            iList2 = getSelectedFaces(ref num7);
-            if (iList2 == null)
+            int selectedObjectsCount = 0;
+            faces = getSelectedFaces(ref selectedObjectsCount);
+            if (faces == null)
             {
-                iList2 = getSelectedFacesforInfo();
+                faces = getSelectedFacesforInfo();
 
                 if (displayStyle != null)
                 {
-                    num8 = QObectForInfo;
+                    infoObjectCount = QObectForInfo;
                 }
                 else
                 {
-                    num8 = 0;
+                    infoObjectCount = 0;
                 }
 
                 step = this.step;
-                step2 = this.stepGrid;
-                ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(step2, step, iList2, num8, 0, SUPPOSEDTIME, TIME, 4, ts);
+                gridStep = this.stepGrid;
+                ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(gridStep, step, faces, infoObjectCount, 0, SUPPOSEDTIME, TIME, 4, ts);
             }
             else
             {
-                timeSpan = TIME;
-                timeSpan2 = SUPPOSEDTIME;
+                time = TIME;
+                supposedTime = SUPPOSEDTIME;
                 step = this.step;
-                step2 = this.stepGrid;
-                ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(step2, step, iList2, num7, 0, timeSpan2, timeSpan, 4, ts);
+                gridStep = this.stepGrid;
+                ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(gridStep, step, faces, selectedObjectsCount, 0, supposedTime, time, 4, ts);
             }
         }
     }
