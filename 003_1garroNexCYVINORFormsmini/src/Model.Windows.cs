@@ -245,7 +245,7 @@ using Autodesk.Revit.DB.Visual;
                         secondPoint = tt[i + 1];
                     }
 
-                    Line ray = Line.CreateBound(item, secondPoint) as Line;
+                    Line ray = Line.CreateBound(item, secondPoint);
 
                     XYZ intersect = intersectRayWithWindowPlusD(ray, LDLT_D, RDTT_D, LDRD_D, LTRT_D);
 
@@ -264,7 +264,7 @@ using Autodesk.Revit.DB.Visual;
                             firstPoint = tt[i - 1];
                         }
 
-                        Line ray2 = Line.CreateBound(item, firstPoint) as Line;
+                        Line ray2 = Line.CreateBound(item, firstPoint);
 
                         XYZ intersect2 = intersectRayWithWindowPlusD(ray2, LDLT_D, RDTT_D, LDRD_D, LTRT_D);
                         if (intersect2 != null)
@@ -303,7 +303,7 @@ using Autodesk.Revit.DB.Visual;
                                 firstPoint = tt[i - 1];
                             }
 
-                            Line ray2 = Line.CreateBound(item, firstPoint) as Line;
+                            Line ray2 = Line.CreateBound(item, firstPoint);
 
                             XYZ intersect2 = intersectRayWithWindowPlusD(ray2, LDLT_D, RDTT_D, LDRD_D, LTRT_D);
                             if (intersect2 != null)
