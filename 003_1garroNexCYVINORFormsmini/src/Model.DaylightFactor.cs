@@ -631,20 +631,20 @@ public partial class Model : IDisposable
             Reference refer;
             Element orgEl = null;
 
-            IEnumerator enum1;
+            IEnumerator facesEnumerator;
             IEnumerator<GeometryObject> enumOfGeom;
-            IEnumerator<Document> vds;
+            IEnumerator<Document> linkedDocumentsEnumerator;
 
             int iofSolid, iofFace;
 
-            Type t, t1;
-            Transaction t2;
+            Type elemType, geometryType;
+            Transaction pickTransaction;
 
             Solid qSolid;
 
-            GeometryObject oj;
+            GeometryObject geomObj;
 
-            Reference r3;
+            Reference linkReference;
 
             Document activeDocument2;
 
@@ -654,7 +654,7 @@ public partial class Model : IDisposable
             string promt = "Выберите грань";
             NoTempPickObjectFilter fil2 = new NoTempPickObjectFilter();
 
-            refer = sel.PickObject(ObjectType.Face, (ISelectionFilter)fil2, promt);
+            refer = sel.PickObject(ObjectType.Face, fil2, promt);
             if (refer == null)
             {
                 return null;
@@ -670,11 +670,11 @@ public partial class Model : IDisposable
                 return null;
             }
 
-            t = elem.GetType();
+            elemType = elem.GetType();
             orgEl = null;
             geometriObject = null;
 
-            if (!(typeof(RevitLinkType) == t || (typeof(RevitLinkInstance) == t || typeof(RE.Instance) == t)))
+            if (!(typeof(RevitLinkType) == elemType || (typeof(RevitLinkInstance) == elemType || typeof(RE.Instance) == elemType)))
             {
                 Document doc2 = this.doc;
                 ID = refer.ElementId;
@@ -683,36 +683,36 @@ public partial class Model : IDisposable
             }
             else
             {
-                vds = linkedDocuments.GetEnumerator();
+                linkedDocumentsEnumerator = linkedDocuments.GetEnumerator();
 
                 try
                 {
-                    while (vds.MoveNext())
+                    while (linkedDocumentsEnumerator.MoveNext())
                     {
-                        activeDocument2 = vds.Current;                        
+                        activeDocument2 = linkedDocumentsEnumerator.Current;                        
                         string s1 = elem.Name;
                         string s2 = activeDocument2.Title;
                         if (s1.Contains(s2))
                         {
-                            r3 = refer.CreateReferenceInLink();
-                            orgEl = activeDocument2.GetElement(r3.ElementId);
-                            geometriObject = orgEl.GetGeometryObjectFromReference(r3);
+                            linkReference = refer.CreateReferenceInLink();
+                            orgEl = activeDocument2.GetElement(linkReference.ElementId);
+                            geometriObject = orgEl.GetGeometryObjectFromReference(linkReference);
                             break;
                         }
                     }
                 }
                 finally
                 {
-                    if (vds != null)
+                    if (linkedDocumentsEnumerator != null)
                     {
-                        vds.Dispose();
+                        linkedDocumentsEnumerator.Dispose();
                     }
                 }
             }
             if (!(geometriObject == null))
             {
-                t1 = geometriObject.GetType();
-                if (!(typeof(PlanarFace) != t1))
+                geometryType = geometriObject.GetType();
+                if (!(typeof(PlanarFace) != geometryType))
                 {
                     qFace = (PlanarFace)geometriObject;
                     if (qFace == null)
@@ -722,37 +722,37 @@ public partial class Model : IDisposable
                     currentFace = qFace;
                     listOfCurrentFace = new List<PlanarFace> { qFace };
 
-                    GeometryElement geel = orgEl.get_Geometry(new Options());
+                    GeometryElement geometryElement = orgEl.get_Geometry(new Options());
                     iofSolid = 0;
                     iofFace = 0;
                     resISolid = -1;
                     resIFace = -1;
-                    enumOfGeom = geel.GetEnumerator();
+                    enumOfGeom = geometryElement.GetEnumerator();
 
                     try
                     {
                         while (enumOfGeom.MoveNext())
                         {
-                            oj = enumOfGeom.Current;
+                            geomObj = enumOfGeom.Current;
 
-                            if (oj.GetType() != typeof(Solid))
+                            if (geomObj.GetType() != typeof(Solid))
                             {
                                 continue;
                             }
 
-                            qSolid = (Solid)oj;
+                            qSolid = (Solid)geomObj;
 
                             if (null == qSolid)
                             {
                                 continue;
                             }
 
-                            enum1 = qSolid.Faces.GetEnumerator();
+                            facesEnumerator = qSolid.Faces.GetEnumerator();
                             try
                             {
-                                while (enum1.MoveNext())
+                                while (facesEnumerator.MoveNext())
                                 {
-                                    if (((Face)enum1.Current) == qFace)
+                                    if (((Face)facesEnumerator.Current) == qFace)
                                     {
                                         resISolid = iofSolid;
                                         resIFace = iofFace;                                        
@@ -763,9 +763,9 @@ public partial class Model : IDisposable
                             }
                             finally
                             {                                
-                                if (enum1 is IDisposable)
+                                if (facesEnumerator is IDisposable)
                                 {
-                                    (enum1 as IDisposable).Dispose();
+                                    (facesEnumerator as IDisposable).Dispose();
                                 }
                             }
 
@@ -790,9 +790,9 @@ public partial class Model : IDisposable
                     XYZ origin = qFace.Origin;
                     Plane plane1 = Plane.CreateByNormalAndOrigin(qFace.FaceNormal, origin);
 
-                    t2 = new Transaction(this.doc);
-                    this.transaction = t2;
-                    t2.Start("Temporarily set work plane to pick point in 3D");
+                    pickTransaction = new Transaction(this.doc);
+                    this.transaction = pickTransaction;
+                    pickTransaction.Start("Temporarily set work plane to pick point in 3D");
                     SketchPlane sketchPlane1 = SketchPlane.Create(this.doc, plane1);
                     this.uiapp.ActiveUIDocument.ActiveView.SketchPlane = sketchPlane1;
                     this.uiapp.ActiveUIDocument.ActiveView.ShowActiveWorkPlane();
