@@ -39,13 +39,13 @@ public partial class Model : IDisposable
             //сначала определяем ее яркость в этой точке
             //есть коллекция шаблонов ясного и пасмурного неба
             var skyBrightnessParams = SkyBrightnessParamsDictionary[typeOfSky];
-            var altitudeSun = hor;
-            var azimuthSun = vert;
+            var azimuthSun = hor;
+            var zenithSun = vert;
 
             var RR = UnitUtils.ConvertToInternalUnits(
                                                     R_model, DisplayUnitType.DUT_METERS);
-            var pointsSky = ZenveRix.garroNexCYVINORForms.LightPanel.getSkyModel(2);
-            sky = BrightnessOfSky(point, pointsSky, RR, azimuthSun, altitudeSun, skyBrightnessParams);
+            var skyStep = ZenveRix.garroNexCYVINORForms.LightPanel.getSkyModel(2);
+            sky = BrightnessOfSky(point, skyStep, RR, zenithSun, azimuthSun, skyBrightnessParams);
         }
 
         double step_grid = UnitUtils.ConvertToInternalUnits(ZenveRix.garroNexCYVINORForms.LightPanel.getStepGrid(), DisplayUnitType.DUT_METERS);
@@ -77,12 +77,12 @@ public partial class Model : IDisposable
 
         //объекты для отображения цвета в соответствии с бавовой графики упоротой
 
-        SortedDictionary<double, System.Windows.Media.Color> bavaPallete = new SortedDictionary<double, System.Windows.Media.Color>();
+        SortedDictionary<double, System.Windows.Media.Color> skyPallete = new SortedDictionary<double, System.Windows.Media.Color>();
         foreach (var item in SCALES[2].getPallete())
         {
-            var bavaColorValue = System.Windows.Media.Color.FromArgb
+            var skyColor = System.Windows.Media.Color.FromArgb
                                 (item.Value.A, item.Value.R, item.Value.G, item.Value.B);
-            bavaPallete.Add(item.Key, bavaColorValue);
+            skyPallete.Add(item.Key, skyColor);
         }
 
 
@@ -185,7 +185,7 @@ public partial class Model : IDisposable
                     //рисуется глубина неба
                     var lht = SkyBrightnessParamsDictionary[typeOfSky];
                     double skyLight = Module1.ComputeSkyBrightness(temp, point, vert, hor, lht);
-                    var renderrow = Module1.InterpolateColorFromDictionary(skyLight, bavaPallete);
+                    var renderrow = Module1.InterpolateColorFromDictionary(skyLight, skyPallete);
 
                     Solid warped_box = CreateSolidFromBoundingBox(bbox, 0.001);
                     var geom = new List<GeometryObject>();
@@ -412,7 +412,7 @@ public partial class Model : IDisposable
                     {
                         var lht = SkyBrightnessParamsDictionary[typeOfSky];
                         double skyLight = Module1.ComputeSkyBrightness(temp, point, vert, hor, lht);
-                        var renderrow = Module1.InterpolateColorFromDictionary(skyLight, bavaPallete);
+                        var renderrow = Module1.InterpolateColorFromDictionary(skyLight, skyPallete);
 
                         Solid warped_box = CreateSolidFromBoundingBox(bbox1, 0.001);
                         var geom = new List<GeometryObject>();
