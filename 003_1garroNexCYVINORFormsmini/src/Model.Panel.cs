@@ -102,13 +102,11 @@ $@"Интервалы коэфф. естественной освещеннос�
             //Начинаем отрисовку манифесто
             Manifesto manifesto = new Manifesto(s, 3, color_black);
             
-            XYZ ПЗ = new XYZ(0, 0, 1);
+            XYZ up = new XYZ(0, 0, 1);
             XYZ NORM = new XYZ(1, 1, 0);
             XYZ commonPos = new XYZ(0, 0, getRadius() * 2 / 3);
 
-            var doc = this.doc;
-
-            var t_IdList = manifesto.Draw(doc, commonPos, NORM, ПЗ, 0);
+            var t_IdList = manifesto.Draw(doc, commonPos, NORM, up, 0);
             HideFromOtherView(t_IdList);
             
             transaction.Commit();
@@ -146,76 +144,58 @@ $@"Интервалы коэфф. естественной освещеннос�
         #region паметры для считывания с UI
 
         // Дата
-        var d = LightPanel.getCalcDate();
-        currentParamsOfCalc.calcDate = d;
+        currentParamsOfCalc.calcDate = LightPanel.getCalcDate();
 
         // Время
-        var t = LightPanel.getCalcTime();
-        currentParamsOfCalc.calcTime = t;
+        currentParamsOfCalc.calcTime = LightPanel.getCalcTime();
 
         // Параметры контрольной точки
-        var tPoint = LightPanel.getDataOfCalcPoint();
-        currentParamsOfCalc.paramCP = tPoint;
+        currentParamsOfCalc.paramCP = LightPanel.getDataOfCalcPoint();
 
         // Модель помещения 2
-        var rModel2 = LightPanel.getRoomModel(2);
-        currentParamsOfCalc.roomModel2 = rModel2;
+        currentParamsOfCalc.roomModel2 = LightPanel.getRoomModel(2);
 
         // Модель помещения 1
-        var fRTModel = LightPanel.getRoomModel(1);
-        currentParamsOfCalc.roomModel1 = fRTModel;
+        currentParamsOfCalc.roomModel1 = LightPanel.getRoomModel(1);
 
         // Модель неба ясного 2
-        var skyMKO_K = LightPanel.getSkyModel(2);
-        currentParamsOfCalc.skyModel2 = skyMKO_K;
+        currentParamsOfCalc.skyModel2 = LightPanel.getSkyModel(2);
 
         // Модель неба ясного 1
-        var skyMKO_O = LightPanel.getSkyModel(1);
-        currentParamsOfCalc.skyModel1 = skyMKO_O;
+        currentParamsOfCalc.skyModel1 = LightPanel.getSkyModel(1);
 
         // Шаг простановки
-        var sGrid = LightPanel.getStepGrid();
-        currentParamsOfCalc.stepGrid = sGrid;
+        currentParamsOfCalc.stepGrid = LightPanel.getStepGrid();
 
         // Тип расчёта «МКО или МКО К»
-        var typeOfMKO = LightPanel.getTypeOfSKyMKO();
-        currentParamsOfCalc.typeOfMKO = typeOfMKO;
+        currentParamsOfCalc.typeOfMKO = LightPanel.getTypeOfSKyMKO();
 
         // Тип расчёта «ЕО или КЕО»
-        var typeOfSvetoproem = LightPanel.getTypeOfSvetoproem();
-        currentParamsOfCalc.typeOfSvetoproem = typeOfSvetoproem;
+        currentParamsOfCalc.typeOfSvetoproem = LightPanel.getTypeOfSvetoproem();
 
         // По полю или помещению расчёт
-        var typeOfValue = LightPanel.getTypeOfValue();
-        currentParamsOfCalc.value = typeOfValue;
+        currentParamsOfCalc.value = LightPanel.getTypeOfValue();
 
         // Модель световоого проема 2
-        var wndmodel2 = LightPanel.getWindowModel(2);
-        currentParamsOfCalc.windowModel2 = wndmodel2;
+        currentParamsOfCalc.windowModel2 = LightPanel.getWindowModel(2);
 
         // Модель световоого проема 1
-        var wndmodel = LightPanel.getWindowModel(1);
-        currentParamsOfCalc.windowModel1 = wndmodel;
+        currentParamsOfCalc.windowModel1 = LightPanel.getWindowModel(1);
 
         // Глубина помещения
-        var dRoom = LightPanel.getDepthOfRoom();
-        currentParamsOfCalc.depthRoom = dRoom;
+        currentParamsOfCalc.depthRoom = LightPanel.getDepthOfRoom();
 
         // Ширина помещения
-        var wRoom = LightPanel.getWidthOfRoom();
-        currentParamsOfCalc.widthRoom = wRoom;
+        currentParamsOfCalc.widthRoom = LightPanel.getWidthOfRoom();
 
         // Высота солнца
-        var angHor = getAngleOfSun(1);                  // Гориз.
-        currentParamsOfCalc.hor = angHor;
+        currentParamsOfCalc.hor = getAngleOfSun(1);                  // Гориз.
 
-        var angVert = getAngleOfSun(2);                 // Вертик.
-        currentParamsOfCalc.vert = angVert;
+        currentParamsOfCalc.vert = getAngleOfSun(2);                 // Вертик.
 
         #endregion
 
-        View v3 = doc.ActiveView;
-        currentParamsOfCalc.view3d = v3;
+        currentParamsOfCalc.view3d = doc.ActiveView;
 
     }
 
