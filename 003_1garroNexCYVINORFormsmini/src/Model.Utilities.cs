@@ -284,35 +284,18 @@ public partial class Model : IDisposable
     {
         fillParamsFromPanel();
         int qFaces = FACES.Count;
-        string prforfaces, t1, t2, t3, t4, t5, t6, t7, t8, t9, t10, t11, t12, t13, t14, t15;
+        string prforfaces;
         int ms;
-        int qO = qObjects;
-        IList<PlanarFace> faces = FACES;
-        ms = countRaysForAllFaces(sg, (int)SP, angle, wnd, wndacc, faces, false);
+        ms = countRaysForAllFaces(sg, (int)SP, angle, wnd, wndacc, FACES, false);
         prforfaces = "1. Сцена\r\n";
-        t15 = LightPanel.IntToRankString(ms);
-        t14 = " ";
-        t13 = qFaces.ToString();
-        t12 = " ";
-        t11 = qO.ToString();
-        t10 = " ОГЛ ";
-        t9 = "   "  + "1.1." + t10 + t11 + t12 + t13 + t14;
-        prforfaces += t9 + t15;
+        prforfaces += "   1.1. ОГЛ " + qObjects + " " + qFaces + " " + LightPanel.IntToRankString(ms);
         if (LightPanel.getTypeOfCalc() == 0)
         {
             prforfaces += "\r\n2.Расчет\r\n   2.1. ОГТЛ 0 0 0 0";
         }
         else
         {
-            t8 = qr.ToString();
-            t7 = " ";
-            t6 = q3.ToString();
-            t5 = " ";
-            t4 = q2.ToString();
-            t3 = " ";
-            t2 = q1.ToString();
-            t1 = "\r\n2.Расчет\r\n   2.1. ОГТЛ " + t2 + t3 + t4 + t5 + t6 + t7;
-            prforfaces += t1 + t8;
+            prforfaces += "\r\n2.Расчет\r\n   2.1. ОГТЛ " + q1 + " " + q2 + " " + q3 + " " + qr;
         }
         return prforfaces;
     }
