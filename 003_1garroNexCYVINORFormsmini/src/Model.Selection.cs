@@ -215,7 +215,7 @@ public partial class Model : IDisposable
         colorSettings = new AnalysisDisplayColorSettings();
         List<AnalysisDisplayColorEntry> listColours = new List<AnalysisDisplayColorEntry>();
         System.Windows.Media.Color color;
-        double max = 2.2250738585072014E-308, min = 1.7976931348623157E+308;
+        double max = 2.2250738585072014E-308, min = double.MaxValue;
         foreach (KeyValuePair<double, System.Windows.Media.Color> pair in dict)
         {
             if (pair.Key > max)
