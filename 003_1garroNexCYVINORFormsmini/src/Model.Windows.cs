@@ -15,7 +15,7 @@ using Autodesk.Revit.DB.Visual;
 
     public partial class Model : IDisposable
     {
-        private XYZ intersectRayWithWindowPlusD(Line ray, Curve LDLT_D, Curve RDTT_D, Curve LDRD_D, Curve LTRT_D)
+        private XYZ intersectRayWithWindowPlusD(Line ray, Curve LDLT_D, Curve RDRT_D, Curve LDRD_D, Curve LTRT_D)
         {
             IntersectionResultArray resultArr = null;
             IntersectionResultArray resultArr2 = null;
@@ -62,7 +62,7 @@ using Autodesk.Revit.DB.Visual;
 
             }
             resultArr2 = new IntersectionResultArray();
-            ray.Intersect(RDTT_D, out resultArr2);
+            ray.Intersect(RDRT_D, out resultArr2);
 
             RD_point = getIntersectionResult(resultArr2, 0);
             if (RD_point != null)
@@ -209,10 +209,10 @@ using Autodesk.Revit.DB.Visual;
         private List<XYZ> allPointInPolygon(List<XYZ> tt, List<XYZ> tt2, Plane plane0)
         {
 
-            Curve LDLT_D = Line.CreateBound(tt2[(0)], tt2[(1)]) as Curve;
-            Curve LDRD_D = Line.CreateBound(tt2[(2)], tt2[(3)]) as Curve;
-            Curve RDTT_D = Line.CreateBound(tt2[(1)], tt2[(2)]) as Curve;
-            Curve LTRT_D = Line.CreateBound(tt2[(3)], tt2[(0)]) as Curve;
+            Curve LDLT_D = Line.CreateBound(tt2[(0)], tt2[(1)]);
+            Curve LDRD_D = Line.CreateBound(tt2[(2)], tt2[(3)]);
+            Curve RDRT_D = Line.CreateBound(tt2[(1)], tt2[(2)]);
+            Curve LTRT_D = Line.CreateBound(tt2[(3)], tt2[(0)]);
 
             List<XYZ> result = new List<XYZ>();
             int i = 0;
@@ -223,7 +223,7 @@ using Autodesk.Revit.DB.Visual;
                     result.Add(item);
                 else
                 {
-                    XYZ onCurve = PointOnCurve(item, LDLT_D, RDTT_D, LDRD_D, LTRT_D);
+                    XYZ onCurve = PointOnCurve(item, LDLT_D, RDRT_D, LDRD_D, LTRT_D);
                     if (pointInPolygon(onCurve, tt2[0], tt2[1], tt2[2], tt2[3], plane0))
                     {
 
@@ -247,7 +247,7 @@ using Autodesk.Revit.DB.Visual;
 
                     Line ray = Line.CreateBound(item, secondPoint);
 
-                    XYZ intersect = intersectRayWithWindowPlusD(ray, LDLT_D, RDTT_D, LDRD_D, LTRT_D);
+                    XYZ intersect = intersectRayWithWindowPlusD(ray, LDLT_D, RDRT_D, LDRD_D, LTRT_D);
 
 
 
@@ -266,7 +266,7 @@ using Autodesk.Revit.DB.Visual;
 
                         Line ray2 = Line.CreateBound(item, firstPoint);
 
-                        XYZ intersect2 = intersectRayWithWindowPlusD(ray2, LDLT_D, RDTT_D, LDRD_D, LTRT_D);
+                        XYZ intersect2 = intersectRayWithWindowPlusD(ray2, LDLT_D, RDRT_D, LDRD_D, LTRT_D);
                         if (intersect2 != null)
                         {
                             result.Add(intersect2);
@@ -305,7 +305,7 @@ using Autodesk.Revit.DB.Visual;
 
                             Line ray2 = Line.CreateBound(item, firstPoint);
 
-                            XYZ intersect2 = intersectRayWithWindowPlusD(ray2, LDLT_D, RDTT_D, LDRD_D, LTRT_D);
+                            XYZ intersect2 = intersectRayWithWindowPlusD(ray2, LDLT_D, RDRT_D, LDRD_D, LTRT_D);
                             if (intersect2 != null)
                             {
                                 result.Add(intersect2);
