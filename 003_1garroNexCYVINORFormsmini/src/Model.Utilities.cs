@@ -467,7 +467,7 @@ public partial class Model : IDisposable
         collector = collector.OfCategory(BuiltInCategory.OST_GenericModel);
         foreach (Element element in collector.OfClass(typeof(DirectShape)).ToElements())
         {
-            if (AnalyticalObjectEntityManager.GetObjectType((DirectShape)element) == 10)
+            if (AnalyticalObjectEntityManager.GetObjectType((DirectShape)element) == (int)AnalyticalObjectType.AOT_ShadingObject)
             {
                 Options op = new Options();
                 op.ComputeReferences = true;

@@ -132,7 +132,7 @@ namespace ZenveRix
                   if (uiApp.ActiveUIDocument != null && uiApp.ActiveUIDocument.Document != null && uiApp.ActiveUIDocument.Document.ActiveView != null)
                   {
                         int modelType = AnalyticalViewEntityManager.GetModelTypeProperty(uiApp.ActiveUIDocument.Document.ActiveView);
-                        bool checkModelType = (modelType == 2 || modelType == 1);
+                        bool checkModelType = (modelType == (int)AnalyticalModelType.AMT_UrbanPlaning || modelType == (int)AnalyticalModelType.AMT_SpacePlaning);
                         string modelName = AnalyticalViewEntityManager.GetModelName(uiApp.ActiveUIDocument.Document.ActiveView);
                         bool checkModelName = modelName.Contains(@"[mini]");
 
