@@ -664,8 +664,7 @@ public partial class Model : IDisposable
             ElementId id1 = refer.ElementId;
             element1 = doc1.GetElement(id1);
             elem = element1;
-            string str1 = "alviria_temp";
-            if (element1.Name == str1)
+            if (element1.Name == "alviria_temp")
             {
                 return null;
             }

@@ -227,8 +227,7 @@ public partial class Model : IDisposable
                     }
 
                     Solid solid = (Solid)current;
-                    string name = "alviria_temp";
-                    if (element.Name == name)
+                    if (element.Name == "alviria_temp")
                     {
                         continue;
                     }

@@ -337,8 +337,7 @@ public partial class Model : IDisposable
                             continue;
 
                         Solid so = (Solid)geob;
-                        String titl = "alviria_temp";
-                        if (sel.Name == titl)
+                        if (sel.Name == "alviria_temp")
                             continue;
                         foreach (Face f in so.Faces)
                         {
@@ -462,8 +461,7 @@ public partial class Model : IDisposable
 
                 Solid so = (Solid)geob;
 
-                String tits = "alviria_temp";
-                if (ele.Name == tits)
+                if (ele.Name == "alviria_temp")
                     continue;
 
                 if (null == so)

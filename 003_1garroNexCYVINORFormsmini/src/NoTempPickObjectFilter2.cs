@@ -50,20 +50,15 @@ class NoTempPickObjectFilter2 : ISelectionFilter
 				return false;
 			}
 		}
-		string tempName = "alviria_temp";
-		if (elem.Name != tempName)
+		if (elem.Name != "alviria_temp")
 		{
-			string resultsName = "Результаты расчета";
-			if (elem.Name != resultsName)
+			if (elem.Name != "Результаты расчета")
 			{
-				string topographyTypeName = "TopographySurface";
-				if (elem.GetType().Name != topographyTypeName)
+				if (elem.GetType().Name != "TopographySurface")
 				{
-					string sunSettingsTypeName = "SunAndShadowSettings";
-					if (elem.GetType().Name != sunSettingsTypeName)
+					if (elem.GetType().Name != "SunAndShadowSettings")
 					{
-						string levelTypeName = "Level";
-						if (elem.GetType().Name != levelTypeName)
+						if (elem.GetType().Name != "Level")
 						{
 							return true;
 						}

@@ -15,11 +15,9 @@ class NoTempPickObjectFilter3 : ISelectionFilter
 
 	public virtual bool AllowElement(Element elem)
 	{
-		string tempName = "alviria_temp";
-		if (elem.Name != tempName)
+		if (elem.Name != "alviria_temp")
 		{
-			string resultsName = "Результаты расчета";
-			if (elem.Name != resultsName)
+			if (elem.Name != "Результаты расчета")
 			{
 				string pointsType = AnalyticalGroup.AG_CalculationPoints.ToString();
 				string roomsType = AnalyticalGroup.AG_Rooms.ToString();
