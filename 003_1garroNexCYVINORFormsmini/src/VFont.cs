@@ -31,7 +31,7 @@ class VFont
         if (path != null)
         {
             this.path = path;
-            bool pPE = false;
+            bool hexCodes = false;
             bool isFirstHeader = true;
             using (IEnumerator<string> lines = System.IO.File.ReadLines(this.path).GetEnumerator())
             if (lines.MoveNext())
@@ -120,7 +120,7 @@ class VFont
                                         ++Counter;
                                         string subShape = codes[Counter];
                                         int key;
-                                        if (pPE)
+                                        if (hexCodes)
                                             key = int.Parse(subShape, System.Globalization.NumberStyles.HexNumber);
                                         else
                                             key = int.Parse(subShape);
@@ -383,7 +383,7 @@ class VFont
                                     {
                                         double length = 0.0;
                                         if (code.Length > 1)
-                                            if (pPE == false)
+                                            if (hexCodes == false)
                                                 length = double.Parse(code.Substring(1, code.Length - 2)) * scale;
                                             else
                                                 length = int.Parse(code.Substring(1, code.Length - 2), System.Globalization.NumberStyles.HexNumber) * scale;
@@ -418,8 +418,8 @@ class VFont
                                     }
                                 }
                                 string name = header.Substring(1);
-                                pPE = pPE || name[0] == '0';
-                                this.pSymbs.Add((pPE ? int.Parse(name, System.Globalization.NumberStyles.HexNumber) : (int)double.Parse(name)), new VSymbol(x, pContur));
+                                hexCodes = hexCodes || name[0] == '0';
+                                this.pSymbs.Add((hexCodes ? int.Parse(name, System.Globalization.NumberStyles.HexNumber) : (int)double.Parse(name)), new VSymbol(x, pContur));
                             }
                         }
                     }
