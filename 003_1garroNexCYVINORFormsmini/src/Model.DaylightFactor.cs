@@ -28,8 +28,8 @@ public partial class Model : IDisposable
 
             IntersectionResultArray arrayOfIntersectionResults = null;         
             int N, Nr;
-            N = (int)(Math.Ceiling((double)360 / step));
-            Nr = (int)(Math.Ceiling((double)90 / step));
+            N = (int)(Math.Ceiling(360 / step));
+            Nr = (int)(Math.Ceiling(90 / step));
             listXYZ = createCoordOfSemosphere(r, step);
             if (0 < listXYZ.Count)
             {
@@ -455,12 +455,12 @@ public partial class Model : IDisposable
                 ValueType suppTimeForPrint;
                 timeForPrint = TIME;
                 suppTimeForPrint = SUPPOSEDTIME;
-                int qFaces = this.qObjects;
+                int objectsCount = this.qObjects;
                 IList<PlanarFace> selFaces = FACES;
                 double stepDgrm = this.step;
                 double stepGridDgrm = this.stepGrid;
                 int typeofAuto = 4;
-                ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(stepGridDgrm, stepDgrm, selFaces, qFaces, sumSelected, suppTimeForPrint, timeForPrint, typeofAuto, ts);
+                ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(stepGridDgrm, stepDgrm, selFaces, objectsCount, sumSelected, suppTimeForPrint, timeForPrint, typeofAuto, ts);
             }
             else
             {
@@ -471,7 +471,7 @@ public partial class Model : IDisposable
                 {
                     ValueType timeForPrint;
                     ValueType suppTimeForPrint;
-                    int qFaces = countObj;
+                    int objectsCount = countObj;
                     IList<PlanarFace> selFaces = faces;
                     double stepDgrm = this.step;
                     double stepGridDgrm = this.stepGrid;
@@ -480,7 +480,7 @@ public partial class Model : IDisposable
 
                     suppTimeForPrint = SUPPOSEDTIME;
 
-                    ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(stepGridDgrm, stepDgrm, selFaces, qFaces, 0, suppTimeForPrint, timeForPrint, typeofAuto, ts);
+                    ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(stepGridDgrm, stepDgrm, selFaces, objectsCount, 0, suppTimeForPrint, timeForPrint, typeofAuto, ts);
                 }
                 else
                 {
@@ -522,13 +522,13 @@ public partial class Model : IDisposable
         {
             this.intersects.Clear();
             double di, vert = 0;
-            double ba, cos, hor;
+            double ba, cos, vertRad;
             XYZ CreatedPoint, centerPoint;
             do
             {
-                hor = (vert * Math.PI / 180);
-                cos = (Math.Cos(hor)) * r;
-                CreatedPoint = new XYZ(point.X, point.Y, Math.Sin(hor) * r);
+                vertRad = (vert * Math.PI / 180);
+                cos = (Math.Cos(vertRad)) * r;
+                CreatedPoint = new XYZ(point.X, point.Y, Math.Sin(vertRad) * r);
 
                 di = 0;
                 do
@@ -588,11 +588,11 @@ public partial class Model : IDisposable
             double d1 = RE.UnitUtils.ConvertToInternalUnits(R_model, DisplayUnitType.DUT_METERS);
             SquareOfSky = d1*2*Math.PI*d1;
             SunAndShadowSettings ssas = doc.ActiveView.SunAndShadowSettings;
-            double d2 = ssas.Longitude;
-            double d3 = ssas.Latitude;
-            double SInRad = d3 / 0.017453293;
-            double longRad = d2 / 0.017453293;
-            NumberOfAdmReg(SInRad, longRad);            
+            double longitude = ssas.Longitude;
+            double latitude = ssas.Latitude;
+            double latitudeDeg = latitude / 0.017453293;
+            double longitudeDeg = longitude / 0.017453293;
+            NumberOfAdmReg(latitudeDeg, longitudeDeg);            
         }
 
         private void DeleteQuery()
