@@ -411,18 +411,17 @@ using Autodesk.Revit.DB.Visual;
                             oz = (LD_rayLev + RD_rayLev);
 
                         }
-                        XYZ temp11 = oz;
-                        oy = temp11.CrossProduct(ox);
+                        oy = oz.CrossProduct(ox);
 
                         ox = ox.Normalize();
                         oy = oy.Normalize();
                         oz = oz.Normalize();
 
                         double temp2 = h;
-                        double left_or_right;
+                        double sillHeight;
 
                         temp2 = param.H;
-                        left_or_right = param.Tw;
+                        sillHeight = param.Tw;
 
                         double Xnew = param.X;
                         double Ynew = param.Y;
@@ -438,14 +437,14 @@ using Autodesk.Revit.DB.Visual;
                             XYZ temp10 = ox * Znew;
                             XYZ temp5 = oy * Ynew;
                             XYZ temp6 = oz * Xnew;
-                            CalcPoint = win_center - ox * left_or_right + temp6 + temp5 + temp10;
+                            CalcPoint = win_center - ox * sillHeight + temp6 + temp5 + temp10;
                         }
                         else
                         {
                             XYZ temp9 = XYZ.BasisZ * Znew;
                             XYZ temp5 = oy * Ynew;
                             XYZ temp6 = XVect * Xnew;
-                            XYZ temp8 = XYZ.BasisZ * left_or_right;
+                            XYZ temp8 = XYZ.BasisZ * sillHeight;
                             CalcPoint = win_center - oz * temp2 / 2 - temp8 - temp6 + temp5 + temp9;
                         }
 
@@ -670,8 +669,7 @@ using Autodesk.Revit.DB.Visual;
                 }
 
 
-                XYZ temp11 = oz;
-                oy = temp11.CrossProduct(ox);
+                oy = oz.CrossProduct(ox);
 
                 ox = ox.Normalize();
                 oy = oy.Normalize();
@@ -706,8 +704,8 @@ using Autodesk.Revit.DB.Visual;
 
                 Plane visorPlane = null;
 
-                int typeOfRoom = param.windowModel1;
-                int typeOfRoom2 = param.windowModel2;
+                int windowModel1 = param.windowModel1;
+                int windowModel2 = param.windowModel2;
                 List<XYZ> list = calcCoordOfVisibleSvetoproem(point, CalcPoint, point_list, point_list2, ref visorPlane);
 
                 bool isOpenedAngular = flag;
@@ -718,9 +716,9 @@ using Autodesk.Revit.DB.Visual;
 
                     if (val == 4)
                     {
-                        double value1 = calcValueForCalcPoint(list, CalcPoint, typeOfRoom, typeOfRoom2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, 5, brOfSky);
+                        double value1 = calcValueForCalcPoint(list, CalcPoint, windowModel1, windowModel2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, 5, brOfSky);
 
-                        double value2 = calcValueForCalcPoint(list, CalcPoint, typeOfRoom, typeOfRoom2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, 4, brOfSky);
+                        double value2 = calcValueForCalcPoint(list, CalcPoint, windowModel1, windowModel2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, 4, brOfSky);
 
                         SunAndShadowSettings settings = doc.ActiveView.SunAndShadowSettings;
                         double longitude = settings.Longitude;
@@ -736,16 +734,16 @@ using Autodesk.Revit.DB.Visual;
                         XYZ j = XYZ.BasisY;
                         XYZ k = XYZ.BasisZ;
                         double roomCoord_ksi = 2 * Math.PI - j.AngleOnPlaneTo(roomCoord2, k);
-                        double angleNormal = getCoeffForPlanarFace(face, 1);
+                        double diffuseReflection = getCoeffForPlanarFace(face, 1);
                         double d = paramCP.Z;
-                        result = RKEO.calcRKEO(depthRoom, height, roomCoord_X, widthRoom, d, value1, value2, roomCoord_ksi, longitude, latitude, angleNormal);
+                        result = RKEO.calcRKEO(depthRoom, height, roomCoord_X, widthRoom, d, value1, value2, roomCoord_ksi, longitude, latitude, diffuseReflection);
                     }
                     else
                     {
-                        result = calcValueForCalcPoint(list, CalcPoint, typeOfRoom, typeOfRoom2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, val, brOfSky);
+                        result = calcValueForCalcPoint(list, CalcPoint, windowModel1, windowModel2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, val, brOfSky);
                     }
 
-                    Q0 = typeOfRoom2 * typeOfRoom2 * typeOfRoom * typeOfRoom;
+                    Q0 = windowModel2 * windowModel2 * windowModel1 * windowModel1;
 
                 }
                 return result;
