@@ -210,22 +210,22 @@ public partial class Model : IDisposable
                 }
                 else
                 {
-                    XYZ intersectpoint = null;
-                    XYZ intersectpointBalconeLoggiaVisor = null;
-                    XYZ calcpoint = null;
+                    XYZ ox = null;
+                    XYZ oy = null;
+                    XYZ oz = null;
                     var rayPoint = point;
                     var isShaded = false;
                     if (typeOfOst > 1)
                     {
                         rayPoint = calcCoordOfCalcPoint(param, point, face,
-                                                                             ref intersectpoint,
-                                                                             ref intersectpointBalconeLoggiaVisor,
-                                                                             ref calcpoint);
+                                                                             ref ox,
+                                                                             ref oy,
+                                                                             ref oz);
 
                         bool checkdist = isIntersectionWithSvetoproem(point, rayPoint, temp,
-                                                                    intersectpoint,
-                                                                    intersectpointBalconeLoggiaVisor,
-                                                                    calcpoint,
+                                                                    ox,
+                                                                    oy,
+                                                                    oz,
                                                                     param);
                         if (!checkdist)
                             isShaded = true;
@@ -242,8 +242,8 @@ public partial class Model : IDisposable
                             Solid horVisorLeftIntern = null;
                             Solid horVisorRightIntern = null;
                             calcCoordOfBalconeLoggiaVisor(point, typeOfOst,
-                                                          intersectpoint,
-                                                          intersectpointBalconeLoggiaVisor, calcpoint, param,
+                                                          ox,
+                                                          oy, oz, param,
                                                           ref balconyLeftIntern,
                                                           ref balconyRightIntern,
                                                           ref loggiaIntern,
@@ -436,22 +436,22 @@ public partial class Model : IDisposable
                     }
                     else
                     {
-                        XYZ intersectpoint = null;
-                        XYZ intersectpointBalconeLoggiaVisor = null;
-                        XYZ calcpoint = null;
+                        XYZ ox = null;
+                        XYZ oy = null;
+                        XYZ oz = null;
                         var rayPoint = point;
                         var isShaded = false;
                         if (typeOfOst > 1)
                         {
                             rayPoint = calcCoordOfCalcPoint(param, point, face,
-                                                                             ref intersectpoint,
-                                                                             ref intersectpointBalconeLoggiaVisor,
-                                                                             ref calcpoint);
+                                                                             ref ox,
+                                                                             ref oy,
+                                                                             ref oz);
 
                             bool checkdist = isIntersectionWithSvetoproem(point, rayPoint, temp,
-                                                                        intersectpoint,
-                                                                        intersectpointBalconeLoggiaVisor,
-                                                                        calcpoint,
+                                                                        ox,
+                                                                        oy,
+                                                                        oz,
                                                                         param);
                             if (!checkdist)
                                 isShaded = true;
@@ -468,8 +468,8 @@ public partial class Model : IDisposable
                                 Solid horVisorLeftIntern = null;
                                 Solid horVisorRightIntern = null;
                                 calcCoordOfBalconeLoggiaVisor(point, typeOfOst,
-                                                              intersectpoint,
-                                                              intersectpointBalconeLoggiaVisor, calcpoint, param,
+                                                              ox,
+                                                              oy, oz, param,
                                                               ref balconyLeftIntern,
                                                               ref balconyRightIntern,
                                                               ref loggiaIntern,
