@@ -44,20 +44,20 @@ class RKEO
                 } else
                 {
                     double rRad = hor;
-                    int kO8 = 0;
+                    int octants = 0;
                     // предель по градусам
                     if (hor > 0) {
                         do
                         {
                             rRad = rRad - Math.PI / 4;
-                            kO8++;
+                            octants++;
                         } while (rRad > 0);
                     }
                         
-                    var ct11 = kO8 - 1;
+                    var octant = octants - 1;
     
-                    double outI1 = (hor - Math.PI / 4 * ct11) / (Math.PI / 4);
-                    switch (ct11)
+                    double outI1 = (hor - Math.PI / 4 * octant) / (Math.PI / 4);
+                    switch (octant)
                     {
                         case 0:
                             double order1 = admr2[1] - admr2[0];
@@ -117,19 +117,19 @@ class RKEO
                 } else
                 {
                     double rRad = hor;
-                    int kO8 = 0;
+                    int octants = 0;
                     // предель по градусам
                     if (hor > 0) {
                         do
                         {
                             rRad = rRad - Math.PI / 4;
-                            kO8++;
+                            octants++;
                         } while (rRad > 0);
                     }
-                    var ct11 = kO8 - 1;
+                    var octant = octants - 1;
 
-                    double outI1 = (hor - Math.PI / 4 * ct11) / (Math.PI / 4);
-                    switch (ct11)
+                    double outI1 = (hor - Math.PI / 4 * octant) / (Math.PI / 4);
+                    switch (octant)
                     {
                         case 0:
                             double order1 = admr3[1] - admr3[0];
@@ -189,19 +189,19 @@ class RKEO
                 } else
                 {
                     double rRad = hor;
-                    int kO8 = 0;
+                    int octants = 0;
                     // предель по градусам
                     if (hor > 0) {
                         do
                         {
                             rRad = rRad - Math.PI / 4;
-                            kO8++;
+                            octants++;
                         } while (rRad > 0);
                     }
-                    var ct11 = kO8 - 1;
+                    var octant = octants - 1;
 
-                    double outI1 = (hor - Math.PI / 4 * ct11) / (Math.PI / 4);
-                    switch (ct11)
+                    double outI1 = (hor - Math.PI / 4 * octant) / (Math.PI / 4);
+                    switch (octant)
                     {
                         case 0:
                             double order1 = admr4[1] - admr4[0];
@@ -261,19 +261,19 @@ class RKEO
                 } else
                 {
                     double rRad = hor;
-                    int kO8 = 0;
+                    int octants = 0;
                     // предель по градусам
                     if (hor > 0) {
                         do
                         {
                             rRad = rRad - Math.PI / 4;
-                            kO8++;
+                            octants++;
                         } while (rRad > 0);
                     }
-                    var ct11 = kO8 - 1;
+                    var octant = octants - 1;
 
-                    double outI1 = (hor - Math.PI / 4 * ct11) / (Math.PI / 4);
-                    switch (ct11)
+                    double outI1 = (hor - Math.PI / 4 * octant) / (Math.PI / 4);
+                    switch (octant)
                     {
                         case 0:
                             double order1 = admr5[1] - admr5[0];
