@@ -280,12 +280,12 @@ namespace ZenveRix
 
             public void selectObjectsQuery()
             {
-                  Queue(() => Pick(ObjectType.Element, new NoTempPickObjectFilter2(model.getDoc()), "Выберите объекты", 1));
+                  Queue(() => Pick(ObjectType.Element, new NoTempObjectsPickFilter(model.getDoc()), "Выберите объекты", 1));
             }
 
             public void selectFacesQuery()
             {
-                  Queue(() => Pick(ObjectType.Face, new NoTempPickObjectFilter3(model.getDoc()), "Выберите грани", 2));
+                  Queue(() => Pick(ObjectType.Face, new NoTempFacesPickFilter(model.getDoc()), "Выберите грани", 2));
             }
 
             // снять текущий выбор

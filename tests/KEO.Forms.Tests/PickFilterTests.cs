@@ -11,7 +11,7 @@ namespace KEO.Forms.Tests
     public class PickFilterTests
     {
         private static readonly Func<Document, ISelectionFilter>[] Filters =
-            { d => new NoTempPickObjectFilter(), d => new NoTempPickObjectFilter2(d), d => new NoTempPickObjectFilter3(d) };
+            { d => new NoTempPickObjectFilter(), d => new NoTempObjectsPickFilter(d), d => new NoTempFacesPickFilter(d) };
 
         [Theory]
         [InlineData(AnalyticalGroup.AG_Buildings, true, true, true)]

@@ -4,11 +4,11 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI.Selection;
 using ZenveRix;
 
-class NoTempPickObjectFilter3 : ISelectionFilter
+class NoTempFacesPickFilter : ISelectionFilter
 {
 	private Autodesk.Revit.DB.Document doc;
 
-	public NoTempPickObjectFilter3(Autodesk.Revit.DB.Document doc)
+	public NoTempFacesPickFilter(Autodesk.Revit.DB.Document doc)
 	{
 		this.doc = doc;
 	}

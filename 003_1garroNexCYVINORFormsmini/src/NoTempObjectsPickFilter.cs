@@ -4,11 +4,11 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI.Selection;
 using ZenveRix;
 
-class NoTempPickObjectFilter2 : ISelectionFilter
+class NoTempObjectsPickFilter : ISelectionFilter
 {
 	private Autodesk.Revit.DB.Document doc;
 
-	public NoTempPickObjectFilter2(Autodesk.Revit.DB.Document doc)
+	public NoTempObjectsPickFilter(Autodesk.Revit.DB.Document doc)
 	{
 		this.doc = doc;
 	}
