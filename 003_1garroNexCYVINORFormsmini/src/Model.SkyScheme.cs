@@ -47,18 +47,18 @@ using static ZenveRix.garroNexCYVINORForms;
                 XYZ p8 = center + vector2;
                 XYZ p7 = center - vector;
                 list.Add(Line.CreateBound(p7, p8));
-                Autodesk.Revit.DB.CurveLoop item = Autodesk.Revit.DB.CurveLoop.Create(list);
-                List<Autodesk.Revit.DB.CurveLoop> list2 = new List<Autodesk.Revit.DB.CurveLoop>();
-                list2.Add(item);
-                IList<Autodesk.Revit.DB.GeometryObject> list3 = new List<Autodesk.Revit.DB.GeometryObject>();
+                Autodesk.Revit.DB.CurveLoop loop = Autodesk.Revit.DB.CurveLoop.Create(list);
+                List<Autodesk.Revit.DB.CurveLoop> loops = new List<Autodesk.Revit.DB.CurveLoop>();
+                loops.Add(loop);
+                IList<Autodesk.Revit.DB.GeometryObject> geometry = new List<Autodesk.Revit.DB.GeometryObject>();
 
                 Autodesk.Revit.DB.XYZ faceNormal = face.FaceNormal;
                 SolidOptions options = new SolidOptions(Autodesk.Revit.DB.ElementId.InvalidElementId, Autodesk.Revit.DB.ElementId.InvalidElementId);
-                Autodesk.Revit.DB.Solid item2 = Autodesk.Revit.DB.GeometryCreationUtilities.CreateExtrusionGeometry(list2, faceNormal, radius / 64 / 8, options); 
-                list3.Add(item2);
+                Autodesk.Revit.DB.Solid solid = Autodesk.Revit.DB.GeometryCreationUtilities.CreateExtrusionGeometry(loops, faceNormal, radius / 64 / 8, options); 
+                geometry.Add(solid);
 
 
-                Autodesk.Revit.DB.ElementId id = CreateElement(list3);
+                Autodesk.Revit.DB.ElementId id = CreateElement(geometry);
                 doc.ActiveView.SetElementOverrides(id, color_pink);
                 Module1.NewTempGroup(doc, cliEl, "alviria_temp");
 
