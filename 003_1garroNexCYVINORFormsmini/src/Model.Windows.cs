@@ -471,7 +471,7 @@ using Autodesk.Revit.DB.Visual;
             return CalcPoint;
         }
 
-        private void calcCoordOfBalconeLoggiaVisor(XYZ win_center, int typeOfRoom, XYZ ox, XYZ oy, XYZ oz, DataOfCalcPoint paramCP,
+        private void calcCoordOfBalconeLoggiaVisor(XYZ win_center, int typeOfSvetoproem, XYZ ox, XYZ oy, XYZ oz, DataOfCalcPoint paramCP,
            ref Solid visor, ref Solid ogr1, ref Solid ogr2, ref Solid ogr3,
            ref Solid pan1, ref Solid pan2)
         {
@@ -494,31 +494,31 @@ using Autodesk.Revit.DB.Visual;
             double Pr = paramCP.Pr;
             double Tw = paramCP.Tw;
 
-            if (typeOfRoom >= 3)
+            if (typeOfSvetoproem >= 3)
             {
 
 
-                XYZ kkk = oy * Bl;
+                XYZ sideOffset = oy * Bl;
 
-                XYZ visorLD = LT + oz * Th + kkk;
-                kkk = oy * -1 * Br;
-                XYZ visorRD = RT + oz * Th + kkk;
+                XYZ visorLD = LT + oz * Th + sideOffset;
+                sideOffset = oy * -1 * Br;
+                XYZ visorRD = RT + oz * Th + sideOffset;
 
                 XYZ visorRT = visorLD + ox * Tl;
                 XYZ visorLT = visorRD + ox * Tr;
 
                 visor = createSolidAboutPoint(visorLD, visorRT, visorLT, visorRD);
 
-                if (typeOfRoom == 3 || typeOfRoom == 4)
+                if (typeOfSvetoproem == 3 || typeOfSvetoproem == 4)
                 {
 
-                    kkk = oy * Bl;
-                    XYZ ogr3LD = LD + oz * -1 * Tw + kkk;
+                    sideOffset = oy * Bl;
+                    XYZ ogr3LD = LD + oz * -1 * Tw + sideOffset;
                     XYZ ogr3LT = ogr3LD + oz * TwBalcone;
                     XYZ ogr1LT = ogr3LD + ox * Tl;
                     XYZ ogr1RT = ogr3LT + ox * Tl;
-                    kkk = oy * -1 * Br;
-                    XYZ ogr2LD = RD + oz * -1 * Tw + kkk;
+                    sideOffset = oy * -1 * Br;
+                    XYZ ogr2LD = RD + oz * -1 * Tw + sideOffset;
                     XYZ ogr2LT = ogr2LD + oz * TwBalcone;
                     XYZ ogr2RD = ogr2LD + ox * Tr;
                     XYZ ogr2RT = ogr2LT + ox * Tr;
@@ -527,7 +527,7 @@ using Autodesk.Revit.DB.Visual;
                     ogr2 = createSolidAboutPoint(ogr2LD, ogr2LT, ogr2RT, ogr2RD);
                     ogr3 = createSolidAboutPoint(ogr2RD, ogr2RT, ogr1RT, ogr1LT);
 
-                    if (typeOfRoom == 4)
+                    if (typeOfSvetoproem == 4)
                     {
 
                         XYZ pan1LD = visorLD + ox * Pl;
