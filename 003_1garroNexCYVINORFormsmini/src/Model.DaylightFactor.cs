@@ -437,10 +437,10 @@ public partial class Model : IDisposable
                 Line line1 = Line.CreateBound(P1, ph);
                 *all += 1;
                 XYZ d1 = line1.Direction;
-                double d6X = d1.X;
-                double d6Y = d1.Y;
-                double d6Z = d1.Z;
-                XYZ n1 = new XYZ(d6Z - d6Y, d6X - d6Z, d6Y - d6X);
+                double x = d1.X;
+                double y = d1.Y;
+                double z = d1.Z;
+                XYZ n1 = new XYZ(z - y, x - z, y - x);
                 Plane plan3 = Plane.CreateByNormalAndOrigin(n1, point);
                 SketchPlane sp_temp = SketchPlane.Create(doc, plan3);
                 solid = null;
