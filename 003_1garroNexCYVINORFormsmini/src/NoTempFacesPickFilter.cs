@@ -1,27 +1,23 @@
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI.Selection;
 using ZenveRix;
 
-class NoTempPickObjectFilter3 : ISelectionFilter
+class NoTempFacesPickFilter : ISelectionFilter
 {
-	private Autodesk.Revit.DB.Document _doc_;
+	private Autodesk.Revit.DB.Document doc;
 
-	public NoTempPickObjectFilter3(Autodesk.Revit.DB.Document doc)
+	public NoTempFacesPickFilter(Autodesk.Revit.DB.Document doc)
 	{
-		this._doc_ = doc;
+		this.doc = doc;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool AllowElement(Element elem)
 	{
-		string tempName = "alviria_temp";
-		if (elem.Name != tempName)
+		if (elem.Name != "alviria_temp")
 		{
-			string resultsName = "Результаты расчета";
-			if (elem.Name != resultsName)
+			if (elem.Name != "Результаты расчета")
 			{
 				string pointsType = AnalyticalGroup.AG_CalculationPoints.ToString();
 				string roomsType = AnalyticalGroup.AG_Rooms.ToString();
@@ -32,8 +28,8 @@ class NoTempPickObjectFilter3 : ISelectionFilter
 				if (directShape != null)
 				{
 					ElementId groupId = AnalyticalObjectEntityManager.GetGroupId(directShape);
-					ElementId viewId = this._doc_.ActiveView.Id;
-					List<DataStorage> analyticalGroups = AnalyticalGroupManager.GetAnalyticalGroups(this._doc_, viewId);
+					ElementId viewId = this.doc.ActiveView.Id;
+					List<DataStorage> analyticalGroups = AnalyticalGroupManager.GetAnalyticalGroups(this.doc, viewId);
 					bool found = false;
 					DataStorage dataStorage = null;
 					foreach (DataStorage group in analyticalGroups)
@@ -64,7 +60,6 @@ class NoTempPickObjectFilter3 : ISelectionFilter
 		return false;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool AllowReference(Reference reference, XYZ position)
 	{
 		return true;

@@ -28,8 +28,8 @@ public partial class Model : IDisposable
 
             IntersectionResultArray arrayOfIntersectionResults = null;         
             int N, Nr;
-            N = (int)(Math.Ceiling((double)360 / step));
-            Nr = (int)(Math.Ceiling((double)90 / step));
+            N = (int)(Math.Ceiling(360 / step));
+            Nr = (int)(Math.Ceiling(90 / step));
             listXYZ = createCoordOfSemosphere(r, step);
             if (0 < listXYZ.Count)
             {
@@ -437,10 +437,10 @@ public partial class Model : IDisposable
                 Line line1 = Line.CreateBound(P1, ph);
                 *all += 1;
                 XYZ d1 = line1.Direction;
-                double d6X = d1.X;
-                double d6Y = d1.Y;
-                double d6Z = d1.Z;
-                XYZ n1 = new XYZ(d6Z - d6Y, d6X - d6Z, d6Y - d6X);
+                double x = d1.X;
+                double y = d1.Y;
+                double z = d1.Z;
+                XYZ n1 = new XYZ(z - y, x - z, y - x);
                 Plane plan3 = Plane.CreateByNormalAndOrigin(n1, point);
                 SketchPlane sp_temp = SketchPlane.Create(doc, plan3);
                 solid = null;
@@ -455,12 +455,12 @@ public partial class Model : IDisposable
                 ValueType suppTimeForPrint;
                 timeForPrint = TIME;
                 suppTimeForPrint = SUPPOSEDTIME;
-                int qFaces = this.qObjects;
+                int objectsCount = this.qObjects;
                 IList<PlanarFace> selFaces = FACES;
                 double stepDgrm = this.step;
                 double stepGridDgrm = this.stepGrid;
                 int typeofAuto = 4;
-                ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(stepGridDgrm, stepDgrm, selFaces, qFaces, sumSelected, suppTimeForPrint, timeForPrint, typeofAuto, ts);
+                ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(stepGridDgrm, stepDgrm, selFaces, objectsCount, sumSelected, suppTimeForPrint, timeForPrint, typeofAuto, ts);
             }
             else
             {
@@ -471,7 +471,7 @@ public partial class Model : IDisposable
                 {
                     ValueType timeForPrint;
                     ValueType suppTimeForPrint;
-                    int qFaces = countObj;
+                    int objectsCount = countObj;
                     IList<PlanarFace> selFaces = faces;
                     double stepDgrm = this.step;
                     double stepGridDgrm = this.stepGrid;
@@ -480,7 +480,7 @@ public partial class Model : IDisposable
 
                     suppTimeForPrint = SUPPOSEDTIME;
 
-                    ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(stepGridDgrm, stepDgrm, selFaces, qFaces, 0, suppTimeForPrint, timeForPrint, typeofAuto, ts);
+                    ZenveRix.garroNexCYVINORForms.LightPanel.printInfo(stepGridDgrm, stepDgrm, selFaces, objectsCount, 0, suppTimeForPrint, timeForPrint, typeofAuto, ts);
                 }
                 else
                 {
@@ -522,13 +522,13 @@ public partial class Model : IDisposable
         {
             this.intersects.Clear();
             double di, vert = 0;
-            double ba, cos, hor;
+            double ba, cos, vertRad;
             XYZ CreatedPoint, centerPoint;
             do
             {
-                hor = (vert * Math.PI / 180);
-                cos = (Math.Cos(hor)) * r;
-                CreatedPoint = new XYZ(point.X, point.Y, Math.Sin(hor) * r);
+                vertRad = (vert * Math.PI / 180);
+                cos = (Math.Cos(vertRad)) * r;
+                CreatedPoint = new XYZ(point.X, point.Y, Math.Sin(vertRad) * r);
 
                 di = 0;
                 do
@@ -588,11 +588,11 @@ public partial class Model : IDisposable
             double d1 = RE.UnitUtils.ConvertToInternalUnits(R_model, DisplayUnitType.DUT_METERS);
             SquareOfSky = d1*2*Math.PI*d1;
             SunAndShadowSettings ssas = doc.ActiveView.SunAndShadowSettings;
-            double d2 = ssas.Longitude;
-            double d3 = ssas.Latitude;
-            double SInRad = d3 / 0.017453293;
-            double longRad = d2 / 0.017453293;
-            NumberOfAdmReg(SInRad, longRad);            
+            double longitude = ssas.Longitude;
+            double latitude = ssas.Latitude;
+            double latitudeDeg = latitude / 0.017453293;
+            double longitudeDeg = longitude / 0.017453293;
+            NumberOfAdmReg(latitudeDeg, longitudeDeg);            
         }
 
         private void DeleteQuery()
@@ -631,20 +631,20 @@ public partial class Model : IDisposable
             Reference refer;
             Element orgEl = null;
 
-            IEnumerator enum1;
+            IEnumerator facesEnumerator;
             IEnumerator<GeometryObject> enumOfGeom;
-            IEnumerator<Document> vds;
+            IEnumerator<Document> linkedDocumentsEnumerator;
 
             int iofSolid, iofFace;
 
-            Type t, t1;
-            Transaction t2;
+            Type elemType, geometryType;
+            Transaction pickTransaction;
 
             Solid qSolid;
 
-            GeometryObject oj;
+            GeometryObject geomObj;
 
-            Reference r3;
+            Reference linkReference;
 
             Document activeDocument2;
 
@@ -654,7 +654,7 @@ public partial class Model : IDisposable
             string promt = "Выберите грань";
             NoTempPickObjectFilter fil2 = new NoTempPickObjectFilter();
 
-            refer = sel.PickObject(ObjectType.Face, (ISelectionFilter)fil2, promt);
+            refer = sel.PickObject(ObjectType.Face, fil2, promt);
             if (refer == null)
             {
                 return null;
@@ -664,17 +664,16 @@ public partial class Model : IDisposable
             ElementId id1 = refer.ElementId;
             element1 = doc1.GetElement(id1);
             elem = element1;
-            string str1 = "alviria_temp";
-            if (element1.Name == str1)
+            if (element1.Name == "alviria_temp")
             {
                 return null;
             }
 
-            t = elem.GetType();
+            elemType = elem.GetType();
             orgEl = null;
             geometriObject = null;
 
-            if (!(typeof(RevitLinkType) == t || (typeof(RevitLinkInstance) == t || typeof(RE.Instance) == t)))
+            if (!(typeof(RevitLinkType) == elemType || (typeof(RevitLinkInstance) == elemType || typeof(RE.Instance) == elemType)))
             {
                 Document doc2 = this.doc;
                 ID = refer.ElementId;
@@ -683,36 +682,36 @@ public partial class Model : IDisposable
             }
             else
             {
-                vds = linkedDocuments.GetEnumerator();
+                linkedDocumentsEnumerator = linkedDocuments.GetEnumerator();
 
                 try
                 {
-                    while (vds.MoveNext())
+                    while (linkedDocumentsEnumerator.MoveNext())
                     {
-                        activeDocument2 = vds.Current;                        
+                        activeDocument2 = linkedDocumentsEnumerator.Current;                        
                         string s1 = elem.Name;
                         string s2 = activeDocument2.Title;
                         if (s1.Contains(s2))
                         {
-                            r3 = refer.CreateReferenceInLink();
-                            orgEl = activeDocument2.GetElement(r3.ElementId);
-                            geometriObject = orgEl.GetGeometryObjectFromReference(r3);
+                            linkReference = refer.CreateReferenceInLink();
+                            orgEl = activeDocument2.GetElement(linkReference.ElementId);
+                            geometriObject = orgEl.GetGeometryObjectFromReference(linkReference);
                             break;
                         }
                     }
                 }
                 finally
                 {
-                    if (vds != null)
+                    if (linkedDocumentsEnumerator != null)
                     {
-                        vds.Dispose();
+                        linkedDocumentsEnumerator.Dispose();
                     }
                 }
             }
             if (!(geometriObject == null))
             {
-                t1 = geometriObject.GetType();
-                if (!(typeof(PlanarFace) != t1))
+                geometryType = geometriObject.GetType();
+                if (!(typeof(PlanarFace) != geometryType))
                 {
                     qFace = (PlanarFace)geometriObject;
                     if (qFace == null)
@@ -722,37 +721,37 @@ public partial class Model : IDisposable
                     currentFace = qFace;
                     listOfCurrentFace = new List<PlanarFace> { qFace };
 
-                    GeometryElement geel = orgEl.get_Geometry(new Options());
+                    GeometryElement geometryElement = orgEl.get_Geometry(new Options());
                     iofSolid = 0;
                     iofFace = 0;
                     resISolid = -1;
                     resIFace = -1;
-                    enumOfGeom = geel.GetEnumerator();
+                    enumOfGeom = geometryElement.GetEnumerator();
 
                     try
                     {
                         while (enumOfGeom.MoveNext())
                         {
-                            oj = enumOfGeom.Current;
+                            geomObj = enumOfGeom.Current;
 
-                            if (oj.GetType() != typeof(Solid))
+                            if (geomObj.GetType() != typeof(Solid))
                             {
                                 continue;
                             }
 
-                            qSolid = (Solid)oj;
+                            qSolid = (Solid)geomObj;
 
-                            if (null == (GeometryObject)qSolid)
+                            if (null == qSolid)
                             {
                                 continue;
                             }
 
-                            enum1 = qSolid.Faces.GetEnumerator();
+                            facesEnumerator = qSolid.Faces.GetEnumerator();
                             try
                             {
-                                while (enum1.MoveNext())
+                                while (facesEnumerator.MoveNext())
                                 {
-                                    if (((Face)enum1.Current) == (GeometryObject)qFace)
+                                    if (((Face)facesEnumerator.Current) == qFace)
                                     {
                                         resISolid = iofSolid;
                                         resIFace = iofFace;                                        
@@ -763,9 +762,9 @@ public partial class Model : IDisposable
                             }
                             finally
                             {                                
-                                if (enum1 is IDisposable)
+                                if (facesEnumerator is IDisposable)
                                 {
-                                    (enum1 as IDisposable).Dispose();
+                                    (facesEnumerator as IDisposable).Dispose();
                                 }
                             }
 
@@ -790,9 +789,9 @@ public partial class Model : IDisposable
                     XYZ origin = qFace.Origin;
                     Plane plane1 = Plane.CreateByNormalAndOrigin(qFace.FaceNormal, origin);
 
-                    t2 = new Transaction(this.doc);
-                    this.transaction = t2;
-                    t2.Start("Temporarily set work plane to pick point in 3D");
+                    pickTransaction = new Transaction(this.doc);
+                    this.transaction = pickTransaction;
+                    pickTransaction.Start("Temporarily set work plane to pick point in 3D");
                     SketchPlane sketchPlane1 = SketchPlane.Create(this.doc, plane1);
                     this.uiapp.ActiveUIDocument.ActiveView.SketchPlane = sketchPlane1;
                     this.uiapp.ActiveUIDocument.ActiveView.ShowActiveWorkPlane();

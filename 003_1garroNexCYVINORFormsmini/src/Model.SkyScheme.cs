@@ -47,18 +47,18 @@ using static ZenveRix.garroNexCYVINORForms;
                 XYZ p8 = center + vector2;
                 XYZ p7 = center - vector;
                 list.Add(Line.CreateBound(p7, p8));
-                Autodesk.Revit.DB.CurveLoop item = Autodesk.Revit.DB.CurveLoop.Create(list);
-                List<Autodesk.Revit.DB.CurveLoop> list2 = new List<Autodesk.Revit.DB.CurveLoop>();
-                list2.Add(item);
-                IList<Autodesk.Revit.DB.GeometryObject> list3 = new List<Autodesk.Revit.DB.GeometryObject>();
+                Autodesk.Revit.DB.CurveLoop loop = Autodesk.Revit.DB.CurveLoop.Create(list);
+                List<Autodesk.Revit.DB.CurveLoop> loops = new List<Autodesk.Revit.DB.CurveLoop>();
+                loops.Add(loop);
+                IList<Autodesk.Revit.DB.GeometryObject> geometry = new List<Autodesk.Revit.DB.GeometryObject>();
 
                 Autodesk.Revit.DB.XYZ faceNormal = face.FaceNormal;
                 SolidOptions options = new SolidOptions(Autodesk.Revit.DB.ElementId.InvalidElementId, Autodesk.Revit.DB.ElementId.InvalidElementId);
-                Autodesk.Revit.DB.Solid item2 = Autodesk.Revit.DB.GeometryCreationUtilities.CreateExtrusionGeometry(list2, faceNormal, radius / 64 / 8, options); 
-                list3.Add(item2);
+                Autodesk.Revit.DB.Solid solid = Autodesk.Revit.DB.GeometryCreationUtilities.CreateExtrusionGeometry(loops, faceNormal, radius / 64 / 8, options); 
+                geometry.Add(solid);
 
 
-                Autodesk.Revit.DB.ElementId id = CreateElement(list3);
+                Autodesk.Revit.DB.ElementId id = CreateElement(geometry);
                 doc.ActiveView.SetElementOverrides(id, color_pink);
                 Module1.NewTempGroup(doc, cliEl, "alviria_temp");
 
@@ -72,7 +72,7 @@ using static ZenveRix.garroNexCYVINORForms;
 
 
 
-        private void tempfunc()
+        private void ImitateEscAfterDelay()
         {
             System.Threading.Thread.Sleep(10);
             LightPanel.imitatorESC();
@@ -191,10 +191,10 @@ using static ZenveRix.garroNexCYVINORForms;
                         double z = direction.Z;
                         Autodesk.Revit.DB.Plane geomPlane = Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(new Autodesk.Revit.DB.XYZ(z - y, x - z, y - x), item.GetEndPoint(1));
                         Autodesk.Revit.DB.SketchPlane sketchPlane = Autodesk.Revit.DB.SketchPlane.Create(doc, geomPlane);
-                        Autodesk.Revit.DB.ModelLine ey1 = doc.Create.NewModelCurve(item, sketchPlane) as Autodesk.Revit.DB.ModelLine;
-                        doc.ActiveView.SetElementOverrides(ey1.Id, color_black);
+                        Autodesk.Revit.DB.ModelLine modelLine = doc.Create.NewModelCurve(item, sketchPlane) as Autodesk.Revit.DB.ModelLine;
+                        doc.ActiveView.SetElementOverrides(modelLine.Id, color_black);
 
-                        ids.Add(ey1.Id);
+                        ids.Add(modelLine.Id);
                     }
                 }
 
@@ -240,9 +240,9 @@ using static ZenveRix.garroNexCYVINORForms;
                         double z = direction.Z;
                         Autodesk.Revit.DB.Plane geomPlane = Autodesk.Revit.DB.Plane.CreateByNormalAndOrigin(new Autodesk.Revit.DB.XYZ(z - y, x - z, y - x), item.GetEndPoint(1));
                         Autodesk.Revit.DB.SketchPlane sketchPlane = Autodesk.Revit.DB.SketchPlane.Create(doc, geomPlane);
-                        Autodesk.Revit.DB.ModelLine ey1 = doc.Create.NewModelCurve(item, sketchPlane) as Autodesk.Revit.DB.ModelLine;
-                        doc.ActiveView.SetElementOverrides(ey1.Id, color_black);
-                        ids.Add(ey1.Id);
+                        Autodesk.Revit.DB.ModelLine modelLine = doc.Create.NewModelCurve(item, sketchPlane) as Autodesk.Revit.DB.ModelLine;
+                        doc.ActiveView.SetElementOverrides(modelLine.Id, color_black);
+                        ids.Add(modelLine.Id);
                     }
 
                 }

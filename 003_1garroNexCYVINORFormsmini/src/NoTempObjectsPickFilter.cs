@@ -1,20 +1,18 @@
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.UI.Selection;
 using ZenveRix;
 
-class NoTempPickObjectFilter2 : ISelectionFilter
+class NoTempObjectsPickFilter : ISelectionFilter
 {
-	private Autodesk.Revit.DB.Document _doc_;
+	private Autodesk.Revit.DB.Document doc;
 
-	public NoTempPickObjectFilter2(Autodesk.Revit.DB.Document doc)
+	public NoTempObjectsPickFilter(Autodesk.Revit.DB.Document doc)
 	{
-		this._doc_ = doc;
+		this.doc = doc;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool AllowElement(Element elem)
 	{
 		string pointsType = AnalyticalGroup.AG_CalculationPoints.ToString();
@@ -26,8 +24,8 @@ class NoTempPickObjectFilter2 : ISelectionFilter
 		if (directShape != null)
 		{
 			ElementId groupId = AnalyticalObjectEntityManager.GetGroupId(directShape);
-			ElementId viewId = this._doc_.ActiveView.Id;
-			List<DataStorage> analyticalGroups = AnalyticalGroupManager.GetAnalyticalGroups(this._doc_, viewId);
+			ElementId viewId = this.doc.ActiveView.Id;
+			List<DataStorage> analyticalGroups = AnalyticalGroupManager.GetAnalyticalGroups(this.doc, viewId);
 			bool found = false;
 			DataStorage dataStorage = null;
 			foreach (DataStorage group in analyticalGroups)
@@ -52,20 +50,15 @@ class NoTempPickObjectFilter2 : ISelectionFilter
 				return false;
 			}
 		}
-		string tempName = "alviria_temp";
-		if (elem.Name != tempName)
+		if (elem.Name != "alviria_temp")
 		{
-			string resultsName = "Результаты расчета";
-			if (elem.Name != resultsName)
+			if (elem.Name != "Результаты расчета")
 			{
-				string topographyTypeName = "TopographySurface";
-				if (elem.GetType().Name != topographyTypeName)
+				if (elem.GetType().Name != "TopographySurface")
 				{
-					string sunSettingsTypeName = "SunAndShadowSettings";
-					if (elem.GetType().Name != sunSettingsTypeName)
+					if (elem.GetType().Name != "SunAndShadowSettings")
 					{
-						string levelTypeName = "Level";
-						if (elem.GetType().Name != levelTypeName)
+						if (elem.GetType().Name != "Level")
 						{
 							return true;
 						}
@@ -77,7 +70,6 @@ class NoTempPickObjectFilter2 : ISelectionFilter
 		return false;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public virtual bool AllowReference(Reference reference, XYZ position)
 	{
 		return true;

@@ -15,7 +15,7 @@ using Autodesk.Revit.DB.Visual;
 
     public partial class Model : IDisposable
     {
-        private XYZ intersectRayWithWindowPlusD(Line ray, Curve LDLT_D, Curve RDTT_D, Curve LDRD_D, Curve LTRT_D)
+        private XYZ intersectRayWithWindowPlusD(Line ray, Curve LDLT_D, Curve RDRT_D, Curve LDRD_D, Curve LTRT_D)
         {
             IntersectionResultArray resultArr = null;
             IntersectionResultArray resultArr2 = null;
@@ -62,7 +62,7 @@ using Autodesk.Revit.DB.Visual;
 
             }
             resultArr2 = new IntersectionResultArray();
-            ray.Intersect(RDTT_D, out resultArr2);
+            ray.Intersect(RDRT_D, out resultArr2);
 
             RD_point = getIntersectionResult(resultArr2, 0);
             if (RD_point != null)
@@ -209,10 +209,10 @@ using Autodesk.Revit.DB.Visual;
         private List<XYZ> allPointInPolygon(List<XYZ> tt, List<XYZ> tt2, Plane plane0)
         {
 
-            Curve LDLT_D = Line.CreateBound(tt2[(0)], tt2[(1)]) as Curve;
-            Curve LDRD_D = Line.CreateBound(tt2[(2)], tt2[(3)]) as Curve;
-            Curve RDTT_D = Line.CreateBound(tt2[(1)], tt2[(2)]) as Curve;
-            Curve LTRT_D = Line.CreateBound(tt2[(3)], tt2[(0)]) as Curve;
+            Curve LDLT_D = Line.CreateBound(tt2[(0)], tt2[(1)]);
+            Curve LDRD_D = Line.CreateBound(tt2[(2)], tt2[(3)]);
+            Curve RDRT_D = Line.CreateBound(tt2[(1)], tt2[(2)]);
+            Curve LTRT_D = Line.CreateBound(tt2[(3)], tt2[(0)]);
 
             List<XYZ> result = new List<XYZ>();
             int i = 0;
@@ -223,7 +223,7 @@ using Autodesk.Revit.DB.Visual;
                     result.Add(item);
                 else
                 {
-                    XYZ onCurve = PointOnCurve(item, LDLT_D, RDTT_D, LDRD_D, LTRT_D);
+                    XYZ onCurve = PointOnCurve(item, LDLT_D, RDRT_D, LDRD_D, LTRT_D);
                     if (pointInPolygon(onCurve, tt2[0], tt2[1], tt2[2], tt2[3], plane0))
                     {
 
@@ -245,9 +245,9 @@ using Autodesk.Revit.DB.Visual;
                         secondPoint = tt[i + 1];
                     }
 
-                    Line ray = Line.CreateBound(item, secondPoint) as Line;
+                    Line ray = Line.CreateBound(item, secondPoint);
 
-                    XYZ intersect = intersectRayWithWindowPlusD(ray, LDLT_D, RDTT_D, LDRD_D, LTRT_D);
+                    XYZ intersect = intersectRayWithWindowPlusD(ray, LDLT_D, RDRT_D, LDRD_D, LTRT_D);
 
 
 
@@ -264,9 +264,9 @@ using Autodesk.Revit.DB.Visual;
                             firstPoint = tt[i - 1];
                         }
 
-                        Line ray2 = Line.CreateBound(item, firstPoint) as Line;
+                        Line ray2 = Line.CreateBound(item, firstPoint);
 
-                        XYZ intersect2 = intersectRayWithWindowPlusD(ray2, LDLT_D, RDTT_D, LDRD_D, LTRT_D);
+                        XYZ intersect2 = intersectRayWithWindowPlusD(ray2, LDLT_D, RDRT_D, LDRD_D, LTRT_D);
                         if (intersect2 != null)
                         {
                             result.Add(intersect2);
@@ -303,9 +303,9 @@ using Autodesk.Revit.DB.Visual;
                                 firstPoint = tt[i - 1];
                             }
 
-                            Line ray2 = Line.CreateBound(item, firstPoint) as Line;
+                            Line ray2 = Line.CreateBound(item, firstPoint);
 
-                            XYZ intersect2 = intersectRayWithWindowPlusD(ray2, LDLT_D, RDTT_D, LDRD_D, LTRT_D);
+                            XYZ intersect2 = intersectRayWithWindowPlusD(ray2, LDLT_D, RDRT_D, LDRD_D, LTRT_D);
                             if (intersect2 != null)
                             {
                                 result.Add(intersect2);
@@ -411,18 +411,17 @@ using Autodesk.Revit.DB.Visual;
                             oz = (LD_rayLev + RD_rayLev);
 
                         }
-                        XYZ temp11 = oz;
-                        oy = temp11.CrossProduct(ox);
+                        oy = oz.CrossProduct(ox);
 
                         ox = ox.Normalize();
                         oy = oy.Normalize();
                         oz = oz.Normalize();
 
                         double temp2 = h;
-                        double left_or_right;
+                        double sillHeight;
 
                         temp2 = param.H;
-                        left_or_right = param.Tw;
+                        sillHeight = param.Tw;
 
                         double Xnew = param.X;
                         double Ynew = param.Y;
@@ -438,14 +437,14 @@ using Autodesk.Revit.DB.Visual;
                             XYZ temp10 = ox * Znew;
                             XYZ temp5 = oy * Ynew;
                             XYZ temp6 = oz * Xnew;
-                            CalcPoint = win_center - ox * left_or_right + temp6 + temp5 + temp10;
+                            CalcPoint = win_center - ox * sillHeight + temp6 + temp5 + temp10;
                         }
                         else
                         {
                             XYZ temp9 = XYZ.BasisZ * Znew;
                             XYZ temp5 = oy * Ynew;
                             XYZ temp6 = XVect * Xnew;
-                            XYZ temp8 = XYZ.BasisZ * left_or_right;
+                            XYZ temp8 = XYZ.BasisZ * sillHeight;
                             CalcPoint = win_center - oz * temp2 / 2 - temp8 - temp6 + temp5 + temp9;
                         }
 
@@ -472,7 +471,7 @@ using Autodesk.Revit.DB.Visual;
             return CalcPoint;
         }
 
-        private void calcCoordOfBalconeLoggiaVisor(XYZ win_center, int typeOfRoom, XYZ ox, XYZ oy, XYZ oz, DataOfCalcPoint paramCP,
+        private void calcCoordOfBalconeLoggiaVisor(XYZ win_center, int typeOfSvetoproem, XYZ ox, XYZ oy, XYZ oz, DataOfCalcPoint paramCP,
            ref Solid visor, ref Solid ogr1, ref Solid ogr2, ref Solid ogr3,
            ref Solid pan1, ref Solid pan2)
         {
@@ -495,31 +494,31 @@ using Autodesk.Revit.DB.Visual;
             double Pr = paramCP.Pr;
             double Tw = paramCP.Tw;
 
-            if (typeOfRoom >= 3)
+            if (typeOfSvetoproem >= 3)
             {
 
 
-                XYZ kkk = oy * Bl;
+                XYZ sideOffset = oy * Bl;
 
-                XYZ visorLD = LT + oz * Th + kkk;
-                kkk = oy * -1 * Br;
-                XYZ visorRD = RT + oz * Th + kkk;
+                XYZ visorLD = LT + oz * Th + sideOffset;
+                sideOffset = oy * -1 * Br;
+                XYZ visorRD = RT + oz * Th + sideOffset;
 
                 XYZ visorRT = visorLD + ox * Tl;
                 XYZ visorLT = visorRD + ox * Tr;
 
                 visor = createSolidAboutPoint(visorLD, visorRT, visorLT, visorRD);
 
-                if (typeOfRoom == 3 || typeOfRoom == 4)
+                if (typeOfSvetoproem == 3 || typeOfSvetoproem == 4)
                 {
 
-                    kkk = oy * Bl;
-                    XYZ ogr3LD = LD + oz * -1 * Tw + kkk;
+                    sideOffset = oy * Bl;
+                    XYZ ogr3LD = LD + oz * -1 * Tw + sideOffset;
                     XYZ ogr3LT = ogr3LD + oz * TwBalcone;
                     XYZ ogr1LT = ogr3LD + ox * Tl;
                     XYZ ogr1RT = ogr3LT + ox * Tl;
-                    kkk = oy * -1 * Br;
-                    XYZ ogr2LD = RD + oz * -1 * Tw + kkk;
+                    sideOffset = oy * -1 * Br;
+                    XYZ ogr2LD = RD + oz * -1 * Tw + sideOffset;
                     XYZ ogr2LT = ogr2LD + oz * TwBalcone;
                     XYZ ogr2RD = ogr2LD + ox * Tr;
                     XYZ ogr2RT = ogr2LT + ox * Tr;
@@ -528,7 +527,7 @@ using Autodesk.Revit.DB.Visual;
                     ogr2 = createSolidAboutPoint(ogr2LD, ogr2LT, ogr2RT, ogr2RD);
                     ogr3 = createSolidAboutPoint(ogr2RD, ogr2RT, ogr1RT, ogr1LT);
 
-                    if (typeOfRoom == 4)
+                    if (typeOfSvetoproem == 4)
                     {
 
                         XYZ pan1LD = visorLD + ox * Pl;
@@ -670,8 +669,7 @@ using Autodesk.Revit.DB.Visual;
                 }
 
 
-                XYZ temp11 = oz;
-                oy = temp11.CrossProduct(ox);
+                oy = oz.CrossProduct(ox);
 
                 ox = ox.Normalize();
                 oy = oy.Normalize();
@@ -706,8 +704,8 @@ using Autodesk.Revit.DB.Visual;
 
                 Plane visorPlane = null;
 
-                int typeOfRoom = param.windowModel1;
-                int typeOfRoom2 = param.windowModel2;
+                int windowModel1 = param.windowModel1;
+                int windowModel2 = param.windowModel2;
                 List<XYZ> list = calcCoordOfVisibleSvetoproem(point, CalcPoint, point_list, point_list2, ref visorPlane);
 
                 bool isOpenedAngular = flag;
@@ -718,9 +716,9 @@ using Autodesk.Revit.DB.Visual;
 
                     if (val == 4)
                     {
-                        double value1 = calcValueForCalcPoint(list, CalcPoint, typeOfRoom, typeOfRoom2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, 5, brOfSky);
+                        double value1 = calcValueForCalcPoint(list, CalcPoint, windowModel1, windowModel2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, 5, brOfSky);
 
-                        double value2 = calcValueForCalcPoint(list, CalcPoint, typeOfRoom, typeOfRoom2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, 4, brOfSky);
+                        double value2 = calcValueForCalcPoint(list, CalcPoint, windowModel1, windowModel2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, 4, brOfSky);
 
                         SunAndShadowSettings settings = doc.ActiveView.SunAndShadowSettings;
                         double longitude = settings.Longitude;
@@ -736,16 +734,16 @@ using Autodesk.Revit.DB.Visual;
                         XYZ j = XYZ.BasisY;
                         XYZ k = XYZ.BasisZ;
                         double roomCoord_ksi = 2 * Math.PI - j.AngleOnPlaneTo(roomCoord2, k);
-                        double angleNormal = getCoeffForPlanarFace(face, 1);
+                        double diffuseReflection = getCoeffForPlanarFace(face, 1);
                         double d = paramCP.Z;
-                        result = RKEO.calcRKEO(depthRoom, height, roomCoord_X, widthRoom, d, value1, value2, roomCoord_ksi, longitude, latitude, angleNormal);
+                        result = RKEO.calcRKEO(depthRoom, height, roomCoord_X, widthRoom, d, value1, value2, roomCoord_ksi, longitude, latitude, diffuseReflection);
                     }
                     else
                     {
-                        result = calcValueForCalcPoint(list, CalcPoint, typeOfRoom, typeOfRoom2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, val, brOfSky);
+                        result = calcValueForCalcPoint(list, CalcPoint, windowModel1, windowModel2, visorPlane, point, ox, oy, oz, paramCP, isOpenedAngular, val, brOfSky);
                     }
 
-                    Q0 = typeOfRoom2 * typeOfRoom2 * typeOfRoom * typeOfRoom;
+                    Q0 = windowModel2 * windowModel2 * windowModel1 * windowModel1;
 
                 }
                 return result;
