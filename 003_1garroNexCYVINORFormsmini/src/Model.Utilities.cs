@@ -494,14 +494,12 @@ public partial class Model : IDisposable
             }
         }
 
-        string res0 = AnalyticalGroup.AG_BuildingShells.ToString();
-        string res1 = AnalyticalGroup.AG_BuildingShells.ToString();
-        string res2 = AnalyticalGroup.AG_BuildingShells.ToString();
+        string shellsType = AnalyticalGroup.AG_BuildingShells.ToString();
         foreach (DataStorage analyticalGroup in AnalyticalGroupManager.GetAnalyticalGroups(doc, doc.ActiveView.Id))
         {
             string type = AnalyticalGroupEntityManager.GetType(analyticalGroup).ToString();
 
-            if ((type == res0 || type == res1 || type == res2))
+            if (type == shellsType)
             {
                 IList<ElementId> elementIds = AnalyticalGroupEntityManager.GetMembers(analyticalGroup);
                 foreach (ElementId elementId in elementIds)
